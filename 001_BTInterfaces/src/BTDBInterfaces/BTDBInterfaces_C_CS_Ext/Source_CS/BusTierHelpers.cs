@@ -696,5 +696,50 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
         }
 
         #endregion Init Structures
+            #region XML property lists
+
+        /// <summary>
+        /// Reads an XML property list (<Prop PropId="..." Value="..."/> elements, AbcXmlTags) and returns
+        /// the property ids with their values (numbers as double, other values as string) and, for the
+        /// properties that have a column in the property column map, the column names with their values
+        /// (typed by the column's data type; an empty value is DBNull).
+        /// </summary>
+        public void GetSQLAndPropValuesFromXML(string xmlProps, int modelID, out ArrayList propIds,
+            out ArrayList propValues, out ArrayList colNames, out ArrayList colValues)
+        {
+            propIds = new ArrayList();
+            propValues = new ArrayList();
+            colNames = new ArrayList();
+            colValues = new ArrayList();
+
+            XmlDocument doc = new XmlDocument();
+            doc.XmlResolver = null;
+            doc.LoadXml(xmlProps);
+            db_IOros.cPropertyDefinition propDef = new db_IOros.cPropertyDefinition();
+            foreach (XmlElement prop in doc.GetElementsByTagName(AbcXmlTags.ABCXML_PROPERTY_TAG))
+            {
+                int propId = int.Parse(prop.GetAttribute(AbcXmlTags.ABCXML_PROPERTY_ID_ATTR), NumberFormatInfo.InvariantInfo);
+                string value = prop.GetAttribute(AbcXmlTags.ABCXML_VALUE_ATTR);
+                double number;
+                bool isNumber = double.TryParse(value, NumberStyles.Float, NumberFormatInfo.InvariantInfo, out number);
+                propIds.Add(propId);
+                propValues.Add(isNumber ? (object)number : value);
+
+                int dataType = 0;
+                string column = propDef.GetPropertyColumnNameAndType(modelID, propId, ref dataType);
+                if (column.Length == 0)
+                    continue;
+                colNames.Add(column);
+                if (value.Length == 0)
+                    colValues.Add(DBNull.Value);
+                else if (dataType == (int)EPropertyDataType.epNumeric)
+                    colValues.Add(number);
+                else
+                    colValues.Add(value);
+            }
+            propDef.Dispose();
+        }
+
+        #endregion XML property lists
     }
 }
