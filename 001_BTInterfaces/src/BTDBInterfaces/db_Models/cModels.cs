@@ -70,7 +70,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_Models
         public int AddModel(string modelName, string description, Int16 dataBaseID)
         {
             int modelId = -1;
-            IDDLQueries IDDLLogic = null;
+            DDLQueries.cDDLQueries IDDLLogic = null;
             try
             {
                 modelId = queryExecutor.RunSPReturnInteger("AD_Model_Add", // name of the SP
@@ -150,7 +150,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_Models
         {            
             try
             {
-                IDDLQueries IDDLLogic = new DDLQueries.cDDLQueries();
+                DDLQueries.cDDLQueries IDDLLogic = new DDLQueries.cDDLQueries();
                 IDDLLogic.DropDDLs(modelID);
                 IDDLLogic.Dispose();
 
@@ -195,7 +195,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_Models
         {
             try
             {
-                IDDLQueries IDDLLogic = new DDLQueries.cDDLQueries();
+                DDLQueries.cDDLQueries IDDLLogic = new DDLQueries.cDDLQueries();
                 IDDLLogic.GenerateReportTables(modelID);
                 IDDLLogic.Dispose();
 
@@ -341,7 +341,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_Models
         {
             try
             {  
-                IDDLQueries IDDLLogic = new DDLQueries.cDDLQueries();
+                DDLQueries.cDDLQueries IDDLLogic = new DDLQueries.cDDLQueries();
                 bool operationResult = IDDLLogic.DropDDLs(modelID);
                 if (operationResult == false)
                 {

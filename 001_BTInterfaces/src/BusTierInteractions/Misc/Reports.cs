@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.EnterpriseServices;
 using System.Runtime.InteropServices;
 using ABCTYPESLib;
-using garretra.abcm.Datatier.Common;
 using garretra.abcm.Datatier.QG;
 using garretra.abcm.Datatier.DAL;
 using garretra.abcm.Datatier.BTDBInterfaces.Helpers;

@@ -3,7 +3,6 @@ using System.Data;
 using System.EnterpriseServices;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using garretra.abcm.Datatier.Common;
 using garretra.abcm.Datatier.QG;
 using garretra.abcm.Datatier.DAL;
 using garretra.abcm.Datatier.BTDBInterfaces.Helpers;

@@ -5,7 +5,6 @@ using System.Data;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using ABCTYPESLib;
-using garretra.abcm.Datatier.Common;
 using garretra.abcm.Datatier.QG;
 using garretra.abcm.Datatier.DAL;
 using garretra.abcm.Datatier.BTDBInterfaces.Helpers;

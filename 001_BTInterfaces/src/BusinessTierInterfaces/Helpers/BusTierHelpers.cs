@@ -4,23 +4,12 @@ using System.Windows.Forms;
 using System.Data;
 using System.EnterpriseServices;
 
-using garretra.abcm.Datatier.BusTierInteractions.BTInterfaces.DALInteraction;
-using garretra.abcm.Datatier.BusTierInteractions.BTInterfaces.UtilInteraction;
 using garretra.abcm.Datatier.BusTierInteractions.BTInterfaces.db_IOros;
-using garretra.abcm.Datatier.BusTierInteractions.BTInterfaces.db_IPaym;
-using garretra.abcm.Datatier.BusTierInteractions.BTInterfaces.DataObjectInteraction;
-using garretra.abcm.Datatier.BusTierInteractions.BTInterfaces.UtilInteraction.DataEncode_Decode;
-using garretra.abcm.Datatier.BusTierInteractions.BTInterfaces.UtilInteraction.Error;
 
-using garretra.abcm.Datatier.Connection;
 using garretra.abcm.Datatier.DAL;
 using garretra.abcm.Datatier.QG;
 
 using garretra.abcm.Datatier.BTDBInterfaces.db_IOros;
-using garretra.abcm.Datatier.BTDBInterfaces.db_IPaym;
-using garretra.abcm.Datatier.BTDBInterfaces.DataObjectInteraction;
-using garretra.abcm.Datatier.BTDBInterfaces.DALInteraction;
-using garretra.abcm.Datatier.BTDBInterfaces.UtilInterfaces;
 
 using ABCTYPESLib;
 using ABCRESHUBLib;

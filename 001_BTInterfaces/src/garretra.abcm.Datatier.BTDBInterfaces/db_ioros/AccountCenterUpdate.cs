@@ -10,7 +10,6 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 	using System.Runtime.InteropServices;
 	using ABCTYPESLib;
 	using garretra.abcm.Datatier.DAL.Common;
-	using garretra.abcm.Datatier.HelperClasses;
 	using garretra.abcm.Datatier.QG;
 	using garretra.abcm.Datatier.DAL;
 	using garretra.abcm.Datatier.BusTierInteractions.BTInterfaces.db_IOros;

@@ -6,10 +6,8 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
 	using ABCTYPESLib;
 	using garretra.abcm.Datatier.DAL;
 	using garretra.abcm.Datatier.QG;
-	using garretra.abcm.Datatier.DL;
 
     using System.Globalization;
-	using garretra.abcm.Datatier.DL.ORO;
 
 	/// <summary>
 	/// Summary description for BTHelpers.

@@ -252,7 +252,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 		{
 			_CABMDataSet dsRetVal = null;
 			System.Array tmpArray = IDs;
-			IAttribute bt = null;
+			cAttribute bt = null;
 
 			try
 			{
