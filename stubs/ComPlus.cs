@@ -2,7 +2,7 @@
 // data tier's serviced components. Mono's own copy throws NotImplementedException, so this
 // small library supplies only what the components use: the base class, the context votes,
 // the class attributes and the Shared Property Manager (kept in memory for the process).
-// There are no distributed transactions: a vote is only recorded.
+// There are no distributed transactions, so a vote changes nothing.
 using System;
 using System.Collections.Generic;
 
@@ -25,9 +25,8 @@ namespace System.EnterpriseServices
 
 	public sealed class ContextUtil
 	{
-		[ThreadStatic] static bool? lastVote;
-		public static void SetComplete() { lastVote = true; }
-		public static void SetAbort() { lastVote = false; }
+		public static void SetComplete() { }
+		public static void SetAbort() { }
 		public static bool IsInTransaction { get { return false; } }
 	}
 
