@@ -63,10 +63,10 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_Admin
 
                 strSQL = oQGen.GenerateQuery();
 
-                nValue = (int)queryExecutor.RunSQLReturnObject(
+                nValue = Convert.ToInt32(queryExecutor.RunSQLReturnObject(
                     strSQL, 
                     false, 
-                    new DBParameter("Name", DbType.String, strName.Length, strName));
+                    new DBParameter("Name", DbType.String, strName.Length, strName)));
 
                 if (nValue > 0)
                 {

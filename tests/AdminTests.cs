@@ -1,0 +1,136 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using garretra.abcm.Datatier.BTDBInterfaces.db_Admin;
+using garretra.abcm.Datatier.DAL;
+using Xunit;
+
+namespace garretra.abcm.Datatier.Tests
+{
+	/// <summary>Users, operational and organisation roles and model access rights, on the admin database.</summary>
+	public class AdminTests
+	{
+		private readonly QueryExecutor qE = QueryExecutor.Instance;
+
+		private int Admin(string sql, params object[] values)
+		{
+			DBParameter[] p = Array.ConvertAll(values, v => new DBParameter("p", v is string ? DbType.String : DbType.Int32, v));
+			return Convert.ToInt32(qE.RunSQLReturnObject(sql + "; SELECT LAST_INSERT_ID()", false, p));
+		}
+
+		private static List<string> Col(_CABMDataSet ds, string column)
+		{
+			List<string> list = new List<string>();
+			foreach (DataRow row in ds.Dataset.Tables[0].Rows)
+				list.Add(Convert.ToString(row[column]));
+			return list;
+		}
+
+		private static string Sid()
+		{
+			return "S-1-5-21-" + Guid.NewGuid().ToString("N");
+		}
+
+		[Fact]
+		public void AddsAUserForASidAndFindsItAgain()
+		{
+			cUserManager users = new cUserManager();
+			string sid = Sid();
+			int id = users.AddUser(sid);
+			Assert.True(id > 0);
+			Assert.Equal(id, users.AddUser(sid));
+			Assert.Equal(id, users.GetUserIdFromSID(sid));
+			Assert.Equal(0, users.GetUserIdFromSID(Sid()));
+			Assert.Equal(new[] { sid }, Col(users.GetUserSIDFromId(id), "NTSid"));
+			Assert.Contains(id.ToString(), Col(users.GetUsers(), "UserId"));
+		}
+
+		[Fact]
+		public void OperationalRoleMembershipAndTheAdminFlag()
+		{
+			cUserManager users = new cUserManager();
+			cOpRoleManager roles = new cOpRoleManager();
+			int admin = Admin("INSERT INTO OpRole (Name, IsAdmin) VALUES (?, 1)", "Administrators " + Sid());
+			int viewer = Admin("INSERT INTO OpRole (Name, IsAdmin) VALUES (?, 0)", "Viewers " + Sid());
+			int u1 = users.AddUser(Sid()), u2 = users.AddUser(Sid());
+			Assert.Contains(admin.ToString(), Col(roles.GetOperationalRoles(), "Id"));
+
+			roles.AddUserToOpRole(viewer, u1);
+			roles.AddUserToOpRole(viewer, u2);
+			Assert.False(users.IsAdmin(u1));
+			roles.AddUserToOpRole(admin, u1);
+			Assert.True(users.IsAdmin(u1));
+			Assert.Equal(new[] { admin.ToString(), viewer.ToString() }, Col(users.GetOperationalRolesForUser(u1), "OpRoleId"));
+			Assert.Equal(new[] { u1.ToString(), u2.ToString() }, Col(roles.GetUsersForOperationalRole(viewer), "UserId"));
+
+			roles.RemoveUserFromOpRole(admin, u1);
+			Assert.False(users.IsAdmin(u1));
+			Assert.True(users.RemoveAllUserOpRoles(u2));
+			Assert.Equal(new[] { u1.ToString() }, Col(roles.GetUsersForOperationalRole(viewer), "UserId"));
+			roles.RemoveAllUsersFromOpRole(viewer);
+			Assert.Empty(Col(roles.GetUsersForOperationalRole(viewer), "UserId"));
+		}
+
+		[Fact]
+		public void OrganisationRolesAndTheirUsers()
+		{
+			cUserManager users = new cUserManager();
+			cOrgRoleManager roles = new cOrgRoleManager();
+			string name = "Finance " + Sid();
+			int role = roles.AddOrgRole(name);
+			Assert.True(role > 0);
+			Assert.Equal(-1, roles.AddOrgRole(name.ToUpperInvariant()));
+			int other = roles.AddOrgRole(name + " 2");
+			Assert.True(other > role);
+			roles.RenameOrgRole(other, name + " B");
+			Assert.Contains(name + " B", Col(roles.GetOrganizationRoles(), "Name"));
+
+			int u1 = users.AddUser(Sid()), u2 = users.AddUser(Sid());
+			roles.AddUserToOrgRole(role, u1);
+			roles.AddUserToOrgRole(role, u2);
+			roles.AddUserToOrgRole(other, u1);
+			Assert.Equal(new[] { u1.ToString(), u2.ToString() }, Col(roles.GetUsersForOrganizationRole(role), "UserId"));
+			Assert.Equal(new[] { role.ToString(), other.ToString() }, Col(users.GetOrganizationRolesForUser(u1), "OrgRoleId"));
+
+			roles.RemoveUserFromOrgRole(role, u2);
+			Assert.Equal(new[] { u1.ToString() }, Col(roles.GetUsersForOrganizationRole(role), "UserId"));
+			roles.RemoveAllUsersFromOrgRole(role);
+			Assert.Empty(Col(roles.GetUsersForOrganizationRole(role), "UserId"));
+			Assert.True(users.RemoveAllUserOrgRoles(u1));
+			Assert.Empty(Col(users.GetOrganizationRolesForUser(u1), "OrgRoleId"));
+
+			roles.DeleteOrgRole(other);
+			Assert.DoesNotContain(other.ToString(), Col(roles.GetOrganizationRoles(), "Id"));
+		}
+
+		[Fact]
+		public void DeletingAUserRemovesItsRoleMemberships()
+		{
+			cUserManager users = new cUserManager();
+			int u = users.AddUser(Sid());
+			int role = new cOrgRoleManager().AddOrgRole("Sales " + Sid());
+			int op = Admin("INSERT INTO OpRole (Name) VALUES (?)", "Modelers " + Sid());
+			new cOrgRoleManager().AddUserToOrgRole(role, u);
+			new cOpRoleManager().AddUserToOpRole(op, u);
+
+			Assert.True(users.DeleteUser(u));
+			Assert.Empty(Col(users.GetUserSIDFromId(u), "NTSid"));
+			Assert.Empty(Col(new cOrgRoleManager().GetUsersForOrganizationRole(role), "UserId"));
+			Assert.Empty(Col(new cOpRoleManager().GetUsersForOperationalRole(op), "UserId"));
+		}
+
+		[Fact]
+		public void LicencesComeOnlyFromTheLicenceRows()
+		{
+			cUserManager users = new cUserManager();
+			int u = users.AddUser(Sid()), none = users.AddUser(Sid());
+			const string ePart = "{C992D441-98BA-44c9-9B51-6D7390A0F5BC}", other = "{00000000-0000-0000-0000-000000000001}";
+			Admin("INSERT INTO UserLicense (UserId, ProductGUID, LicenseKey) VALUES (?, ?, 'K1'), (?, ?, 'K2')", u, ePart, u, other);
+
+			Assert.Equal(new[] { ePart, other }, Col(users.GetLicenseForUser(u), "ProductGUID"));
+			Assert.Equal(new[] { "K2" }, Col(users.GetLicenseForUserByProduct(u, other), "LicenseKey"));
+			Assert.Empty(Col(users.GetLicenseForUser(none), "ProductGUID"));
+			Assert.Empty(Col(users.GetLicenseForUserByProduct(none, ePart), "ProductGUID"));
+		}
+	}
+}
