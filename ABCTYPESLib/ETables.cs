@@ -178,10 +178,10 @@ namespace ABCTYPESLib
 		TABLE_AutoBOMTemplateLogger = 45,
 		// Users
 		eUser = 46,
-		tABCUsers = eUser,
+		tABCUsers = 56, // ABCUsers: cModelManager's joins use it as a table of model ids
 		// OrgRole
 		kADOrgRoleTable = 47,
-		tABCOrgRole = kADOrgRoleTable,
+		tABCOrgRole = 57, // UserOrgRole: cModelManager's joins use it as the users' org roles
 		// OpRole
 		kADOpRoleTable = 48,
 		// Accesses

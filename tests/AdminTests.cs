@@ -132,5 +132,55 @@ namespace garretra.abcm.Datatier.Tests
 			Assert.Empty(Col(users.GetLicenseForUser(none), "ProductGUID"));
 			Assert.Empty(Col(users.GetLicenseForUserByProduct(none, ePart), "ProductGUID"));
 		}
+
+		[Fact]
+		public void OrgRoleRightsOnModelsAreSetAndRead()
+		{
+			cModelManager models = new cModelManager();
+			int m1 = Admin("INSERT INTO Model (Name, Type) VALUES (?, 1)", "Costs " + Sid());
+			int m2 = Admin("INSERT INTO Model (Name, Type) VALUES (?, 2)", "Process " + Sid());
+			int role = new cOrgRoleManager().AddOrgRole("Controllers " + Sid());
+			models.UpdateOrgRoleModelRights(m1, role, 3);
+			models.UpdateOrgRoleModelRights(m2, role, 1);
+			models.UpdateOrgRoleModelRights(m2, role, 0);
+
+			Assert.Equal(new[] { "0" }, Col(models.GetOrgRoleModelRights(m2, role), "Rights"));
+			Assert.Equal(new[] { m1.ToString() }, Col(models.GetAccessibleModelsByOrgRole(role), "ModelId"));
+		}
+
+		[Fact]
+		public void UsersRightsOnModelsComeFromTheirOrgRoles()
+		{
+			cModelManager models = new cModelManager();
+			cOrgRoleManager roles = new cOrgRoleManager();
+			cUserManager users = new cUserManager();
+			string name1 = "Costs " + Sid(), name2 = "Process " + Sid();
+			int m1 = Admin("INSERT INTO Model (Name, Type) VALUES (?, 1)", name1);
+			int m2 = Admin("INSERT INTO Model (Name, Type) VALUES (?, 2)", name2);
+			int r1 = roles.AddOrgRole("Controllers " + Sid()), r2 = roles.AddOrgRole("Analysts " + Sid());
+			int u = users.AddUser(Sid()), v = users.AddUser(Sid());
+			roles.AddUserToOrgRole(r1, u);
+			roles.AddUserToOrgRole(r2, u);
+			roles.AddUserToOrgRole(r2, v);
+			models.UpdateOrgRoleModelRights(m1, r1, 3);
+			models.UpdateOrgRoleModelRights(m1, r2, 1);
+			models.UpdateOrgRoleModelRights(m2, r2, 2);
+
+			Assert.NotEqual("", models.GetModelDbName());
+			Assert.Equal(new[] { u.ToString(), v.ToString() }, Col(models.GetModelUsers(m1), "UserId"));
+			Assert.Equal(new[] { "3", "1" }, Col(models.GetModelUserRightsByModel(m1), "Rights"));
+			Assert.Equal(new[] { m1.ToString(), m2.ToString() }, Col(models.GetModelUserRightsByUser(u), "ModelId"));
+			Assert.Equal(new[] { "3", "2" }, Col(models.GetModelUserRightsByUser(u), "Rights"));
+			Assert.Contains(name2, Col(models.GetModelUserRights(), "ModelName"));
+			Assert.Equal(new[] { u.ToString(), v.ToString() }, Col(models.GetModelUserRightsByType(2), "UserId").FindAll(id => id == u.ToString() || id == v.ToString()));
+			Assert.Equal(new[] { "1" }, Col(models.GetModelUserRightsByUserAndType(v, 1), "Rights"));
+
+			// the ePart product sees the process models only
+			_CABMDataSet all = models.GetRightsForModelsByUser(u, "{00000000-0000-0000-0000-000000000001}");
+			Assert.Equal(new[] { m1.ToString(), m2.ToString() }, Col(all, "ModelId"));
+			Assert.Equal(new[] { name1, name2 }, Col(all, "Name"));
+			Assert.Equal(new[] { u.ToString(), u.ToString() }, Col(all, "UserId"));
+			Assert.Equal(new[] { name2 }, Col(models.GetRightsForModelsByUser(u, "{C992D441-98BA-44c9-9B51-6D7390A0F5BC}"), "Name"));
+		}
 	}
 }

@@ -150,7 +150,7 @@ END$$
 CREATE PROCEDURE AD_AccesbleModelsByOrgRole_Get(IN p_OrgRoleId int)
 BEGIN
 	SELECT m.Id AS ModelId, m.Name, m.Type AS ModelType, r.Rights FROM ModelOrgRoleRights r
-	JOIN Models m ON m.Id = r.ModelId WHERE r.OrgRoleId = p_OrgRoleId AND r.Rights > 0 ORDER BY m.Id;
+	JOIN Model m ON m.Id = r.ModelId WHERE r.OrgRoleId = p_OrgRoleId AND r.Rights > 0 ORDER BY m.Id;
 END$$
 
 CREATE PROCEDURE AD_ModelOrgRoleRights_Get(IN p_ModelId int, IN p_OrgRoleId int)
@@ -173,7 +173,7 @@ CREATE VIEW UserModelRights AS
 SELECT u.Id AS UserId, u.NTSid, u.Name AS UserName, m.Id AS ModelId, m.Name AS ModelName, m.Type AS ModelType,
 	d.Name AS DbName, MAX(r.Rights) AS Rights
 FROM Users u JOIN UserOrgRole uo ON uo.UserId = u.Id JOIN ModelOrgRoleRights r ON r.OrgRoleId = uo.OrgRoleId
-JOIN Models m ON m.Id = r.ModelId LEFT JOIN ModelDatabase d ON d.Id = m.DatabaseId
+JOIN Model m ON m.Id = r.ModelId LEFT JOIN ModelDatabase d ON d.Id = m.DatabaseId
 GROUP BY u.Id, u.NTSid, u.Name, m.Id, m.Name, m.Type, d.Name;
 
 DELIMITER $$
@@ -218,7 +218,7 @@ END$$
 DELIMITER ;
 
 -- The tables of GetRightsForModelsByUser's joins (the tABC* members; see QG/SchemaMap.cs): tABCOrgRole is
--- UserOrgRole, tABCAccessesOrgRole is Users and tABCModelProperties is Models; the views below give the
+-- UserOrgRole, tABCAccessesOrgRole is Users and tABCModelProperties is Model; the views below give the
 -- others. AccessType is 0 where the org role has rights on the model (Rights > 0), 1 where it has none:
 -- both joins keep the rows of type 0.
 
@@ -234,8 +234,8 @@ FROM ModelOrgRoleRights r JOIN UserOrgRole uo ON uo.OrgRoleId = r.OrgRoleId;
 
 -- tABCUsers: joined on a model id, gives that model id as DefaultModelId (the result's ModelId)
 CREATE VIEW ABCUsers AS
-SELECT Id, Id AS DefaultModelId FROM Models;
+SELECT Id, Id AS DefaultModelId FROM Model;
 
 -- tABCModels: a model has no owner here, so the where clause's owner branch (UserId = the user) finds none
 CREATE VIEW ABCModels AS
-SELECT Id AS ModelId, Name, FolderType, CAST(NULL AS SIGNED) AS UserId FROM Models;
+SELECT Id AS ModelId, Name, CAST(NULL AS SIGNED) AS FolderType, CAST(NULL AS SIGNED) AS UserId FROM Model;

@@ -219,7 +219,8 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_Admin
 				DS = queryExecutor.RunSQLReturnDS(strSql, false, 
 					new DBParameter("AccessType", DbType.Int32, 0),
 					new DBParameter("UserId", DbType.Int32, nUserId),
-					new DBParameter("UserId", DbType.Int32, nUserId));
+					new DBParameter("UserId", DbType.Int32, nUserId),
+					new DBParameter("FolderType", DbType.Int32, 1)); // FolderType <> the public folder type
 
 				ContextUtil.SetComplete();
 			}
