@@ -1,0 +1,223 @@
+-- Per-model tables, run by QueryExecutor.CreateModelInModelDatabase: {id} is replaced by the
+-- model id and statements are separated by lines holding only GO.
+-- The dimension coordinate columns Dim<dimensionId> (int NULL) are added to M{id}_AccountCenter
+-- when a dimension is created.
+
+-- accounts/centers (items), one row per item and period/scenario
+CREATE TABLE M{id}_AccountCenter (
+	Id int NOT NULL,
+	PeriodId int NOT NULL,
+	ScenarioId int NOT NULL,
+	ModuleId int NULL,
+	Type int NULL,
+	Name varchar(255) NULL,
+	Refnum varchar(255) NULL,
+	DriverId int NULL,
+	TotalDriverQuantity double NULL,
+	TotalDriverQuantityBasic double NULL,
+	TotalDriverQuantityCalculated double NULL,
+	UserTotalDriverQuantity double NULL,
+	UserOutputQuantity double NULL,
+	AllocatedCost double NULL,
+	AllocatedCostIn double NULL,
+	CostPrimaryEntered double NULL,
+	CostPrimaryAssigned double NULL,
+	CostPrimaryBOC double NULL,
+	CostReceivedBOC double NULL,
+	CostReceivedAssigned double NULL,
+	CostGivenBOC double NULL,
+	UnitCostEntered double NULL,
+	PRIMARY KEY (Id, PeriodId, ScenarioId)
+)
+GO
+-- entered costs and assignments (flows from SourceId to DestinationId)
+CREATE TABLE M{id}_CostElement (
+	Id int NOT NULL,
+	PeriodId int NOT NULL,
+	ScenarioId int NOT NULL,
+	ModuleId int NULL,
+	Type int NULL,
+	SourceId int NULL,
+	DestinationId int NULL,
+	Name varchar(255) NULL,
+	Refnum varchar(255) NULL,
+	FixedCost double NULL,
+	VariableCost double NULL,
+	AllocatedCost double NULL,
+	FixedQuantity double NULL,
+	VariableQuantity double NULL,
+	QuantityBasic double NULL,
+	QuantityCalculated double NULL,
+	FixedWeight double NULL,
+	VariableWeight double NULL,
+	UserIdleQuantity double NULL,
+	AssignedIdleQuantity double NULL,
+	PRIMARY KEY (Id, PeriodId, ScenarioId)
+)
+GO
+-- driver definitions and driver centers; rows 1-4 are added by cModels.AddDefaultDrivers
+CREATE TABLE M{id}_Driver (
+	Id int NOT NULL PRIMARY KEY,
+	Name varchar(255) NULL,
+	ParentId int NULL,
+	Type int NULL,
+	Description varchar(1024) NULL,
+	ImplementationType int NULL,
+	QuantityType int NULL,
+	Formula text NULL,
+	UseFixedQuantities int NULL,
+	UseVariableQuantities int NULL,
+	UseWeightedQuantities int NULL,
+	IdleFlowMethod int NULL,
+	SequenceNo int NULL,
+	FixedDQOverride int NULL,
+	VariableDQOverride int NULL,
+	UserEnteredCostAllocation int NULL,
+	FixedQuantityFlag int NULL,
+	VariableQuantityFlag int NULL,
+	WeightedQuantityFlag int NULL,
+	UseAlternateValueIndicator int NULL,
+	AlternateValue double NULL,
+	IdleFlowPercent double NULL,
+	IdleFlow double NULL
+)
+GO
+-- driver implementation / quantity type lookup (cDriver)
+CREATE TABLE M{id}_DriverType (
+	Id int NOT NULL PRIMARY KEY,
+	Name varchar(255) NULL,
+	Description varchar(1024) NULL
+)
+GO
+CREATE TABLE M{id}_Dimension (
+	Id int NOT NULL PRIMARY KEY,
+	Name varchar(255) NULL,
+	RefNum varchar(255) NULL,
+	Icon int NULL,
+	Description varchar(1024) NULL
+)
+GO
+CREATE TABLE M{id}_DimLevel (
+	DimensionId int NOT NULL,
+	LevelId int NOT NULL,
+	Name varchar(255) NULL,
+	PRIMARY KEY (DimensionId, LevelId)
+)
+GO
+CREATE TABLE M{id}_DimMember (
+	Id int NOT NULL PRIMARY KEY,
+	DimensionId int NULL,
+	ParentId int NULL,
+	LevelId int NULL,
+	Name varchar(255) NULL,
+	Refnum varchar(255) NULL
+)
+GO
+CREATE TABLE M{id}_DimView (
+	Id int NOT NULL PRIMARY KEY,
+	Name varchar(255) NULL,
+	IsSmartView int NOT NULL DEFAULT 0,
+	ModuleId int NULL,
+	IsDefault int NOT NULL DEFAULT 0
+)
+GO
+-- the dimensions of a dimension view, in order
+CREATE TABLE M{id}_DimensionView (
+	Id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+	DimViewId int NOT NULL,
+	DimensionId int NOT NULL,
+	SequenceNo int NULL,
+	IsTerminal int NOT NULL DEFAULT 0
+)
+GO
+-- the item tree of a dimension view
+CREATE TABLE M{id}_DimViewHierarchy (
+	DimViewId int NOT NULL,
+	ItemId int NOT NULL,
+	ParentId int NULL,
+	TerminalDimMemberId int NULL,
+	ColumnId int NULL,
+	IsDimMemberColumn int NOT NULL DEFAULT 0,
+	IsLeaf int NOT NULL DEFAULT 0,
+	Refnum varchar(255) NULL,
+	Name varchar(255) NULL,
+	PRIMARY KEY (DimViewId, ItemId)
+)
+GO
+CREATE TABLE M{id}_ItemHierarchy (
+	ParentItemId int NOT NULL,
+	ChildItemId int NOT NULL,
+	PRIMARY KEY (ParentItemId, ChildItemId)
+)
+GO
+-- attributes, attribute centers and their definitions (cAttributeUpdate, cAttribute)
+CREATE TABLE M{id}_Attribute (
+	Id int NOT NULL PRIMARY KEY,
+	Type int NULL,
+	ParentId int NULL,
+	RefNum varchar(255) NULL,
+	Name varchar(255) NULL,
+	Measure varchar(255) NULL,
+	EntityType int NULL,
+	ValueType int NULL,
+	IsSystem int NOT NULL DEFAULT 0,
+	Category int NULL
+)
+GO
+-- attribute values of items per period/scenario
+CREATE TABLE M{id}_AttributeAssociation (
+	Id int NOT NULL,
+	PeriodId int NOT NULL,
+	ScenarioId int NOT NULL,
+	ItemId int NULL,
+	ItemType int NULL,
+	AttributeId int NULL,
+	AttributeType int NULL,
+	StringValue varchar(1024) NULL,
+	NumericValue double NULL,
+	AutoGenFlag int NOT NULL DEFAULT 0,
+	Comment varchar(1024) NULL,
+	PRIMARY KEY (Id, PeriodId, ScenarioId)
+)
+GO
+-- periodic numeric attributes
+CREATE TABLE M{id}_NumericAttribute (
+	Id int NOT NULL,
+	PeriodId int NOT NULL,
+	ScenarioId int NOT NULL,
+	DefaultValue varchar(255) NULL,
+	Formula text NULL,
+	FitOptions int NULL,
+	PropShares varchar(1024) NULL,
+	PRIMARY KEY (Id, PeriodId, ScenarioId)
+)
+GO
+-- id counters (cTakeANumberUpdate); "ItemId" is the default group
+CREATE TABLE M{id}_Properties (
+	PropertyGroupName varchar(255) NOT NULL PRIMARY KEY,
+	NextNumber int NOT NULL DEFAULT 1
+)
+GO
+INSERT INTO M{id}_Properties (PropertyGroupName, NextNumber) VALUES ('ItemId', 1)
+GO
+-- total driver quantities per period (BusTierHelpers.OnAssignment)
+CREATE TABLE M{id}_TDQPeriod (
+	TDQId int NOT NULL,
+	PeriodId int NOT NULL,
+	ScenarioId int NOT NULL,
+	UnitId int NOT NULL,
+	FixedQuantity double NULL,
+	VariableQuantity double NULL,
+	QuantityBasic double NULL,
+	QuantityCalculated double NULL,
+	FixedWeight double NULL,
+	VariableWeight double NULL,
+	PRIMARY KEY (TDQId, PeriodId, ScenarioId, UnitId)
+)
+GO
+-- reciprocal cycles found by the calculation (cModelSummary)
+CREATE TABLE M{id}_ReCycle (
+	Id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+	PeriodId int NOT NULL,
+	ScenarioId int NOT NULL
+)
