@@ -4,12 +4,11 @@
 -- model databases known to the admin database (cDDLQueries: SELECT NAME FROM MODELDATABASE)
 CREATE TABLE ModelDatabase (
 	Id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
-	Name varchar(255) NOT NULL,
-	DbType int NULL
+	Name varchar(255) NOT NULL
 );
 
 -- default model database (cDataSource.GetDefaultModelDatabase / GetDefaultModelDbName)
-CREATE TABLE Model_Property (
+CREATE TABLE MODEL_PROPERTY (
 	Id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
 	Name varchar(255) NULL,
 	IntValue int NULL,
@@ -17,14 +16,13 @@ CREATE TABLE Model_Property (
 );
 
 -- model catalog (cModels, AD_Model_Add / AD_Model_Delete); Options holds the ModelOptions XML
-CREATE TABLE Models (
+CREATE TABLE Model (
 	Id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
 	Guid varchar(38) NULL,
 	Name varchar(255) NOT NULL,
 	Description varchar(1024) NULL,
 	DatabaseId int NULL,
 	Type int NULL,
-	FolderType int NULL,
 	Options text NULL
 );
 
@@ -33,18 +31,23 @@ CREATE TABLE Users (
 	NTSid varchar(255) NOT NULL,
 	Name varchar(255) NULL,
 	DefaultModelId int NULL,
+	OrgRoleId int NULL,
 	IsAdmin int NOT NULL DEFAULT 0
 );
 
+-- organization roles; the columns after Name are the ones cModelManager joins on
 CREATE TABLE OrgRole (
 	Id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
-	Name varchar(255) NOT NULL
+	Name varchar(255) NOT NULL,
+	OrgRoleId int NULL,
+	UserId int NULL,
+	PropertyId int NULL,
+	PropertyValueNum int NULL
 );
 
 CREATE TABLE OpRole (
 	Id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
-	Name varchar(255) NOT NULL,
-	IsAdmin int NOT NULL DEFAULT 0
+	Name varchar(255) NOT NULL
 );
 
 CREATE TABLE UserOrgRole (
@@ -59,20 +62,47 @@ CREATE TABLE UserOpRole (
 	PRIMARY KEY (UserId, OpRoleId)
 );
 
--- rights of an organization role on a model (AD_ModelOrgRoleRights_*, AD_Rights*_Get)
-CREATE TABLE ModelOrgRoleRights (
+-- rights (AccessType) of an organization role on a model (AD_ModelOrgRoleRights_*, AD_Rights*_Get,
+-- cModelManager.GetRightsForModelsByUser)
+CREATE TABLE Accesses (
 	ModelId int NOT NULL,
+	OrganizationRoleId int NOT NULL,
+	AccessType int NOT NULL DEFAULT 0,
+	PRIMARY KEY (ModelId, OrganizationRoleId)
+);
+
+-- the other tables of cModelManager's rights queries, with the columns they name
+CREATE TABLE AccessesOrgRole (
+	OrgRoleId int NOT NULL PRIMARY KEY
+);
+
+CREATE TABLE ModelAccesses (
+	ABCAccess int NOT NULL,
+	UserId int NOT NULL,
+	ModelType int NULL,
+	PRIMARY KEY (ABCAccess, UserId)
+);
+
+CREATE TABLE ModelProperties (
 	OrgRoleId int NOT NULL,
-	Rights int NOT NULL DEFAULT 0,
-	PRIMARY KEY (ModelId, OrgRoleId)
+	PropertyGroupID int NOT NULL,
+	PropertyValueNum int NULL,
+	PRIMARY KEY (OrgRoleId, PropertyGroupID)
+);
+
+CREATE TABLE Models (
+	ModelId int NOT NULL PRIMARY KEY,
+	Name varchar(255) NULL,
+	FolderType int NULL,
+	PropertyId int NULL,
+	PropertyValueNum int NULL
 );
 
 -- licences granted to a user, per product (AD_UserLicense_Get, AD_UserLicenseByProduct_Get)
 CREATE TABLE UserLicense (
 	Id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
 	UserId int NOT NULL,
-	ProductGUID varchar(38) NOT NULL,
-	LicenseKey varchar(255) NULL
+	ProductGUID varchar(38) NOT NULL
 );
 
 -- admin log (cLogInfo.WriteAdminLog / GetLogInfoFromAdminDB / GetAdminLogText)

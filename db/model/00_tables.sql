@@ -15,6 +15,7 @@ CREATE TABLE Period (
 	LevelId int NULL,
 	BeginDate datetime NULL,
 	EndDate datetime NULL,
+	PeriodId int NULL,
 	PeriodTimeGroup int NULL,
 	Description varchar(1024) NULL
 );
@@ -33,18 +34,16 @@ CREATE TABLE Scenario (
 	Description varchar(1024) NULL
 );
 
--- the period/scenario pairs of each model (M<id>_PeriodScenario_Add/_Delete, cPeriodScenario(Update))
+-- the period/scenario pairs of each model (M<id>_PeriodScenario_Add/_Delete, cPeriodScenario(Update));
+-- the template gives each model a view M<id>_PeriodScenario of its rows
 CREATE TABLE PeriodScenario (
 	ModelId int NOT NULL,
 	PeriodId int NOT NULL,
 	ScenarioId int NOT NULL,
-	Type int NULL,
 	DataStatus int NULL,
 	ViewerAccess int NULL,
 	CalcStatus int NULL,
 	LockStatus int NOT NULL DEFAULT 0,
-	HasCalculations int NOT NULL DEFAULT 0,
-	HasBeenCalculated int NOT NULL DEFAULT 0,
 	Note varchar(1024) NULL,
 	PRIMARY KEY (ModelId, PeriodId, ScenarioId)
 );
@@ -89,17 +88,16 @@ CREATE TABLE CurrencyDefinition (
 );
 
 CREATE TABLE CurrencyRate (
-	Id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
 	CyFrom varchar(16) NOT NULL,
 	CyTo varchar(16) NOT NULL,
 	PeriodId int NOT NULL,
 	ScenarioId int NOT NULL,
 	Origin smallint NULL,
-	Rate double NULL
+	Rate double NULL,
+	PRIMARY KEY (CyFrom, CyTo, PeriodId, ScenarioId)
 );
 
 CREATE TABLE CurrencyRegimeItem (
-	Id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
 	RegimeCurrCode varchar(16) NOT NULL,
 	MemberCurrCode varchar(16) NOT NULL,
 	StartDate datetime NULL,
@@ -122,7 +120,7 @@ CREATE TABLE PropertyCategory (
 	DisplayOrder int NULL
 );
 
-CREATE TABLE PropertyDefinition (
+CREATE TABLE Property (
 	Id int NOT NULL PRIMARY KEY,
 	DataType int NULL,
 	DisplayName varchar(255) NULL,
@@ -137,7 +135,7 @@ CREATE TABLE PropertyDefinition (
 	IsPublic int NOT NULL DEFAULT 0
 );
 
-CREATE TABLE ItemTypeProperty (
+CREATE TABLE ItemProperty (
 	ItemTypeId int NOT NULL,
 	PropertyId int NOT NULL,
 	PropertyCategoryId int NULL,
@@ -145,7 +143,6 @@ CREATE TABLE ItemTypeProperty (
 	IsSettable int NOT NULL DEFAULT 0,
 	IsPeriodic int NOT NULL DEFAULT 0,
 	IsEnabled int NOT NULL DEFAULT 0,
-	IsPublic int NOT NULL DEFAULT 0,
 	PRIMARY KEY (ItemTypeId, PropertyId)
 );
 
@@ -171,23 +168,23 @@ CREATE TABLE ModelLog (
 CREATE TABLE WksHierarchy (
 	Id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
 	Name varchar(255) NULL,
-	Description varchar(1024) NULL,
 	OwnerId int NULL,
 	ObjectId int NULL,
 	ParentId int NULL,
 	Type int NULL,
-	Definition text NULL,
 	DateCreated datetime NULL,
 	DateModified datetime NULL
 );
 
--- workspace model objects: one row per model (Workspace, cModels.GetModelInfo / UpdateModelInfo)
+-- the object behind a workspace node (WksHierarchy.ObjectId): type, definition and storage; for a
+-- model, DefaultModelId is the model id (Workspace, cModels.GetModelInfo / UpdateModelInfo)
 CREATE TABLE WksModels (
 	Id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
 	DefaultModelId int NULL,
 	Type int NULL,
 	Name varchar(255) NULL,
 	Description varchar(1024) NULL,
+	Definition text NULL,
 	Storage text NULL
 );
 
@@ -196,21 +193,21 @@ CREATE TABLE WksFolderTypes (
 	FolderName varchar(255) NULL
 );
 
-CREATE TABLE WksLockedObjects (
+CREATE TABLE LockedObjects (
 	ObjectId int NOT NULL,
 	LockedByUserId int NOT NULL,
 	State text NULL,
 	PRIMARY KEY (ObjectId, LockedByUserId)
 );
 
-CREATE TABLE WksAccessControl (
+CREATE TABLE AccessControl (
 	ObjectId int NOT NULL,
 	OrgRoleId int NOT NULL,
 	AccessType int NULL,
 	PRIMARY KEY (ObjectId, OrgRoleId)
 );
 
-CREATE TABLE WksUserData (
+CREATE TABLE UserData (
 	UserId int NOT NULL PRIMARY KEY,
 	UserData text NULL
 );

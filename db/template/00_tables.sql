@@ -1,7 +1,7 @@
 -- Per-model tables, run by QueryExecutor.CreateModelInModelDatabase: {id} is replaced by the
 -- model id and statements are separated by lines holding only GO.
 -- The dimension coordinate columns Dim<dimensionId> (int NULL) are added to M{id}_AccountCenter
--- when a dimension is created.
+-- and M{id}_DimMemberAttributes when a dimension is created.
 
 -- accounts/centers (items), one row per item and period/scenario
 CREATE TABLE M{id}_AccountCenter (
@@ -56,7 +56,7 @@ CREATE TABLE M{id}_CostElement (
 )
 GO
 -- driver definitions and driver centers; rows 1-4 are added by cModels.AddDefaultDrivers
-CREATE TABLE M{id}_Driver (
+CREATE TABLE M{id}_Drivers (
 	Id int NOT NULL PRIMARY KEY,
 	Name varchar(255) NULL,
 	ParentId int NULL,
@@ -72,21 +72,7 @@ CREATE TABLE M{id}_Driver (
 	SequenceNo int NULL,
 	FixedDQOverride int NULL,
 	VariableDQOverride int NULL,
-	UserEnteredCostAllocation int NULL,
-	FixedQuantityFlag int NULL,
-	VariableQuantityFlag int NULL,
-	WeightedQuantityFlag int NULL,
-	UseAlternateValueIndicator int NULL,
-	AlternateValue double NULL,
-	IdleFlowPercent double NULL,
-	IdleFlow double NULL
-)
-GO
--- driver implementation / quantity type lookup (cDriver)
-CREATE TABLE M{id}_DriverType (
-	Id int NOT NULL PRIMARY KEY,
-	Name varchar(255) NULL,
-	Description varchar(1024) NULL
+	UserEnteredCostAllocation int NULL
 )
 GO
 CREATE TABLE M{id}_Dimension (
@@ -126,27 +112,29 @@ CREATE TABLE M{id}_DimensionView (
 	Id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
 	DimViewId int NOT NULL,
 	DimensionId int NOT NULL,
-	SequenceNo int NULL,
-	IsTerminal int NOT NULL DEFAULT 0
+	SequenceNo int NULL
 )
 GO
--- the item tree of a dimension view
+-- the item tree of a dimension view; Id repeats ItemId for the queries that name the item
+-- EProperty.epItemId, which SchemaMap names Id
 CREATE TABLE M{id}_DimViewHierarchy (
 	DimViewId int NOT NULL,
 	ItemId int NOT NULL,
+	Id int AS (ItemId) VIRTUAL,
 	ParentId int NULL,
 	TerminalDimMemberId int NULL,
-	ColumnId int NULL,
-	IsDimMemberColumn int NOT NULL DEFAULT 0,
 	IsLeaf int NOT NULL DEFAULT 0,
 	Refnum varchar(255) NULL,
 	Name varchar(255) NULL,
 	PRIMARY KEY (DimViewId, ItemId)
 )
 GO
+-- parent/child links of items; Id and Type are selected from it by cAccountCenterUpdate.DeleteAccount
 CREATE TABLE M{id}_ItemHierarchy (
 	ParentItemId int NOT NULL,
 	ChildItemId int NOT NULL,
+	Id int NULL,
+	Type int NULL,
 	PRIMARY KEY (ParentItemId, ChildItemId)
 )
 GO
@@ -160,7 +148,6 @@ CREATE TABLE M{id}_Attribute (
 	Measure varchar(255) NULL,
 	EntityType int NULL,
 	ValueType int NULL,
-	IsSystem int NOT NULL DEFAULT 0,
 	Category int NULL
 )
 GO
@@ -189,6 +176,17 @@ CREATE TABLE M{id}_NumericAttribute (
 	Formula text NULL,
 	FitOptions int NULL,
 	PropShares varchar(1024) NULL,
+	PRIMARY KEY (Id, PeriodId, ScenarioId)
+)
+GO
+-- dimension-attribute values of items per period/scenario (Dim<n> columns hold the members)
+CREATE TABLE M{id}_DimMemberAttributes (
+	Id int NOT NULL,
+	PeriodId int NOT NULL,
+	ScenarioId int NOT NULL,
+	AttributeId int NULL,
+	DriverId int NULL,
+	AutoGenFlag int NOT NULL DEFAULT 0,
 	PRIMARY KEY (Id, PeriodId, ScenarioId)
 )
 GO
@@ -221,3 +219,14 @@ CREATE TABLE M{id}_ReCycle (
 	PeriodId int NOT NULL,
 	ScenarioId int NOT NULL
 )
+GO
+-- activity drivers of accounts per dimension view (BusTierHelpers.OnAccountDelete)
+CREATE TABLE M{id}_Fact_ActivityDriver (
+	DimViewId int NOT NULL,
+	AccountDriverId int NOT NULL,
+	PRIMARY KEY (DimViewId, AccountDriverId)
+)
+GO
+-- this model's rows of the shared PeriodScenario (QueryGen names it M<id>_PeriodScenario when the
+-- caller passes the model id, as cModelSummary does)
+CREATE VIEW M{id}_PeriodScenario AS SELECT * FROM PeriodScenario WHERE ModelId = {id}
