@@ -43,28 +43,29 @@ namespace garretra.abcm.Datatier.Tests
 			Assert.Equal(0, users.GetUserIdFromSID(Sid()));
 			Assert.Equal(new[] { sid }, Col(users.GetUserSIDFromId(id), "NTSid"));
 			Assert.Contains(id.ToString(), Col(users.GetUsers(), "UserId"));
+			Assert.False(users.IsAdmin(id));
+			Admin("UPDATE Users SET IsAdmin = 1 WHERE Id = ?", id);
+			Assert.True(users.IsAdmin(id));
 		}
 
 		[Fact]
-		public void OperationalRoleMembershipAndTheAdminFlag()
+		public void OperationalRoleMembership()
 		{
 			cUserManager users = new cUserManager();
 			cOpRoleManager roles = new cOpRoleManager();
-			int admin = Admin("INSERT INTO OpRole (Name, IsAdmin) VALUES (?, 1)", "Administrators " + Sid());
-			int viewer = Admin("INSERT INTO OpRole (Name, IsAdmin) VALUES (?, 0)", "Viewers " + Sid());
+			int modeler = Admin("INSERT INTO OpRole (Name) VALUES (?)", "Modelers " + Sid());
+			int viewer = Admin("INSERT INTO OpRole (Name) VALUES (?)", "Viewers " + Sid());
 			int u1 = users.AddUser(Sid()), u2 = users.AddUser(Sid());
-			Assert.Contains(admin.ToString(), Col(roles.GetOperationalRoles(), "Id"));
+			Assert.Contains(modeler.ToString(), Col(roles.GetOperationalRoles(), "Id"));
 
 			roles.AddUserToOpRole(viewer, u1);
 			roles.AddUserToOpRole(viewer, u2);
-			Assert.False(users.IsAdmin(u1));
-			roles.AddUserToOpRole(admin, u1);
-			Assert.True(users.IsAdmin(u1));
-			Assert.Equal(new[] { admin.ToString(), viewer.ToString() }, Col(users.GetOperationalRolesForUser(u1), "OpRoleId"));
+			roles.AddUserToOpRole(modeler, u1);
+			Assert.Equal(new[] { modeler.ToString(), viewer.ToString() }, Col(users.GetOperationalRolesForUser(u1), "OpRoleId"));
 			Assert.Equal(new[] { u1.ToString(), u2.ToString() }, Col(roles.GetUsersForOperationalRole(viewer), "UserId"));
 
-			roles.RemoveUserFromOpRole(admin, u1);
-			Assert.False(users.IsAdmin(u1));
+			roles.RemoveUserFromOpRole(modeler, u1);
+			Assert.Equal(new[] { viewer.ToString() }, Col(users.GetOperationalRolesForUser(u1), "OpRoleId"));
 			Assert.True(users.RemoveAllUserOpRoles(u2));
 			Assert.Equal(new[] { u1.ToString() }, Col(roles.GetUsersForOperationalRole(viewer), "UserId"));
 			roles.RemoveAllUsersFromOpRole(viewer);
@@ -125,10 +126,10 @@ namespace garretra.abcm.Datatier.Tests
 			cUserManager users = new cUserManager();
 			int u = users.AddUser(Sid()), none = users.AddUser(Sid());
 			const string ePart = "{C992D441-98BA-44c9-9B51-6D7390A0F5BC}", other = "{00000000-0000-0000-0000-000000000001}";
-			Admin("INSERT INTO UserLicense (UserId, ProductGUID, LicenseKey) VALUES (?, ?, 'K1'), (?, ?, 'K2')", u, ePart, u, other);
+			Admin("INSERT INTO UserLicense (UserId, ProductGUID) VALUES (?, ?), (?, ?)", u, ePart, u, other);
 
 			Assert.Equal(new[] { ePart, other }, Col(users.GetLicenseForUser(u), "ProductGUID"));
-			Assert.Equal(new[] { "K2" }, Col(users.GetLicenseForUserByProduct(u, other), "LicenseKey"));
+			Assert.Equal(new[] { other }, Col(users.GetLicenseForUserByProduct(u, other), "ProductGUID"));
 			Assert.Empty(Col(users.GetLicenseForUser(none), "ProductGUID"));
 			Assert.Empty(Col(users.GetLicenseForUserByProduct(none, ePart), "ProductGUID"));
 		}

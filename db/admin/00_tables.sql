@@ -31,18 +31,12 @@ CREATE TABLE Users (
 	NTSid varchar(255) NOT NULL,
 	Name varchar(255) NULL,
 	DefaultModelId int NULL,
-	OrgRoleId int NULL,
 	IsAdmin int NOT NULL DEFAULT 0
 );
 
--- organization roles; the columns after Name are the ones cModelManager joins on
 CREATE TABLE OrgRole (
 	Id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
-	Name varchar(255) NOT NULL,
-	OrgRoleId int NULL,
-	UserId int NULL,
-	PropertyId int NULL,
-	PropertyValueNum int NULL
+	Name varchar(255) NOT NULL
 );
 
 CREATE TABLE OpRole (
@@ -69,33 +63,6 @@ CREATE TABLE Accesses (
 	OrganizationRoleId int NOT NULL,
 	AccessType int NOT NULL DEFAULT 0,
 	PRIMARY KEY (ModelId, OrganizationRoleId)
-);
-
--- the other tables of cModelManager's rights queries, with the columns they name
-CREATE TABLE AccessesOrgRole (
-	OrgRoleId int NOT NULL PRIMARY KEY
-);
-
-CREATE TABLE ModelAccesses (
-	ABCAccess int NOT NULL,
-	UserId int NOT NULL,
-	ModelType int NULL,
-	PRIMARY KEY (ABCAccess, UserId)
-);
-
-CREATE TABLE ModelProperties (
-	OrgRoleId int NOT NULL,
-	PropertyGroupID int NOT NULL,
-	PropertyValueNum int NULL,
-	PRIMARY KEY (OrgRoleId, PropertyGroupID)
-);
-
-CREATE TABLE Models (
-	ModelId int NOT NULL PRIMARY KEY,
-	Name varchar(255) NULL,
-	FolderType int NULL,
-	PropertyId int NULL,
-	PropertyValueNum int NULL
 );
 
 -- licences granted to a user, per product (AD_UserLicense_Get, AD_UserLicenseByProduct_Get)

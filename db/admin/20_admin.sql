@@ -31,13 +31,10 @@ BEGIN
 	DELETE FROM Users WHERE Id = p_UserId;
 END$$
 
--- more than 0 when the user is flagged admin or holds an admin operational role
+-- more than 0 when the user is an administrator
 CREATE PROCEDURE AD_IsUserAdmin(IN p_UserId int, OUT p_RetVal int)
 BEGIN
-	SELECT (SELECT COUNT(*) FROM Users WHERE Id = p_UserId AND IsAdmin <> 0)
-		+ (SELECT COUNT(*) FROM UserOpRole uo JOIN OpRole o ON o.Id = uo.OpRoleId
-			WHERE uo.UserId = p_UserId AND o.IsAdmin <> 0)
-	INTO p_RetVal;
+	SELECT COUNT(*) INTO p_RetVal FROM Users WHERE Id = p_UserId AND IsAdmin <> 0;
 END$$
 
 CREATE PROCEDURE AD_Users_Get()
@@ -47,7 +44,7 @@ END$$
 
 CREATE PROCEDURE AD_UserOpRoles_Get(IN p_UserId int)
 BEGIN
-	SELECT o.Id AS OpRoleId, o.Name, o.IsAdmin FROM OpRole o JOIN UserOpRole uo ON uo.OpRoleId = o.Id
+	SELECT o.Id AS OpRoleId, o.Name FROM OpRole o JOIN UserOpRole uo ON uo.OpRoleId = o.Id
 	WHERE uo.UserId = p_UserId ORDER BY o.Id;
 END$$
 
@@ -60,12 +57,12 @@ END$$
 -- the licences the user holds: only the rows UserLicense has, nothing is made up
 CREATE PROCEDURE AD_UserLicense_Get(IN p_UserId int)
 BEGIN
-	SELECT UserId, ProductGUID, LicenseKey FROM UserLicense WHERE UserId = p_UserId ORDER BY Id;
+	SELECT Id, UserId, ProductGUID FROM UserLicense WHERE UserId = p_UserId ORDER BY Id;
 END$$
 
 CREATE PROCEDURE AD_UserLicenseByProduct_Get(IN p_UserId int, IN p_ProductGUID varchar(38))
 BEGIN
-	SELECT UserId, ProductGUID, LicenseKey FROM UserLicense
+	SELECT Id, UserId, ProductGUID FROM UserLicense
 	WHERE UserId = p_UserId AND ProductGUID = p_ProductGUID ORDER BY Id;
 END$$
 
@@ -114,7 +111,7 @@ END$$
 CREATE PROCEDURE AD_OrgRole_Delete(IN p_OrgRoleId int)
 BEGIN
 	DELETE FROM UserOrgRole WHERE OrgRoleId = p_OrgRoleId;
-	DELETE FROM ModelOrgRoleRights WHERE OrgRoleId = p_OrgRoleId;
+	DELETE FROM Accesses WHERE OrganizationRoleId = p_OrgRoleId;
 	DELETE FROM OrgRole WHERE Id = p_OrgRoleId;
 END$$
 
@@ -149,19 +146,20 @@ END$$
 
 CREATE PROCEDURE AD_AccesbleModelsByOrgRole_Get(IN p_OrgRoleId int)
 BEGIN
-	SELECT m.Id AS ModelId, m.Name, m.Type AS ModelType, r.Rights FROM ModelOrgRoleRights r
-	JOIN Model m ON m.Id = r.ModelId WHERE r.OrgRoleId = p_OrgRoleId AND r.Rights > 0 ORDER BY m.Id;
+	SELECT m.Id AS ModelId, m.Name, m.Type AS ModelType, a.AccessType AS Rights FROM Accesses a
+	JOIN Model m ON m.Id = a.ModelId WHERE a.OrganizationRoleId = p_OrgRoleId AND a.AccessType > 0 ORDER BY m.Id;
 END$$
 
 CREATE PROCEDURE AD_ModelOrgRoleRights_Get(IN p_ModelId int, IN p_OrgRoleId int)
 BEGIN
-	SELECT ModelId, OrgRoleId, Rights FROM ModelOrgRoleRights WHERE ModelId = p_ModelId AND OrgRoleId = p_OrgRoleId;
+	SELECT ModelId, OrganizationRoleId AS OrgRoleId, AccessType AS Rights FROM Accesses
+	WHERE ModelId = p_ModelId AND OrganizationRoleId = p_OrgRoleId;
 END$$
 
 CREATE PROCEDURE AD_ModelOrgRoleRights_Update(IN p_ModelId int, IN p_OrgRoleId int, IN p_Rights int)
 BEGIN
-	INSERT INTO ModelOrgRoleRights (ModelId, OrgRoleId, Rights) VALUES (p_ModelId, p_OrgRoleId, p_Rights)
-	ON DUPLICATE KEY UPDATE Rights = p_Rights;
+	INSERT INTO Accesses (ModelId, OrganizationRoleId, AccessType) VALUES (p_ModelId, p_OrgRoleId, p_Rights)
+	ON DUPLICATE KEY UPDATE AccessType = p_Rights;
 END$$
 
 DELIMITER ;
@@ -171,9 +169,9 @@ DELIMITER ;
 -- procedures below take the model database name and leave out the models of other model databases.
 CREATE VIEW UserModelRights AS
 SELECT u.Id AS UserId, u.NTSid, u.Name AS UserName, m.Id AS ModelId, m.Name AS ModelName, m.Type AS ModelType,
-	d.Name AS DbName, MAX(r.Rights) AS Rights
-FROM Users u JOIN UserOrgRole uo ON uo.UserId = u.Id JOIN ModelOrgRoleRights r ON r.OrgRoleId = uo.OrgRoleId
-JOIN Model m ON m.Id = r.ModelId LEFT JOIN ModelDatabase d ON d.Id = m.DatabaseId
+	d.Name AS DbName, MAX(a.AccessType) AS Rights
+FROM Users u JOIN UserOrgRole uo ON uo.UserId = u.Id JOIN Accesses a ON a.OrganizationRoleId = uo.OrgRoleId
+JOIN Model m ON m.Id = a.ModelId LEFT JOIN ModelDatabase d ON d.Id = m.DatabaseId
 GROUP BY u.Id, u.NTSid, u.Name, m.Id, m.Name, m.Type, d.Name;
 
 DELIMITER $$
@@ -217,25 +215,24 @@ END$$
 
 DELIMITER ;
 
--- The tables of GetRightsForModelsByUser's joins (the tABC* members; see QG/SchemaMap.cs): tABCOrgRole is
--- UserOrgRole, tABCAccessesOrgRole is Users and tABCModelProperties is Model; the views below give the
--- others. AccessType is 0 where the org role has rights on the model (Rights > 0), 1 where it has none:
--- both joins keep the rows of type 0.
+-- GetRightsForModelsByUser's joins name their tables as QG/SchemaMap.cs maps the tABC* members:
+-- tABCOrgRole is UserOrgRole, tABCAccessesOrgRole is Users, tABCModelProperties is Model, and the views
+-- below are the others. Both joins keep the accesses of type 0 and give their highest type as Rights; here
+-- the type is 0 where the org role has rights on the model (Accesses.AccessType > 0), else 1.
 
 -- tABCAccesses: the models' accesses through org roles
 CREATE VIEW ABCAccesses AS
-SELECT ModelId, OrgRoleId AS OrganizationRoleId, CASE WHEN Rights > 0 THEN 0 ELSE 1 END AS AccessType
-FROM ModelOrgRoleRights;
+SELECT ModelId, OrganizationRoleId, CASE WHEN AccessType > 0 THEN 0 ELSE 1 END AS AccessType FROM Accesses;
 
 -- tABCModelAccesses: the same for each member of the org role
 CREATE VIEW ABCModelAccesses AS
-SELECT r.ModelId, uo.UserId, CASE WHEN r.Rights > 0 THEN 0 ELSE 1 END AS AccessType
-FROM ModelOrgRoleRights r JOIN UserOrgRole uo ON uo.OrgRoleId = r.OrgRoleId;
+SELECT a.ModelId, uo.UserId, CASE WHEN a.AccessType > 0 THEN 0 ELSE 1 END AS AccessType
+FROM Accesses a JOIN UserOrgRole uo ON uo.OrgRoleId = a.OrganizationRoleId;
 
 -- tABCUsers: joined on a model id, gives that model id as DefaultModelId (the result's ModelId)
 CREATE VIEW ABCUsers AS
 SELECT Id, Id AS DefaultModelId FROM Model;
 
--- tABCModels: a model has no owner here, so the where clause's owner branch (UserId = the user) finds none
+-- tABCModels: models have no owner or folder here, so the where clause's owner branch finds none
 CREATE VIEW ABCModels AS
 SELECT Id AS ModelId, Name, CAST(NULL AS SIGNED) AS FolderType, CAST(NULL AS SIGNED) AS UserId FROM Model;
