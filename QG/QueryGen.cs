@@ -61,7 +61,7 @@ namespace garretra.abcm.Datatier.QG
 
 		public void FormSelectStmt(ETables[] tables, EProperty[] columns, int modelId)
 		{
-			FormSelectStmt(tables, Names(columns), modelId);
+			FormSelectStmt(tables, Array.ConvertAll(columns, c => SchemaMap.ColumnName(tables[0], c)), modelId);
 		}
 
 		public void FormSelectStmt(ETables[] tables, string[] columns, int modelId)

@@ -173,6 +173,13 @@ namespace garretra.abcm.Datatier.QG
 			{ (EProperty)eModelProperty.INTVALUE, "IntValue" }
 		};
 
+		// Columns named otherwise on one table: the item tree of a dimension view has no Id, its ItemId is the item's id
+		// (cDimViewHierarchy reads it as epItemId, an alias of ID).
+		private static readonly Dictionary<KeyValuePair<ETables, EProperty>, string> tableColumns = new Dictionary<KeyValuePair<ETables, EProperty>, string>
+		{
+			{ new KeyValuePair<ETables, EProperty>(ETables.etDimViewHierarchy, EProperty.ID), "ItemId" }
+		};
+
 		/// <summary>Physical table name without the model prefix, or null for "no table".</summary>
 		public static string TableName(ETables table)
 		{
@@ -185,6 +192,13 @@ namespace garretra.abcm.Datatier.QG
 		{
 			string name;
 			return columns.TryGetValue(property, out name) ? name : null;
+		}
+
+		/// <summary>Physical name of the column on that table.</summary>
+		public static string ColumnName(ETables table, EProperty property)
+		{
+			string name;
+			return tableColumns.TryGetValue(new KeyValuePair<ETables, EProperty>(table, property), out name) ? name : ColumnName(property);
 		}
 	}
 }

@@ -29,7 +29,7 @@ namespace garretra.abcm.Datatier.QG
 		/// <summary>column op ? (a parameter)</summary>
 		public void AddCompareCondition(ETables table, EProperty column, CompareOperator op)
 		{
-			AddCompareCondition(table, SchemaMap.ColumnName(column), op);
+			AddCompareCondition(table, SchemaMap.ColumnName(table, column), op);
 		}
 
 		/// <summary>column = ? (a parameter)</summary>
@@ -47,8 +47,8 @@ namespace garretra.abcm.Datatier.QG
 		/// <summary>column1 op column2 (no parameter)</summary>
 		public void AddCompareCondition(ETables table1, EProperty column1, ETables table2, EProperty column2, CompareOperator op)
 		{
-			string name2 = SchemaMap.ColumnName(column2);
-			Add(table1, SchemaMap.ColumnName(column1), op, q => q.Column(table2, name2));
+			string name2 = SchemaMap.ColumnName(table2, column2);
+			Add(table1, SchemaMap.ColumnName(table1, column1), op, q => q.Column(table2, name2));
 		}
 
 		/// <summary>
