@@ -17,8 +17,8 @@ namespace ABCTYPESLib
 		eDriver = DRIVER,
 		CItemType_Driver = DRIVER,
 		COMMENT = 8,
-		CItemType_DimMember = 9,
 		eInvolved = 10,
+		CItemType_DimMember = eInvolved, // the view items OnDimMemberAdd makes and OnDimMemberDelete removes
 		eDerivedImpacted = 11,
 		// caller contexts
 		AccountDriver = 12,

@@ -420,7 +420,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
 									}
 
 									IDimViewHierarchyUpdate oHU = new cDimViewHierarchyUpdate();
-									oHU.AddHierarchyEntry(modelID, oldDimViewID, newDimMemberId, intParentId, parentDimMemberID, itemName, itemRef);
+									oHU.AddHierarchyEntry(modelID, oldDimViewID, newDimMemberId, intParentId, parentDimMemberID, itemRef, itemName);
 									((IDisposable) oHU).Dispose(); // release cDimViewHierarchyUpdate
 								}
 							} // for all rows
