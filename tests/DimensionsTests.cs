@@ -66,8 +66,9 @@ namespace garretra.abcm.Datatier.Tests
 
 			update.DeleteDimension(400, 4);
 			Assert.Equal(0, dimension.GetDimensionIdByName(400, "Product"));
-			Assert.Equal(0, System.Convert.ToInt32(Scalar("SELECT COUNT(*) FROM information_schema.COLUMNS " +
-				"WHERE TABLE_SCHEMA = DATABASE() AND TABLE_NAME = 'm400_accountcenter' AND COLUMN_NAME = 'Dim4'")));
+			// Dim3 is left on the items and the dimension attribute values, Dim4 is gone from both
+			Assert.Equal("Dim3,Dim3", Scalar("SELECT GROUP_CONCAT(COLUMN_NAME) FROM information_schema.COLUMNS WHERE TABLE_SCHEMA = DATABASE() " +
+				"AND TABLE_NAME IN ('m400_accountcenter', 'm400_dimmemberattributes') AND COLUMN_NAME LIKE 'Dim_'"));
 		}
 
 		[Fact]

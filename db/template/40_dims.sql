@@ -2,12 +2,15 @@
 -- Run by QueryExecutor.CreateModelInModelDatabase with {id} replaced by the model id.
 -- Parameters bind by position, in the order cDimensionUpdate, cDimLevelUpdate and cDimMemberUpdate pass them.
 
--- A dimension, and its Dim<id> coordinate column on the tables that carry one.
+-- A dimension, and its Dim<id> coordinate column on the tables that carry one (items, dimension attribute values).
 CREATE PROCEDURE M{id}_Dimension_Add(IN pId INT, IN pName VARCHAR(255), IN pRefNum VARCHAR(255), IN pIcon INT,
 	IN pDescription VARCHAR(2000))
 BEGIN
 	INSERT INTO M{id}_Dimension (Id, Name, RefNum, Icon, Description) VALUES (pId, pName, pRefNum, pIcon, pDescription);
-	SET @dimSql = CONCAT('ALTER TABLE M{id}_AccountCenter ADD Dim', pId, ' INT NULL');
+	SET @dimSql = CONCAT('ALTER TABLE M{id}_AccountCenter ADD COLUMN IF NOT EXISTS Dim', pId, ' INT NULL');
+	PREPARE dimStmt FROM @dimSql;
+	EXECUTE dimStmt;
+	SET @dimSql = CONCAT('ALTER TABLE M{id}_DimMemberAttributes ADD COLUMN IF NOT EXISTS Dim', pId, ' INT NULL');
 	PREPARE dimStmt FROM @dimSql;
 	EXECUTE dimStmt;
 	DEALLOCATE PREPARE dimStmt;
@@ -22,6 +25,9 @@ BEGIN
 	DELETE FROM M{id}_DimLevel WHERE DimensionId = pDimId;
 	DELETE FROM M{id}_Dimension WHERE Id = pDimId;
 	SET @dimSql = CONCAT('ALTER TABLE M{id}_AccountCenter DROP COLUMN IF EXISTS Dim', pDimId);
+	PREPARE dimStmt FROM @dimSql;
+	EXECUTE dimStmt;
+	SET @dimSql = CONCAT('ALTER TABLE M{id}_DimMemberAttributes DROP COLUMN IF EXISTS Dim', pDimId);
 	PREPARE dimStmt FROM @dimSql;
 	EXECUTE dimStmt;
 	DEALLOCATE PREPARE dimStmt;
