@@ -115,12 +115,10 @@ CREATE TABLE M{id}_DimensionView (
 	SequenceNo int NULL
 )
 GO
--- the item tree of a dimension view; Id repeats ItemId for the queries that name the item
--- EProperty.epItemId, which SchemaMap names Id
+-- the item tree of a dimension view (SchemaMap names its ItemId for EProperty.epItemId too)
 CREATE TABLE M{id}_DimViewHierarchy (
 	DimViewId int NOT NULL,
 	ItemId int NOT NULL,
-	Id int AS (ItemId) VIRTUAL,
 	ParentId int NULL,
 	TerminalDimMemberId int NULL,
 	IsLeaf int NOT NULL DEFAULT 0,
