@@ -158,6 +158,9 @@ namespace garretra.abcm.Datatier.Tests
 			string name1 = "Costs " + Sid(), name2 = "Process " + Sid();
 			int m1 = Admin("INSERT INTO Model (Name, Type) VALUES (?, 1)", name1);
 			int m2 = Admin("INSERT INTO Model (Name, Type) VALUES (?, 2)", name2);
+			// a model of another model database is left out
+			int m3 = Admin("INSERT INTO Model (Name, Type, DatabaseId) VALUES ('Elsewhere', 1, " +
+				Admin("INSERT INTO ModelDatabase (Name) VALUES (?)", "other" + Sid()) + ")");
 			int r1 = roles.AddOrgRole("Controllers " + Sid()), r2 = roles.AddOrgRole("Analysts " + Sid());
 			int u = users.AddUser(Sid()), v = users.AddUser(Sid());
 			roles.AddUserToOrgRole(r1, u);
@@ -166,6 +169,7 @@ namespace garretra.abcm.Datatier.Tests
 			models.UpdateOrgRoleModelRights(m1, r1, 3);
 			models.UpdateOrgRoleModelRights(m1, r2, 1);
 			models.UpdateOrgRoleModelRights(m2, r2, 2);
+			models.UpdateOrgRoleModelRights(m3, r1, 2);
 
 			Assert.NotEqual("", models.GetModelDbName());
 			Assert.Equal(new[] { u.ToString(), v.ToString() }, Col(models.GetModelUsers(m1), "UserId"));
@@ -176,11 +180,11 @@ namespace garretra.abcm.Datatier.Tests
 			Assert.Equal(new[] { u.ToString(), v.ToString() }, Col(models.GetModelUserRightsByType(2), "UserId").FindAll(id => id == u.ToString() || id == v.ToString()));
 			Assert.Equal(new[] { "1" }, Col(models.GetModelUserRightsByUserAndType(v, 1), "Rights"));
 
-			// the ePart product sees the process models only
+			// of every model database; the ePart product sees the process models only
 			_CABMDataSet all = models.GetRightsForModelsByUser(u, "{00000000-0000-0000-0000-000000000001}");
-			Assert.Equal(new[] { m1.ToString(), m2.ToString() }, Col(all, "ModelId"));
-			Assert.Equal(new[] { name1, name2 }, Col(all, "Name"));
-			Assert.Equal(new[] { u.ToString(), u.ToString() }, Col(all, "UserId"));
+			Assert.Equal(new[] { m1.ToString(), m2.ToString(), m3.ToString() }, Col(all, "ModelId"));
+			Assert.Equal(new[] { name1, name2, "Elsewhere" }, Col(all, "Name"));
+			Assert.Equal(new[] { u.ToString(), u.ToString(), u.ToString() }, Col(all, "UserId"));
 			Assert.Equal(new[] { name2 }, Col(models.GetRightsForModelsByUser(u, "{C992D441-98BA-44c9-9B51-6D7390A0F5BC}"), "Name"));
 		}
 	}
