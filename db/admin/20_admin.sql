@@ -164,15 +164,15 @@ END$$
 
 DELIMITER ;
 
--- A user's rights on a model: the highest of the rights of the org roles the user belongs to. DbName is the
--- model database the model is registered in (ModelDatabase), NULL when it is not registered there; the
--- procedures below take the model database name and leave out the models of other model databases.
+-- A user's rights on a model: the highest of the rights of the org roles the user belongs to, where there are
+-- any. DbName is the model database the model is registered in (ModelDatabase), NULL when it is not registered
+-- there; the procedures below take the model database name and leave out the models of other model databases.
 CREATE VIEW UserModelRights AS
 SELECT u.Id AS UserId, u.NTSid, u.Name AS UserName, m.Id AS ModelId, m.Name AS ModelName, m.Type AS ModelType,
 	d.Name AS DbName, MAX(a.AccessType) AS Rights
 FROM Users u JOIN UserOrgRole uo ON uo.UserId = u.Id JOIN Accesses a ON a.OrganizationRoleId = uo.OrgRoleId
 JOIN Model m ON m.Id = a.ModelId LEFT JOIN ModelDatabase d ON d.Id = m.DatabaseId
-GROUP BY u.Id, u.NTSid, u.Name, m.Id, m.Name, m.Type, d.Name;
+GROUP BY u.Id, u.NTSid, u.Name, m.Id, m.Name, m.Type, d.Name HAVING MAX(a.AccessType) > 0;
 
 DELIMITER $$
 
