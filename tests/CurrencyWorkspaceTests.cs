@@ -64,6 +64,7 @@ namespace garretra.abcm.Datatier.Tests
 			update.AddCurrencyRate(from, to, 801, 802, 0, 0.9);
 			update.AddCurrencyRate(from, to, 801, 803, 0, 0.8);
 			Assert.True(currency.RateExists(from, to, 801, 802));
+			Assert.ThrowsAny<Exception>(() => update.AddCurrencyRate(from, to, 801, 802, 0, 1));
 			Assert.False(currency.RateExists(to, from, 801, 802));
 			Assert.False(currency.RateExists(from, to, 802, 801));
 
@@ -114,6 +115,115 @@ namespace garretra.abcm.Datatier.Tests
 			Assert.Equal(1, reports.ExecuteCommand(count).GetCollect("N"));
 			reports.DeleteReportTemplate(id);
 			Assert.Equal(0, reports.ExecuteCommand(count).GetCollect("N"));
+		}
+
+		// a model in the admin catalog, as cModels.AddModelInAdmin makes it
+		private int AdminModel(string name)
+		{
+			qE.RunSQL("INSERT INTO Model (Name, Type) VALUES (?, 1)", false, new DBParameter("", DbType.String, name));
+			return (int) qE.RunSQLReturnObject("SELECT MAX(Id) FROM Model", false);
+		}
+
+		[Fact]
+		public void WorkspaceItemsAreCreatedSavedRenamedMovedAndDeleted()
+		{
+			Workspace ws = new Workspace();
+			int user = 801, other = 802, model = AdminModel("Model " + Unique());
+			int folder = ws.CreateWSItem(11, "Folder", "", "", 0, user, 0, 0);
+			int node = ws.CreateWSItem(1, "Costs", "first", "", model, user, folder, 0);
+			int definitionType;
+			string definition;
+			ws.GetWSItemDefinition(node, out definitionType, out definition);
+			Assert.Equal(1, definitionType);
+			Assert.Equal("", definition);
+			Assert.Equal(node, ws.GetNodeIdFromModelId(model));
+			Assert.Equal(-1, ws.GetNodeIdFromModelId(-5));
+
+			ws.SaveWSItem(node, 1, model, "Costs", "second", "<View/>");
+			ws.GetWSItemDefinition(node, out definitionType, out definition);
+			Assert.Equal("<View/>", definition);
+			// a model's new name goes to the admin catalog too
+			string name = "Costs " + Unique();
+			ws.SetWSItemName(node, name);
+			Assert.Equal(name, qE.RunSQLReturnObject("SELECT Name FROM Model WHERE Id = ?", false, new DBParameter("", DbType.Int32, model)));
+			Assert.Equal(model, ws.IsModelExists(name.ToUpperInvariant(), folder));
+			Assert.Equal(-1, ws.IsModelExists(name, 0));
+			ws.UpdateItemDescription(name, 1, "third");
+			Assert.Equal("third", ws.GetWSItem(node).GetCollect("Description"));
+
+			int moved = ws.CreateWSItem(11, "Moved", "", "", 0, user, 0, 0);
+			ws.ChangeWSItemParent(node, moved);
+			Assert.Equal(0, ws.GetChildren(folder).RecordCount);
+			Assert.Equal(name, ws.GetChildren(moved).GetCollect("Name"));
+			ws.SetWSItemOwner(node, other, 803);
+			ws.SetWSItemOwner(node, user, other);
+			Assert.Equal(other, ws.GetWSNode(node).GetCollect("OwnerId"));
+			Assert.NotNull(Find(ws.ListCustomWorkspaceHierarchy(other), "Id", node));
+			Assert.Null(Find(ws.ListCustomWorkspaceHierarchy(user), "Id", node));
+			Assert.NotNull(Find(ws.ListStandardWorkspaceHierarchy(), "Id", moved));
+
+			qE.RunSQL("UPDATE WksHierarchy SET DateCreated = '2000-01-01' WHERE Id = ?", true, new DBParameter("", DbType.Int32, node));
+			ws.UpdateItemDate(node);
+			Assert.Equal(DateTime.UtcNow.Year, ((DateTime) ws.GetWSNode(node).GetCollect("DateCreated")).Year);
+
+			// by type: a model type through the objects, a folder type through the nodes, user folders (11)
+			qE.RunSQL("INSERT INTO WksFolderTypes (FolderTypesId, FolderName) VALUES (?, 'Reports')", true, new DBParameter("", DbType.Int32, 809));
+			int reports = ws.CreateWSItem(809, "Reports", "", "", 0, user, 0, 0);
+			Assert.NotNull(Find(ws.GetWSFolderTypes(), "FolderTypesId", 809));
+			Assert.NotNull(Find(ws.GetWSItemListByType(1), "Id", node));
+			Assert.Null(Find(ws.GetWSItemListByType(1), "Id", moved));
+			Assert.NotNull(Find(ws.GetWSItemListByType(809), "Id", reports));
+			Assert.NotNull(Find(ws.GetWSItemListByType(11), "Id", moved));
+			Assert.Null(Find(ws.GetWSItemListByType(11), "Id", reports));
+
+			// deleting a folder deletes what is under it
+			ws.DeleteWSItem(moved);
+			Assert.Equal(0, ws.GetWSNode(node).RecordCount);
+			Assert.Equal(0, ws.GetWSItem(node).RecordCount);
+			Assert.Equal(-1, ws.GetNodeIdFromModelId(model));
+			Assert.Equal(1, ws.GetWSNode(folder).RecordCount);
+		}
+
+		[Fact]
+		public void WorkspaceStorageStatePermissionsAndUserStateAreKept()
+		{
+			Workspace ws = new Workspace();
+			int user = 811, other = 812;
+			int node = ws.CreateWSItem(1, "Prices", "", "", 0, user, 0, 0);
+			int objectId = (int) ws.GetWSNode(node).GetCollect("ObjectId");
+			int shortcut = ws.CreateWSItem(1, "Prices", "", "", 0, other, 0, objectId);
+
+			// storage and item state belong to the object, so a shortcut sees them
+			ws.SetStorage(node, user, "<Storage/>");
+			Assert.Equal("<Storage/>", ws.GetStorage(shortcut, other));
+			ws.SetStorage(node, user, "");
+			Assert.Equal("", ws.GetStorage(node, user));
+			ws.SetWSItemState(node, user, "open");
+			Assert.Equal("open", ws.GetWSItemState(shortcut, user));
+			Assert.Equal("", ws.GetWSItemState(node, other));
+			ws.SetWSItemState(node, user, "");
+			Assert.Equal("", ws.GetWSItemState(node, user));
+
+			ws.SetWSObjectPermissions(objectId, 3, 1);
+			ws.SetWSObjectPermissions(objectId, 3, 2);
+			ws.SetWSObjectPermissions(objectId, 4, 1);
+			_CABMDataSet ds = ws.GetWSObjectPermissions(objectId);
+			Assert.Equal(2, ds.RecordCount);
+			Assert.Equal(2, Find(ds, "OrgRoleId", 3).GetCollect("AccessType"));
+
+			string state;
+			ws.GetWSState(user, out state);
+			Assert.Equal("", state);
+			ws.SetWSState(user, "<UI a='1'/>");
+			ws.SetWSState(user, "<UI a='2'/>");
+			ws.GetWSState(user, out state);
+			Assert.Equal("<UI a='2'/>", state);
+
+			// the object stays while a shortcut shows it
+			ws.DeleteWSItem(node);
+			Assert.Equal(2, ws.GetWSObjectPermissions(objectId).RecordCount);
+			ws.DeleteWSItem(shortcut);
+			Assert.Equal(0, ws.GetWSObjectPermissions(objectId).RecordCount);
 		}
 	}
 }

@@ -69,8 +69,8 @@ BEGIN
 	SELECT Id, ObjectId FROM Tree;
 	DELETE FROM WksHierarchy WHERE Id IN (SELECT Id FROM WsDeleted);
 	DELETE FROM WsDeleted WHERE ObjectId IS NULL OR ObjectId IN (SELECT ObjectId FROM WksHierarchy WHERE ObjectId IS NOT NULL);
-	DELETE FROM WksLockedObjects WHERE ObjectId IN (SELECT ObjectId FROM WsDeleted);
-	DELETE FROM WksAccessControl WHERE ObjectId IN (SELECT ObjectId FROM WsDeleted);
+	DELETE FROM LockedObjects WHERE ObjectId IN (SELECT ObjectId FROM WsDeleted);
+	DELETE FROM AccessControl WHERE ObjectId IN (SELECT ObjectId FROM WsDeleted);
 	DELETE FROM WksModels WHERE Id IN (SELECT ObjectId FROM WsDeleted);
 	DROP TEMPORARY TABLE WsDeleted;
 END$$
@@ -97,7 +97,7 @@ END$$
 -- Workspace.SetWSObjectPermissions: the access of an organization role to an object
 CREATE PROCEDURE WS_Permissions_Set(IN pObjectId int, IN pOrgRoleId int, IN pAccessType int)
 BEGIN
-	INSERT INTO WksAccessControl (ObjectId, OrgRoleId, AccessType) VALUES (pObjectId, pOrgRoleId, pAccessType)
+	INSERT INTO AccessControl (ObjectId, OrgRoleId, AccessType) VALUES (pObjectId, pOrgRoleId, pAccessType)
 	ON DUPLICATE KEY UPDATE AccessType = pAccessType;
 END$$
 
@@ -112,7 +112,7 @@ END$$
 CREATE PROCEDURE WS_ItemState_Set(IN pNodeId int, IN pUserId int, IN pState longtext)
 BEGIN
 	IF pState = '@#$&' THEN SET pState = ''; END IF;
-	INSERT INTO WksLockedObjects (ObjectId, LockedByUserId, State)
+	INSERT INTO LockedObjects (ObjectId, LockedByUserId, State)
 	SELECT ObjectId, pUserId, pState FROM WksHierarchy WHERE Id = pNodeId
 	ON DUPLICATE KEY UPDATE State = pState;
 END$$
@@ -120,7 +120,7 @@ END$$
 -- Workspace.SetWSState: the user's UI state
 CREATE PROCEDURE WS_UserData_Set(IN pState longtext, IN pUserId int)
 BEGIN
-	INSERT INTO WksUserData (UserId, UserData) VALUES (pUserId, pState)
+	INSERT INTO UserData (UserId, UserData) VALUES (pUserId, pState)
 	ON DUPLICATE KEY UPDATE UserData = pState;
 END$$
 

@@ -183,7 +183,7 @@ namespace garretra.abcm.Datatier.BTInterfaces.db_Workspace
 					eTables[0] = ETables.clsWksHierarchy;
 					queryGen.FormSelectStmt(eTables, eProps);
 					queryGen.WherePhrase.AddCompareCondition(ETables.clsWksHierarchy,(EProperty)eProperties.clsWksHierarchy.OBJECT_ID , CompareOperator.EQUAL_TO);
-					queryGen.WherePhrase.AddCompareCondition(ETables.clsWksHierarchy,(EProperty)eProperties.clsWksHierarchy.TYPE,CompareOperator.NOT_EQUAL_TO);
+					queryGen.WherePhrase.AddCompareCondition(ETables.clsWksHierarchy,(EProperty)eProperties.clsWksHierarchy.TYPE, null, false, CompareOperator.IsNull);
 					strQuery = queryGen.GenerateQuery();
 
 					objRS =queryExecutor.RunSQLReturnDS(strQuery, true,
