@@ -274,8 +274,6 @@ namespace ABCTYPESLib
 		BTDriverList_Formula = PROP_MI_ALLOCATEDCOSTIN,
 		// FixedCost
 		epItemFixedCost = 35,
-		epCostElementFixedCost = epItemFixedCost,
-		epCostElementTotCost = epItemFixedCost,
 		eModelCef_D_FixedCost = epItemFixedCost,
 		eModelCef_D_FixedCostInc = epItemFixedCost,
 		eModelCef_FC_FixedCost = epItemFixedCost,
@@ -392,6 +390,9 @@ namespace ABCTYPESLib
 		// OrgRoleId
 		pOrgRoleId = 87,
 		// PropertyGroupID
-		pPropertyGroupID = 88
+		pPropertyGroupID = 88,
+		// the cost of a cost element as callers set it (UpdateCostElement2 writes it to FixedCost)
+		epCostElementFixedCost = 89,
+		epCostElementTotCost = 90
 	}
 }

@@ -40,7 +40,6 @@ namespace ABCTYPESLib
 		QGMT_ALLOCATIONS = ITEM,
 		BTTier8OutputCostObject1 = ITEM,
 		ttCostElementToDriver = ITEM,
-		AccountDimension = ITEM,
 		ABC_ASSIGNMENTS = ITEM,
 		// AccountCenter (a second reference, beside TABLES_DRIVER in one FROM)
 		TABLES_ACCOUNT = 2,
@@ -72,6 +71,7 @@ namespace ABCTYPESLib
 		etDimView = 7,
 		DIMVIEW = etDimView,
 		eModelStageDimViews = etDimView,
+		AccountDimension = etDimView,
 		// DimViewHierarchy
 		etDimViewHierarchy = 8,
 		DIMVIEWHIERARCHY = etDimViewHierarchy,

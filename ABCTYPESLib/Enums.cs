@@ -26,14 +26,14 @@ namespace ABCTYPESLib
 		ITEM_ACT_DRIVER = 14,
 		ITEMTYPE_EXPENSE_GROUP = 15,
 		ITEMTYPE_EXPENSE_SAVE_IN_PLACE = 16,
-		eABCEntity = 17,
+		eABCEntity = AccountDriver,
 		// cost elements
 		epDirect = 20,
 		epCostElement = 21,
 		epAcctToAcctAssign = 22,
 		epInternalBillAssign = 23,
 		epExternalBillAssign = 24,
-		ePrimaryAssignment = 25,
+		ePrimaryAssignment = epDirect,
 		eCostDriverAssignment = 26,
 		eAddedCost = 27,
 		// period/scenario tree

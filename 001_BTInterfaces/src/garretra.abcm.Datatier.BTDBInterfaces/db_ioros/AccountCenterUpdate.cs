@@ -105,18 +105,20 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 				System.Array arrDimMemIDs = (System.Array) DimMemberIdArray;
 				if (qE.DBType == EDbType.MsSql)
 				{
+					// the members go as one list "Dim<n> = <member>, ...": a procedure here takes a fixed number of arguments
+					string sDims = "";
 					for (i = 0; i < arrDimIDs.Length; i++)
 					{
 						if ((int) arrDimMemIDs.GetValue(i) != DIM_MEMBER_NULL)
 						{
-							dbParams = new DBParameter("Dim" + Convert.ToString(arrDimIDs.GetValue(i), CultureInfo.InvariantCulture), DbType.Int32, (int) arrDimMemIDs.GetValue(i));
-							arrParams.Add(dbParams);
+							sDims += (sDims.Length > 0 ? ", " : "") + "Dim" + Convert.ToString(arrDimIDs.GetValue(i), CultureInfo.InvariantCulture) + " = " + Convert.ToString((int) arrDimMemIDs.GetValue(i), CultureInfo.InvariantCulture);
 						}
 						if ((int) arrDimMemIDs.GetValue(i) != 0)
 						{
 							NoDriver = false;
 						}
 					}
+					arrParams.Add(new DBParameter("dims", DbType.String, sDims.Length, sDims));
 					if (NoDriver)
 					{
 						ItemType = (int) EItemType.SUBFAMILYTYPE;
@@ -1092,7 +1094,8 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 					m_queryGen.FormSelectStmt(arrSelTables, strArrCols, lModelId);
 					m_queryGen.AddColumnAggregations("2=2");
 					m_queryGen.AddColumnAliases("2=NoOfChildren");
-					m_queryGen.CreateJoin(JoinType.LeftJoin,arrSelTables[0],ETables.DIMVIEWORDER,EProperty.ParentItemId,EProperty.ItemId,sSqlIds);
+					m_queryGen.SetSelectColumnTableMap("0=1;1=1"); // Id and Type of the children (the sub-query)
+					m_queryGen.CreateJoin(JoinType.right,arrSelTables[0],ETables.DIMVIEWORDER,EProperty.ParentItemId,EProperty.ItemId,sSqlIds);
 
 					// Now get the count of children as well == for those Items..
 					m_queryGen.CreateGroupBy(ETables.DIMVIEWORDER, EProperty.ItemId);

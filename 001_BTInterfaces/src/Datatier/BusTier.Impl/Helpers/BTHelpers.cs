@@ -543,6 +543,45 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
 
 
 		/// <summary>
+		/// Side effects of a cost element property: its fixed or allocated cost rolls into the accounts
+		/// (OnCeCostChange). An inserted element's row holds its cost already, so the cost is added whole;
+		/// a deleted element's cost is taken out. Other properties have none.
+		/// </summary>
+		public void OnCePropChange(ref ModelInfo oModelInfo, EVerbType verb, EItemType itemType, int id, EProperty prop, object value)
+		{
+			if(prop == EProperty.epCostElementTotCost || prop == EProperty.epCostElementFixedCost)
+				prop = EProperty.eModelCef_D_FixedCost;
+			if(prop != EProperty.eModelCef_D_FixedCost && prop != EProperty.eModelCef_AC_AllocatedCost)
+				return;
+
+			EVerbType eOp = verb;
+			if(verb == EVerbType.eInsert)
+				eOp = EVerbType.eAdd;
+			else if(verb == EVerbType.eDelete)
+				eOp = EVerbType.eSubtract;
+			if(value == null || value == System.DBNull.Value)
+				value = 0.0;
+			OnCeCostChange(ref oModelInfo, id, value, prop, eOp, itemType);
+		}
+
+
+		/// <summary>
+		/// Side effects of an added or deleted cost element: a deleted one takes its costs out of the accounts,
+		/// a new assignment gets the quantities its source's driver uses (OnAssignment).
+		/// </summary>
+		public void OnCostElement(ref ModelInfo oModelInfo, int id, EVerbType verb, EItemType itemType)
+		{
+			if(verb == EVerbType.eDelete)
+			{
+				OnCePropChange(ref oModelInfo, verb, itemType, id, EProperty.eModelCef_D_FixedCost, null);
+				OnCePropChange(ref oModelInfo, verb, itemType, id, EProperty.eModelCef_AC_AllocatedCost, null);
+			}
+			else if(itemType == EItemType.epAcctToAcctAssign)
+				OnAssignment(ref oModelInfo, id, EVerbType.eVerbUpdate);
+		}
+
+
+		/// <summary>
 		/// Updates an appropriate cost property in CAF table
 		/// </summary>
 		/// <param name="oDB"></param>

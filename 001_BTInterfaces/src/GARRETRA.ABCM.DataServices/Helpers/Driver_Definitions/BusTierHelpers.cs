@@ -504,6 +504,96 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
             }
         }
         #endregion
+        #region GetAncestorsForDelete
+        // The ancestors of the account in the dimension view nDimViewId that go with it: walking up from the
+        // account, each parent that holds no other item in the period/scenario.
+        private ArrayList GetAncestorsForDelete(ref ModelInfo oModelInfo, int nDimViewId, int nAcctId)
+        {
+            ArrayList cItemIds = new ArrayList();
+            try
+            {
+                garretra.abcm.Datatier.BTDBInterfaces.db_IOros.cDimViewHierarchy oHierarchy = new garretra.abcm.Datatier.BTDBInterfaces.db_IOros.cDimViewHierarchy();
+                ETables[] arrTables = new ETables[] { ETables.DIMVIEWHIERARCHY, ETables.HDim_Account };
+                EProperty[] arrCols = new EProperty[] { EProperty.ITEM_ID };
+                int nItemId = nAcctId;
+                int nParentId = oHierarchy.GetParentId(oModelInfo.ModelId, nDimViewId, nItemId);
+                while (nParentId > 0)
+                {
+                    // the parent's other children in the period/scenario
+                    QG.FormSelectStmt(arrTables, arrCols, oModelInfo.ModelId);
+                    QG.WherePhrase.AddCompareCondition(arrTables[0], EProperty.ITEM_ID, arrTables[1], EProperty.Id, CompareOperator.eEQUALS);
+                    QG.WherePhrase.AddCompareCondition(arrTables[0], EProperty.DIMVIEW_ID, CompareOperator.eEQUALS);
+                    QG.WherePhrase.AddCompareCondition(arrTables[0], EProperty.PARENT_ID, CompareOperator.eEQUALS);
+                    QG.WherePhrase.AddCompareCondition(arrTables[0], EProperty.ITEM_ID, CompareOperator.NotEqual);
+                    QG.WherePhrase.AddCompareCondition(arrTables[1], EProperty.PERIODID, CompareOperator.eEQUALS);
+                    QG.WherePhrase.AddCompareCondition(arrTables[1], EProperty.SCENARIOID, CompareOperator.eEQUALS);
+                    _CABMDataSet rsChildren = qE.RunSQLReturnDS(QG.GenerateQuery(), true,
+                        new DBParameter("DimViewId", DbType.Int32, nDimViewId), new DBParameter("ParentId", DbType.Int32, nParentId),
+                        new DBParameter("ItemId", DbType.Int32, nItemId), new DBParameter("PeriodId", DbType.Int32, oModelInfo.PeriodId),
+                        new DBParameter("ScenarioId", DbType.Int32, oModelInfo.ScenarioId));
+                    if (rsChildren.RecordCount > 0)
+                        break;
+                    cItemIds.Add(nParentId);
+                    nItemId = nParentId;
+                    nParentId = oHierarchy.GetParentId(oModelInfo.ModelId, nDimViewId, nItemId);
+                }
+                oHierarchy.Dispose();
+            }
+            catch (Exception e)
+            {
+                Global.CtxRaiseError(e, "BusTierHelpers", "GetAncestorsForDelete");
+            }
+            return cItemIds;
+        }
+        #endregion
+        #region PerformRollupOnAccountDelete
+        // Takes the account's costs out of its ancestors in the period/scenario, the ones UpdateCeCostProps
+        // rolls them into. Once the account's row is gone there is nothing left to take out.
+        private void PerformRollupOnAccountDelete(ref ModelInfo oModelInfo, int nAcctId)
+        {
+            try
+            {
+                garretra.abcm.Datatier.BTDBInterfaces.db_IOros.cDimViewHierarchy oHierarchy = new garretra.abcm.Datatier.BTDBInterfaces.db_IOros.cDimViewHierarchy();
+                ArrayList cAncestorIds = (ArrayList)oHierarchy.GetAncestorIds(oModelInfo.ModelId, nAcctId, oModelInfo.PeriodId, oModelInfo.ScenarioId);
+                oHierarchy.Dispose();
+                if (cAncestorIds == null || cAncestorIds.Count == 0)
+                    return;
+
+                ETables[] arrTables = new ETables[] { ETables.HDim_Account };
+                string[] arrCols = new string[] { "Id", "PeriodId", "ScenarioId", "CostPrimaryEntered", "CostPrimaryAssigned", "CostPrimaryBOC",
+                    "CostReceivedBOC", "CostReceivedAssigned", "CostGivenBOC", "AllocatedCost", "AllocatedCostIn" };
+                QG.FormSelectStmt(arrTables, arrCols, oModelInfo.ModelId);
+                QG.WherePhrase.AddCompareCondition(arrTables[0], EProperty.Id, CompareOperator.eEQUALS);
+                QG.WherePhrase.AddCompareCondition(arrTables[0], EProperty.PERIODID, CompareOperator.eEQUALS);
+                QG.WherePhrase.AddCompareCondition(arrTables[0], EProperty.SCENARIOID, CompareOperator.eEQUALS);
+                _CABMDataSet rsAcct = qE.RunSQLReturnDS(QG.GenerateQuery(), true, new DBParameter("Id", DbType.Int32, nAcctId),
+                    new DBParameter("PeriodId", DbType.Int32, oModelInfo.PeriodId), new DBParameter("ScenarioId", DbType.Int32, oModelInfo.ScenarioId));
+                if (rsAcct.RecordCount == 0)
+                    return;
+
+                QG.FormSelectStmt(arrTables, arrCols, oModelInfo.ModelId);
+                QG.WherePhrase.AddINCondition(arrTables[0], EProperty.Id, (int[])cAncestorIds.ToArray(typeof(int)));
+                QG.WherePhrase.AddCompareCondition(arrTables[0], EProperty.PERIODID, CompareOperator.eEQUALS);
+                QG.WherePhrase.AddCompareCondition(arrTables[0], EProperty.SCENARIOID, CompareOperator.eEQUALS);
+                DIDataAdapter da = null;
+                DataSet rsAncestors = qE.RunSQLReturnDS_RW(QG.GenerateQuery(), ref da,
+                    new DBParameter("PeriodId", DbType.Int32, oModelInfo.PeriodId), new DBParameter("ScenarioId", DbType.Int32, oModelInfo.ScenarioId));
+                foreach (DataRow row in rsAncestors.Tables[0].Rows)
+                {
+                    for (int i = 3; i < arrCols.Length; i++)
+                    {
+                        if (rsAcct.GetCollect(i) != DBNull.Value)
+                            row[i] = GetNullablePropValue(row[i], 0) - Convert.ToDouble(rsAcct.GetCollect(i), CultureInfo.InvariantCulture);
+                    }
+                }
+                qE.CommitDSChangesToDB(da, rsAncestors);
+            }
+            catch (Exception e)
+            {
+                Global.CtxRaiseError(e, "BusTierHelpers", "PerformRollupOnAccountDelete");
+            }
+        }
+        #endregion
         #endregion // Refactoring
     }
 }
