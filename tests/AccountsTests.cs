@@ -66,7 +66,7 @@ namespace garretra.abcm.Datatier.Tests
 
 		private void Driver(int model, int id, EDriverQuantityType quantityType)
 		{
-			Get(model, "INSERT INTO M_Driver (Id, Name, Type, ImplementationType, QuantityType, UseFixedQuantities, UseVariableQuantities, " +
+			Get(model, "INSERT INTO M_Drivers (Id, Name, Type, ImplementationType, QuantityType, UseFixedQuantities, UseVariableQuantities, " +
 				"UseWeightedQuantities, UserEnteredCostAllocation, IdleFlowMethod) VALUES (" + id + ", 'Hours', 1, 1, " + (int) quantityType + ", 1, 0, 0, 0, 0)");
 		}
 

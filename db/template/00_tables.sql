@@ -129,14 +129,8 @@ CREATE TABLE M{id}_DimViewHierarchy (
 	PRIMARY KEY (DimViewId, ItemId)
 )
 GO
--- parent/child links of items; Id and Type are selected from it by cAccountCenterUpdate.DeleteAccount
-CREATE TABLE M{id}_ItemHierarchy (
-	ParentItemId int NOT NULL,
-	ChildItemId int NOT NULL,
-	Id int NULL,
-	Type int NULL,
-	PRIMARY KEY (ParentItemId, ChildItemId)
-)
+-- parent/child links of items: those of the dimension views (cAccountCenterUpdate.DeleteAccount)
+CREATE VIEW M{id}_ItemHierarchy AS SELECT ParentId AS ParentItemId, ItemId AS ChildItemId FROM M{id}_DimViewHierarchy
 GO
 -- attributes, attribute centers and their definitions (cAttributeUpdate, cAttribute)
 CREATE TABLE M{id}_Attribute (

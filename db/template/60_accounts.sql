@@ -2,13 +2,6 @@
 -- Run by QueryExecutor.CreateModelInModelDatabase with {id} replaced by the model id.
 -- Parameters bind by position, in the order cAccountCenterUpdate and cCostElementUpdate pass them.
 
--- activity driver facts of accounts per dimension view (BusTierHelpers.OnAccountDelete)
-CREATE TABLE M{id}_Fact_ActivityDriver (
-	DimViewId int NOT NULL,
-	AccountDriverId int NOT NULL
-)
-GO
-
 -- An account in a period/scenario. pDims is the list "Dim<n> = <member>, ..." of its dimension members
 -- (cAccountCenterUpdate.AddAccount), empty when it has none.
 CREATE PROCEDURE M{id}_Account_Add(IN pItemId INT, IN pItemType INT, IN pModuleId INT, IN pPeriodId INT, IN pScenarioId INT,
