@@ -82,7 +82,7 @@ namespace garretra.abcm.Datatier.Tests
 			Assert.Equal("Europe", Get(m, "SELECT Name FROM M_AccountCenter WHERE Dim1 = 10"));
 			// the parent of Europe has every member 0: it is the SUBFAMILY "All"
 			object all = Get(m, "SELECT Id FROM M_AccountCenter WHERE Type = 6 AND Dim1 = 0 AND Name = 'All'");
-			Assert.Equal(4L, Get(m, "SELECT COUNT(*) FROM M_AccountCenter"));
+			Assert.Equal(4, Get(m, "SELECT COUNT(*) FROM M_AccountCenter"));
 			Assert.Equal(family, Get(m, "SELECT ParentId FROM M_DimViewHierarchy WHERE DimViewId = 50 AND ItemId = 101 AND Name = 'Spain'"));
 			Assert.Equal(all, Get(m, "SELECT ParentId FROM M_DimViewHierarchy WHERE DimViewId = 50 AND ItemId = " + family));
 			Assert.Equal(0, Get(m, "SELECT ParentId FROM M_DimViewHierarchy WHERE DimViewId = 50 AND ItemId = " + all));
@@ -132,7 +132,7 @@ namespace garretra.abcm.Datatier.Tests
 			new cAccountCenterUpdate().UpdateAccount(m, Module, 100, 0, P, S, Fields((int) EProperty.ItemName, "Lyon",
 				(int) EProperty.ItemRefnum, "LY", (int) EProperty.USEROUTPUTQUANTITY, 2.5, (int) EProperty.ItemDriverId, 7));
 
-			Assert.Equal(1L, Get(m, "SELECT COUNT(*) FROM M_AccountCenter WHERE Id = 100 AND Name = 'Lyon' AND Refnum = 'LY' " +
+			Assert.Equal(1, Get(m, "SELECT COUNT(*) FROM M_AccountCenter WHERE Id = 100 AND Name = 'Lyon' AND Refnum = 'LY' " +
 				"AND UserOutputQuantity = 2.5 AND DriverId = 7"));
 		}
 
@@ -148,13 +148,13 @@ namespace garretra.abcm.Datatier.Tests
 
 			cAccountCenterUpdate upd = new cAccountCenterUpdate();
 			upd.DeleteAccount(m, Module, 100, (int) EItemType.DRIVER, P, S);
-			Assert.Equal(0L, Get(m, "SELECT COUNT(*) FROM M_DimViewHierarchy WHERE ItemId = 100"));
+			Assert.Equal(0, Get(m, "SELECT COUNT(*) FROM M_DimViewHierarchy WHERE ItemId = 100"));
 			Assert.Equal(0.0, Get(m, "SELECT CostPrimaryEntered FROM M_AccountCenter WHERE Id = " + family));
 			Assert.Equal(0.0, Get(m, "SELECT CostPrimaryEntered FROM M_AccountCenter WHERE Type = 6"));
 
-			// the family's last child takes the emptied family and its parent with it
-			upd.DeleteAccount(m, Module, family, (int) EItemType.FAMILYTYPE, P, S);
-			Assert.Equal(0L, Get(m, "SELECT COUNT(*) FROM M_AccountCenter"));
+			// "All" goes through its family to the last child, which takes the emptied family and "All" with it
+			upd.DeleteAccount(m, Module, (int) Get(m, "SELECT Id FROM M_AccountCenter WHERE Type = 6"), (int) EItemType.SUBFAMILYTYPE, P, S);
+			Assert.Equal(0, Get(m, "SELECT COUNT(*) FROM M_AccountCenter"));
 		}
 
 		[Fact]

@@ -982,7 +982,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 								res = Double.TryParse(val, NumberStyles.Float, NumberFormatInfo.InvariantInfo, out checkNDoubleVal);
 								if (res == true)
 								{
-									res = Double.TryParse(val, NumberStyles.Integer, NumberFormatInfo.InvariantInfo, out checkNDoubleVal);
+									res = Double.TryParse(val, NumberStyles.Integer, NumberFormatInfo.InvariantInfo, out _); // a failed parse would zero checkNDoubleVal
 									if (res == true)
 									{
 										int intVal = int.Parse(val, NumberFormatInfo.InvariantInfo);
