@@ -391,7 +391,8 @@ namespace ABCTYPESLib
 		pOrgRoleId = 87,
 		// PropertyGroupID
 		pPropertyGroupID = 88,
-		// the cost of a cost element as callers set it (UpdateCostElement2 writes it to FixedCost)
+		// the cost of a cost element as callers set it: not FixedCost's aliases, since UpdateCostElement2 skips
+		// epItemFixedCost and writes these to it
 		epCostElementFixedCost = 89,
 		epCostElementTotCost = 90
 	}

@@ -71,7 +71,7 @@ namespace ABCTYPESLib
 		etDimView = 7,
 		DIMVIEW = etDimView,
 		eModelStageDimViews = etDimView,
-		AccountDimension = etDimView,
+		AccountDimension = etDimView, // the views of a module (OnAccountDelete)
 		// DimViewHierarchy
 		etDimViewHierarchy = 8,
 		DIMVIEWHIERARCHY = etDimViewHierarchy,

@@ -26,14 +26,14 @@ namespace ABCTYPESLib
 		ITEM_ACT_DRIVER = 14,
 		ITEMTYPE_EXPENSE_GROUP = 15,
 		ITEMTYPE_EXPENSE_SAVE_IN_PLACE = 16,
-		eABCEntity = AccountDriver,
+		eABCEntity = AccountDriver, // GetDriverDefinitions reads an account's driver for it (OnAccountDriverChange, OnAssignment)
 		// cost elements
 		epDirect = 20,
 		epCostElement = 21,
 		epAcctToAcctAssign = 22,
 		epInternalBillAssign = 23,
 		epExternalBillAssign = 24,
-		ePrimaryAssignment = epDirect,
+		ePrimaryAssignment = epDirect, // an entered cost is primary cost (UpdateCeCostProps rolls it into CostPrimaryEntered)
 		eCostDriverAssignment = 26,
 		eAddedCost = 27,
 		// period/scenario tree
