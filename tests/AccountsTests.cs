@@ -183,20 +183,21 @@ namespace garretra.abcm.Datatier.Tests
 			int m = Model(605);
 			AddAccount(m, 100, "Paris", France);
 			AddAccount(m, 101, "Madrid", Spain);
+			// Paris's driver, a value driver, has fixed quantities only and no weights
+			Driver(m, 8, EDriverQuantityType.edqValueDriver);
+			Get(m, "UPDATE M_AccountCenter SET DriverId = 8 WHERE Id = 100");
 			cCostElementUpdate upd = new cCostElementUpdate();
 			upd.AddAssignment(m, 501, P, S, 100, 101, (int) EItemType.epAcctToAcctAssign, 1.0, null, null, null);
-			upd.AddAssignment(m, 502, P, S, 100, 101, (int) EItemType.epInternalBillAssign, null, 2.0, null, null);
-			upd.AddAssignment(m, 503, P, S, 900, 101, (int) EItemType.epExternalBillAssign, null, null, 3.0, 4.0);
-			Assert.Equal("22,1,,23,,2,24,,", Get(m, "SELECT GROUP_CONCAT(CONCAT_WS(',', Type, COALESCE(FixedQuantity, ''), " +
-				"COALESCE(VariableQuantity, '')) ORDER BY Id) FROM M_CostElement WHERE DestinationId = 101"));
+			upd.AddAssignment(m, 502, P, S, 100, 101, (int) EItemType.epInternalBillAssign, 5.0, 2.0, 3.0, null);
+			upd.AddAssignment(m, 503, P, S, 900, 101, (int) EItemType.epExternalBillAssign, null, 2.0, 3.0, 4.0);
+			Assert.Equal("22,1,,,23,5,,,24,,2,3", Get(m, "SELECT GROUP_CONCAT(CONCAT_WS(',', Type, COALESCE(FixedQuantity, ''), " +
+				"COALESCE(VariableQuantity, ''), COALESCE(FixedWeight, '')) ORDER BY Id) FROM M_CostElement WHERE DestinationId = 101"));
 
 			upd.UpdateCostElement(m, 501, P, S, Fields((int) EProperty.PROP_MI_ALLOCATEDCOST, 30.0));
 			Assert.Equal(30.0, Get(m, "SELECT AllocatedCostIn FROM M_AccountCenter WHERE Id = 101"));
 			Assert.Equal(30.0, Get(m, "SELECT AllocatedCostIn FROM M_AccountCenter WHERE Id = " + Family(m)));
 
-			// the assignments from the accounts whose driver is a value driver
-			Driver(m, 8, EDriverQuantityType.edqValueDriver);
-			Get(m, "UPDATE M_AccountCenter SET DriverId = 8 WHERE Id = 100");
+			// the assignments from the accounts whose driver is the value driver
 			upd.UpdateSharedAssignment(m, P, S, 8, 101, Fields((int) EProperty.epItemFixedQty, 2.5, (int) EProperty.epItemName, "x"));
 			Assert.Equal("2.5,2.5,", Get(m, "SELECT GROUP_CONCAT(COALESCE(FixedQuantity, '') ORDER BY Id) FROM M_CostElement"));
 
