@@ -147,7 +147,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 			reader = GetPeriodByReference(reference);
 			if( reader.HasRows && reader.Read() )
 			{
-				id = (short)reader.GetCollect(0);
+				id = Convert.ToInt32(reader.GetCollect(0), System.Globalization.NumberFormatInfo.InvariantInfo);
 			}
 
 			reader.Terminate();
