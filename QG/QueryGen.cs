@@ -238,11 +238,11 @@ namespace garretra.abcm.Datatier.QG
 			m_groupBy.Add(() => Column(table, name));
 		}
 
-		/// <summary>Groups by tables[i].columns[i].</summary>
+		/// <summary>Groups by tables[i].columns[i]; columns past the last table are of table 0 (cPeriodScenario passes one table).</summary>
 		public void CreateGroupBy(ETables[] tables, EProperty[] columns)
 		{
 			for (int i = 0; i < columns.Length; i++)
-				CreateGroupBy(tables[i], columns[i]);
+				CreateGroupBy(tables[i < tables.Length ? i : 0], columns[i]);
 		}
 
 		public void CreateOrderBy(OrderByDirection direction, EProperty column, ETables table)

@@ -216,6 +216,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 				qGen.AddColumnAliases("0=PeriodName;1=ScenarioName;3=PeriodId;4=ScenarioId");
 				qGen.WherePhrase.AddCompareCondition(ABCTYPESLib.ETables.eAttribute, ABCTYPESLib.EProperty.eModelId, 
 					ABCTYPESLib.ETables.ePeriodScenarios, ABCTYPESLib.EProperty.eModelId, CompareOperator.Equal );
+				qGen.WherePhrase.AddCompareCondition(ABCTYPESLib.ETables.eAttribute, ABCTYPESLib.EProperty.ePoolId, ABCTYPESLib.ETables.ePeriodScenarios, ABCTYPESLib.EProperty.ePoolId, CompareOperator.Equal);
 				qGen.WherePhrase.AddCompareCondition(ABCTYPESLib.ETables.ePeriodScenarios, ABCTYPESLib.EProperty.eCompleted, CompareOperator.Equal);
 				qGen.WherePhrase.AddCompareCondition(ABCTYPESLib.ETables.ePeriod, ABCTYPESLib.EProperty.eModelApptId, 
 					 ABCTYPESLib.ETables.eAttribute, ABCTYPESLib.EProperty.eModelId, CompareOperator.Equal);
@@ -342,6 +343,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 
 				qGen.WherePhrase.AddCompareCondition(ABCTYPESLib.ETables.eAttribute, ABCTYPESLib.EProperty.eModelId, 
 					ABCTYPESLib.ETables.ePeriodScenarios, ABCTYPESLib.EProperty.eModelId, CompareOperator.Equal );
+				qGen.WherePhrase.AddCompareCondition(ABCTYPESLib.ETables.eAttribute, ABCTYPESLib.EProperty.ePoolId, ABCTYPESLib.ETables.ePeriodScenarios, ABCTYPESLib.EProperty.ePoolId, CompareOperator.Equal);
 				qGen.WherePhrase.AddCompareCondition(ABCTYPESLib.ETables.ePeriodScenarios, ABCTYPESLib.EProperty.eCompleted, CompareOperator.Equal);
 				qGen.WherePhrase.AddCompareCondition(ABCTYPESLib.ETables.ePeriod, ABCTYPESLib.EProperty.eModelApptId, 
 					 ABCTYPESLib.ETables.eAttribute, ABCTYPESLib.EProperty.eModelId, CompareOperator.Equal);
@@ -402,6 +404,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 
 				qGen.WherePhrase.AddCompareCondition(ABCTYPESLib.ETables.eDimAttribute, ABCTYPESLib.EProperty.eModelId, 
 					ABCTYPESLib.ETables.ePeriodScenarios, ABCTYPESLib.EProperty.eModelId, CompareOperator.Equal );
+				qGen.WherePhrase.AddCompareCondition(ABCTYPESLib.ETables.eDimAttribute, ABCTYPESLib.EProperty.ePoolId, ABCTYPESLib.ETables.ePeriodScenarios, ABCTYPESLib.EProperty.ePoolId, CompareOperator.Equal);
 				qGen.WherePhrase.AddCompareCondition(ABCTYPESLib.ETables.ePeriodScenarios, ABCTYPESLib.EProperty.eCompleted, CompareOperator.Equal);
 				qGen.WherePhrase.AddCompareCondition(ABCTYPESLib.ETables.ePeriod, ABCTYPESLib.EProperty.eModelApptId, 
 					 ABCTYPESLib.ETables.eDimAttribute, ABCTYPESLib.EProperty.eModelId, CompareOperator.Equal);
@@ -411,7 +414,8 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 					CompareOperator.Greater);
 
 				string sql = qGen.GenerateQuery();
-				dsRetVal = qE.RunSQLReturnDS(sql, true, new DBParameter("ModelId", System.Data.DbType.Int32, modelID));
+				dsRetVal = qE.RunSQLReturnDS(sql, true, new DBParameter("ModelId", System.Data.DbType.Int32, modelID),
+					new DBParameter("Dim" + itemID.ToString(NumberFormatInfo.InvariantInfo), System.Data.DbType.Int32, 0));
 			}
 			catch(Exception err)
 			{
@@ -485,6 +489,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 
 						qG.WherePhrase.AddCompareCondition(ABCTYPESLib.ETables.eDimAttribute, ABCTYPESLib.EProperty.eModelId, 
 							ABCTYPESLib.ETables.ePeriodScenarios, ABCTYPESLib.EProperty.eModelId, CompareOperator.Equal );
+						qG.WherePhrase.AddCompareCondition(ABCTYPESLib.ETables.eDimAttribute, ABCTYPESLib.EProperty.ePoolId, ABCTYPESLib.ETables.ePeriodScenarios, ABCTYPESLib.EProperty.ePoolId, CompareOperator.Equal);
 						qG.WherePhrase.AddCompareCondition(ABCTYPESLib.ETables.ePeriodScenarios, ABCTYPESLib.EProperty.eCompleted, CompareOperator.Equal);
 						qG.WherePhrase.AddCompareCondition(ABCTYPESLib.ETables.ePeriod, ABCTYPESLib.EProperty.eModelApptId, 
 							ABCTYPESLib.ETables.eDimAttribute, ABCTYPESLib.EProperty.eModelId, CompareOperator.Equal);
@@ -704,6 +709,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 				qGen.AddColumnAliases("0=PeriodName;1=ScenarioName");
 				qGen.WherePhrase.AddCompareCondition(ABCTYPESLib.ETables.eDimAttribute, ABCTYPESLib.EProperty.eModelId, 
 					ABCTYPESLib.ETables.ePeriodScenarios, ABCTYPESLib.EProperty.eModelId, CompareOperator.Equal );
+				qGen.WherePhrase.AddCompareCondition(ABCTYPESLib.ETables.eDimAttribute, ABCTYPESLib.EProperty.ePoolId, ABCTYPESLib.ETables.ePeriodScenarios, ABCTYPESLib.EProperty.ePoolId, CompareOperator.Equal);
 				qGen.WherePhrase.AddCompareCondition(ABCTYPESLib.ETables.ePeriodScenarios, ABCTYPESLib.EProperty.eCompleted, CompareOperator.Equal);
 				qGen.WherePhrase.AddCompareCondition(ABCTYPESLib.ETables.ePeriod, ABCTYPESLib.EProperty.eModelApptId, 
 					 ABCTYPESLib.ETables.eDimAttribute, ABCTYPESLib.EProperty.eModelId, CompareOperator.Equal);
