@@ -189,12 +189,9 @@ namespace garretra.abcm.Datatier.DAL
 
 		/// <summary>
 		/// The CALL of a procedure with a '?' per input parameter and the user variable for the output parameter.
-		/// A name that is a statement (cDriverUpdate passes an INSERT to RunSP) is run as it is.
 		/// </summary>
 		private static string CallStatement(string spName, DBParameter[] parameters)
 		{
-			if (spName.Trim().IndexOf(' ') >= 0)
-				return spName;
 			string[] arguments = new string[parameters.Length];
 			for (int i = 0; i < parameters.Length; i++)
 				arguments[i] = parameters[i].IsOutput ? OutVariable : "?";

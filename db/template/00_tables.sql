@@ -55,24 +55,26 @@ CREATE TABLE M{id}_CostElement (
 	PRIMARY KEY (Id, PeriodId, ScenarioId)
 )
 GO
--- driver definitions and driver centers; rows 1-4 are added by cModels.AddDefaultDrivers
+-- driver definitions and driver centers; rows 1-4 are added by cModels.AddDefaultDrivers. The Add*
+-- methods write only some columns: Type defaults to EItemType.Driver (driver centers give theirs), a
+-- center's ImplementationType/QuantityType to 0 (no driver), the flags read back as numbers to 0
 CREATE TABLE M{id}_Drivers (
 	Id int NOT NULL PRIMARY KEY,
 	Name varchar(255) NULL,
 	ParentId int NULL,
-	Type int NULL,
+	Type int NULL DEFAULT 7,
 	Description varchar(1024) NULL,
-	ImplementationType int NULL,
-	QuantityType int NULL,
+	ImplementationType int NULL DEFAULT 0,
+	QuantityType int NULL DEFAULT 0,
 	Formula text NULL,
-	UseFixedQuantities int NULL,
-	UseVariableQuantities int NULL,
-	UseWeightedQuantities int NULL,
-	IdleFlowMethod int NULL,
+	UseFixedQuantities int NULL DEFAULT 0,
+	UseVariableQuantities int NULL DEFAULT 0,
+	UseWeightedQuantities int NULL DEFAULT 0,
+	IdleFlowMethod int NULL DEFAULT 0,
 	SequenceNo int NULL,
-	FixedDQOverride int NULL,
-	VariableDQOverride int NULL,
-	UserEnteredCostAllocation int NULL
+	FixedDQOverride int NULL DEFAULT 0,
+	VariableDQOverride int NULL DEFAULT 0,
+	UserEnteredCostAllocation int NULL DEFAULT 0
 )
 GO
 CREATE TABLE M{id}_Dimension (

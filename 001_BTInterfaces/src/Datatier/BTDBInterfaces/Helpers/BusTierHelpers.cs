@@ -43,7 +43,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
 
 				// Do not query unless there is a change in Driver ID or ImplementationType. Res/Act driver types as well.
 				if (oNewDriverInfo.Id > 0)
-					if (oNewDriverInfo.Id != oExistDriverInfo.Id || eCallerContext == EItemType.ITEM_RES_DRIVER)
+					if (oNewDriverInfo.Id != oExistDriverInfo.Id || oDriverSEs.ImplTypeChange || eCallerContext == EItemType.ITEM_RES_DRIVER)
 					{
 						// Select the columns you are interested in
 						oDrvPvtTables[0] = ABCTYPESLib.ETables.DRIVERS;
@@ -625,7 +625,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
 					// create update stmt
 					QG.FormUpdateStmt(ABCTYPESLib.ETables.DRIVERS, (string[])sUpdateStmtFields.ToArray(typeof(string)), oModelInfo.ModelId);
 
-					if (eCallerContext == ABCTYPESLib.EItemType.ITEM_RES_DRIVER)
+					if (eCallerContext == ABCTYPESLib.EItemType.ITEM_RES_DRIVER || eCallerContext == ABCTYPESLib.EItemType.CItemType_Driver)
 					{
 						// update only for the old driver id
 						if (oExistDriverInfo.Id <= 0)
@@ -636,7 +636,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
 												CompareOperator.cmpEqualTo);
 
 						if ((oModelInfo.ModuleId >= 0) 
-							&& (eOp == ABCTYPESLib.EVerbType.BTINVOKE_INSERT))
+							&& (eOp == ABCTYPESLib.EVerbType.BTINVOKE_INSERT || eCallerContext == ABCTYPESLib.EItemType.CItemType_Driver))
 							QG.WherePhrase.AddCompareCondition(0,
 															   ABCTYPESLib.EProperty.MODULEID,
 															   oModelInfo.ModuleId, false,

@@ -124,7 +124,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 				m_queryGen.FormInsertStmt(ETables.ABC_DRIVERS, m_Properties,nModelId);
 				string sql = m_queryGen.GenerateQuery();
 
-                qE.RunSP(sql, true, new DBParameter("Id", System.Data.DbType.Int32, nDriverId)
+                qE.RunSQL(sql, true, new DBParameter("Id", System.Data.DbType.Int32, nDriverId)
                     , new DBParameter("Name", System.Data.DbType.String, strItemName.Length, strItemName)
                     , new DBParameter("ParentId", System.Data.DbType.Int32, nParentId)
                     , new DBParameter("ImplementationType", System.Data.DbType.Int32, nImplId)
@@ -462,6 +462,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 															   , EProperty.DRIVERSTYPE, EProperty.DRIVERSPARENTID  };
 
 				m_queryGen.FormUpdateStmt(ETables.ABC_DRIVERS, m_Properties,nModelId);
+				m_queryGen.WherePhrase.AddCompareCondition((ETables) 0, (EProperty) EProperty.ID, (CompareOperator) 0); 
 				string sqlStmt = m_queryGen.GenerateQuery();
 
 				if(strItemName == null)
@@ -470,9 +471,10 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 				}
 
                 qE.RunSQL(sqlStmt, true, new DBParameter("Id", System.Data.DbType.Int32, nDriverId)
+                    , new DBParameter("Name", System.Data.DbType.String, strItemName.Length, strItemName)
                     , new DBParameter("Type", System.Data.DbType.Int32, nDriverTypeId)
                     , new DBParameter("ParentId", System.Data.DbType.Int32, nParentId)
-                    , new DBParameter("Name", System.Data.DbType.String, strItemName.Length, strItemName));
+                    , new DBParameter("Id", System.Data.DbType.Int32, nDriverId));
 
 				ContextUtil.SetComplete(); 
 
@@ -518,7 +520,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 				qryGen.Distinct = true;
                 qryGen.SetSelectColumnTableMap("0=0;1=0");
 
-				qryGen.WherePhrase.AddCompareCondition(m_Tables[0], EProperty.ID, m_Tables[1], EProperty.DRIVERSDRRELDRIVERTYPEID, CompareOperator.Equal ); 
+				qryGen.WherePhrase.AddCompareCondition(m_Tables[0], EProperty.DRIVERID, m_Tables[1], EProperty.DRIVERSDRRELDRIVERTYPEID, CompareOperator.Equal ); 
 				qryGen.WherePhrase.AddCompareCondition(m_Tables[0], EProperty.ASSIGNSOURCEID, CompareOperator.Equal ); 
 				qryGen.WherePhrase.AddCompareCondition(m_Tables[0], EProperty.ASSIGNSTARGETID, CompareOperator.Equal );
                 string strSqlStmt = qryGen.GenerateQuery();
