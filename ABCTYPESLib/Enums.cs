@@ -17,8 +17,8 @@ namespace ABCTYPESLib
 		eDriver = DRIVER,
 		CItemType_Driver = DRIVER,
 		COMMENT = 8,
-		CItemType_DimMember = 9,
 		eInvolved = 10,
+		CItemType_DimMember = eInvolved, // the view items OnDimMemberAdd makes and OnDimMemberDelete removes
 		eDerivedImpacted = 11,
 		// caller contexts
 		AccountDriver = 12,
@@ -26,14 +26,14 @@ namespace ABCTYPESLib
 		ITEM_ACT_DRIVER = 14,
 		ITEMTYPE_EXPENSE_GROUP = 15,
 		ITEMTYPE_EXPENSE_SAVE_IN_PLACE = 16,
-		eABCEntity = 17,
+		eABCEntity = AccountDriver, // GetDriverDefinitions reads an account's driver for it (OnAccountDriverChange, OnAssignment)
 		// cost elements
 		epDirect = 20,
 		epCostElement = 21,
 		epAcctToAcctAssign = 22,
 		epInternalBillAssign = 23,
 		epExternalBillAssign = 24,
-		ePrimaryAssignment = 25,
+		ePrimaryAssignment = epDirect, // an entered cost is primary cost (UpdateCeCostProps rolls it into CostPrimaryEntered)
 		eCostDriverAssignment = 26,
 		eAddedCost = 27,
 		// period/scenario tree

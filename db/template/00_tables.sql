@@ -117,12 +117,10 @@ CREATE TABLE M{id}_DimensionView (
 	SequenceNo int NULL
 )
 GO
--- the item tree of a dimension view; Id repeats ItemId for the queries that name the item
--- EProperty.epItemId, which SchemaMap names Id
+-- the item tree of a dimension view (SchemaMap names its ItemId for EProperty.epItemId too)
 CREATE TABLE M{id}_DimViewHierarchy (
 	DimViewId int NOT NULL,
 	ItemId int NOT NULL,
-	Id int AS (ItemId) VIRTUAL,
 	ParentId int NULL,
 	TerminalDimMemberId int NULL,
 	IsLeaf int NOT NULL DEFAULT 0,
@@ -131,14 +129,8 @@ CREATE TABLE M{id}_DimViewHierarchy (
 	PRIMARY KEY (DimViewId, ItemId)
 )
 GO
--- parent/child links of items; Id and Type are selected from it by cAccountCenterUpdate.DeleteAccount
-CREATE TABLE M{id}_ItemHierarchy (
-	ParentItemId int NOT NULL,
-	ChildItemId int NOT NULL,
-	Id int NULL,
-	Type int NULL,
-	PRIMARY KEY (ParentItemId, ChildItemId)
-)
+-- parent/child links of items: those of the dimension views (cAccountCenterUpdate.DeleteAccount)
+CREATE VIEW M{id}_ItemHierarchy AS SELECT ParentId AS ParentItemId, ItemId AS ChildItemId FROM M{id}_DimViewHierarchy
 GO
 -- attributes, attribute centers and their definitions (cAttributeUpdate, cAttribute)
 CREATE TABLE M{id}_Attribute (
