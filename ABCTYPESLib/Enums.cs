@@ -23,10 +23,10 @@ namespace ABCTYPESLib
 		// caller contexts
 		AccountDriver = 12,
 		ITEM_RES_DRIVER = 13,
-		ITEM_ACT_DRIVER = 14,
 		ITEMTYPE_EXPENSE_GROUP = 15,
 		ITEMTYPE_EXPENSE_SAVE_IN_PLACE = 16,
 		eABCEntity = AccountDriver, // GetDriverDefinitions reads an account's driver for it (OnAccountDriverChange, OnAssignment)
+		ITEM_ACT_DRIVER = AccountDriver, // PerformDriverChange limits this context to the account (nAcctId) OnAccountDriverChange gives
 		// cost elements
 		epDirect = 20,
 		epCostElement = 21,

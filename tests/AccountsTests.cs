@@ -127,13 +127,17 @@ namespace garretra.abcm.Datatier.Tests
 		{
 			int m = Model(602);
 			AddAccount(m, 100, "Paris", France);
+			AddAccount(m, 101, "Madrid", Spain);
 			Driver(m, 7, EDriverQuantityType.Unique);
+			Driver(m, 8, EDriverQuantityType.Unique);
+			Get(m, "UPDATE M_AccountCenter SET DriverId = 8");
 
 			new cAccountCenterUpdate().UpdateAccount(m, Module, 100, 0, P, S, Fields((int) EProperty.ItemName, "Lyon",
 				(int) EProperty.ItemRefnum, "LY", (int) EProperty.USEROUTPUTQUANTITY, 2.5, (int) EProperty.ItemDriverId, 7));
 
 			Assert.Equal(1, Get(m, "SELECT COUNT(*) FROM M_AccountCenter WHERE Id = 100 AND Name = 'Lyon' AND Refnum = 'LY' " +
 				"AND UserOutputQuantity = 2.5 AND DriverId = 7"));
+			Assert.Equal(1, Get(m, "SELECT COUNT(*) FROM M_AccountCenter WHERE DriverId = 7"));
 		}
 
 		[Fact]
