@@ -8,9 +8,6 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
 {
 	internal partial class BusTierHelpers
 	{
-		public bool IsAttributeCalculated(ref ModelInfo oModelInfo, ref AttributeAssociationInfo oInfo) { throw new NotImplementedException(); }
-		public void SetCalcStatus(ref ModelInfo oModelInfo, ECalculateStatus status) { throw new NotImplementedException(); }
-		public void OnAttributeUpdate(ref ModelInfo oModelInfo, ref AttributeInfo oInfo) { throw new NotImplementedException(); }
 		public void OnCePropChange(ref ModelInfo oModelInfo, EVerbType verb, EItemType itemType, int id, EProperty prop, object value) { throw new NotImplementedException(); }
 		public void OnCostElement(ref ModelInfo oModelInfo, int id, EVerbType verb, EItemType itemType) { throw new NotImplementedException(); }
 		ArrayList GetAncestorsForDelete(ref ModelInfo oModelInfo, int nChildId, int nAcctId) { throw new NotImplementedException(); }

@@ -241,7 +241,8 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 					new DBParameter("dimId", DbType.Int32, dimensionID),
 					new DBParameter("refnum", DbType.String, reference.Length, reference),
 					new DBParameter("parentId", DbType.Int32, parentID),
-					new DBParameter("name", DbType.String, name.Length, name)
+					new DBParameter("name", DbType.String, name.Length, name),
+					new DBParameter("level", DbType.Int32, Convert.DBNull)
 					); 
 						ContextUtil.SetComplete();
 			}

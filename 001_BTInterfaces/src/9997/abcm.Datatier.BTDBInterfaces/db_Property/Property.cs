@@ -360,7 +360,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_Property
 				itemTypeClause.AddCompareCondition( ETables.eProperty ,EProperty.eItemProperty_ItemTypeId ,CompareOperator.Equal );
 				itemTypeClause.Relationship = WhereClauseRelationship.AndEqual;
 				itemTypeClause.AddCompareCondition( ETables.eProperty ,EProperty.eItemProperty_ItemTypeId ,CompareOperator.Equal );
-				itemTypeClause.Relationship = WhereClauseRelationship.AndEqual;
+				itemTypeClause.Relationship = WhereClauseRelationship.Or;
 				itemTypeClause.AddCompareCondition( ETables.eProperty ,EProperty.eItemProperty_ItemTypeId ,CompareOperator.Equal );
 				whrCollection.Add( itemTypeClause );
 

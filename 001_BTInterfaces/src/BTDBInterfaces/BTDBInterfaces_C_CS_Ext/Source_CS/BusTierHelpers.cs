@@ -675,6 +675,97 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
 
         #endregion Dim member/Driver handling.
 
+        #region Attribute handling
+
+        /// <summary>
+        /// Whether the value of an association with a calculated numeric attribute comes from the attribute's
+        /// formula: its periodic row (M<id>_NumericAttribute) in the association's period/scenario has one.
+        /// </summary>
+        public bool IsAttributeCalculated(ref ModelInfo oModelInfo, ref AttributeAssociationInfo oInfo)
+        {
+            bool bCalculated = false;
+            try
+            {
+                QG.FormSelectStmt(new ETables[] { ETables.eNumericAttribute },
+                    new EProperty[] { EProperty.NumericAttribProp_Formula }, oModelInfo.ModelId);
+                QG.WherePhrase.AddCompareCondition(ETables.eNumericAttribute, EProperty.PointEntityProp_ID, CompareOperator.Equal);
+                QG.WherePhrase.AddCompareCondition(ETables.eNumericAttribute, EProperty.AttributeAssociationProp_PeriodId, CompareOperator.Equal);
+                QG.WherePhrase.AddCompareCondition(ETables.eNumericAttribute, EProperty.AttributeAssociationProp_ScenarioId, CompareOperator.Equal);
+
+                object oFormula = qE.RunSQLReturnObject(QG.GenerateQuery(), true,
+                    new DBParameter("Id", DbType.Int32, oInfo.AttrID),
+                    new DBParameter("PeriodId", DbType.Int32, oInfo.PeriodId),
+                    new DBParameter("ScenarioId", DbType.Int32, oInfo.ScenarioId));
+                bCalculated = (oFormula != null) && (Convert.ToString(oFormula, CultureInfo.InvariantCulture).Trim().Length > 0);
+            }
+            catch (Exception e)
+            {
+                Global.CtxRaiseError(e, "BusTierHelpers", "::IsAttributeCalculated()");
+            }
+
+            return bCalculated;
+        }
+
+        /// <summary>
+        /// Sets the calculation status of the model's period/scenario (PeriodScenario.CalcStatus).
+        /// </summary>
+        public void SetCalcStatus(ref ModelInfo oModelInfo, ECalculateStatus status)
+        {
+            try
+            {
+                QG.FormUpdateStmt(ETables.ePeriodScenarios, new string[] { "CalcStatus" });
+                QG.WherePhrase.AddCompareCondition(ETables.ePeriodScenarios, EProperty.MODEL_ID, CompareOperator.Equal);
+                QG.WherePhrase.AddCompareCondition(ETables.ePeriodScenarios, EProperty.PERIODID, CompareOperator.Equal);
+                QG.WherePhrase.AddCompareCondition(ETables.ePeriodScenarios, EProperty.SCENARIOID, CompareOperator.Equal);
+
+                qE.RunSQL(QG.GenerateQuery(), true,
+                    new DBParameter("CalcStatus", DbType.Int32, (int)status),
+                    new DBParameter("ModelId", DbType.Int32, oModelInfo.ModelId),
+                    new DBParameter("PeriodId", DbType.Int32, oModelInfo.PeriodId),
+                    new DBParameter("ScenarioId", DbType.Int32, oModelInfo.ScenarioId));
+            }
+            catch (Exception e)
+            {
+                Global.CtxRaiseError(e, "BusTierHelpers", "::SetCalcStatus()");
+            }
+        }
+
+        /// <summary>
+        /// A periodic numeric attribute gets a new default value or formula (InvalidString: unchanged) in the
+        /// model's period/scenario: its calculated values there become E_MODEL_CALC_REQUIRED and the
+        /// period/scenario needs to be calculated again.
+        /// </summary>
+        public void OnAttributeUpdate(ref ModelInfo oModelInfo, ref AttributeInfo oInfo)
+        {
+            if ((oInfo.DefValue == InvalidString) && (oInfo.Formula == InvalidString))
+                return;
+
+            try
+            {
+                QG.FormUpdateStmt(ETables.eAttributeAssociation,
+                    new EProperty[] { EProperty.AttributeAssociationProp_NumericValue }, oModelInfo.ModelId);
+                QG.WherePhrase.AddCompareCondition(default(ETables), EProperty.AttributeAssociationProp_AttributeId, CompareOperator.Equal);
+                QG.WherePhrase.AddCompareCondition(default(ETables), "AttributeType", CompareOperator.Equal);
+                QG.WherePhrase.AddCompareCondition(default(ETables), EProperty.AttributeAssociationProp_PeriodId, CompareOperator.Equal);
+                QG.WherePhrase.AddCompareCondition(default(ETables), EProperty.AttributeAssociationProp_ScenarioId, CompareOperator.Equal);
+
+                qE.RunSQL(QG.GenerateQuery(), true,
+                    new DBParameter("NumericValue", DbType.Double, E_MODEL_CALC_REQUIRED),
+                    new DBParameter("AttributeId", DbType.Int32, oInfo.ID),
+                    new DBParameter("AttributeType", DbType.Int32, (int)ENAttribType.ENAttrib_Value_Numeric_Calculated),
+                    new DBParameter("PeriodId", DbType.Int32, oModelInfo.PeriodId),
+                    new DBParameter("ScenarioId", DbType.Int32, oModelInfo.ScenarioId));
+
+                SetCalcStatus(ref oModelInfo, ECalculateStatus.ECALCSTATUS_NEEDSUPDATE);
+            }
+            catch (Exception e)
+            {
+                Global.CtxRaiseError(e, "BusTierHelpers", "::OnAttributeUpdate()");
+            }
+        }
+
+        #endregion Attribute handling
+
         #region Init Structures
 
         public void InitAttributeInfo(ref AttributeInfo attrInfo)

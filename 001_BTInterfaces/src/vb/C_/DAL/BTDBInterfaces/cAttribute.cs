@@ -409,12 +409,12 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 				}
 				else if(this.qE.DBType == EDbType.ABC_DB_TYPE_SQLSERVER)
 				{
-					sNull = "ISNULL(cm.Id, 0)";
+					sNull = "COALESCE(cm.Id, 0)";
 				}
 				
 				string phrase = " SELECT m.Id, m.Name, m.Refnum, m.DimensionId,sum(case " + sNull + " when 0 then 0 else 1 end) as NumChildren FROM "+
-					memberTableName + " m left join " + memberTableName + " cm  on m.Id = cm.ParentId and m.DimensionId = cm.DimensionId  WHERE m.ParentId = ParentId and m.DimensionId = "+
-					"DimensionId GROUP BY m.Id, m.DimensionId, m.Name, m.Refnum  ORDER BY m.Name";
+					memberTableName + " m left join " + memberTableName + " cm  on m.Id = cm.ParentId and m.DimensionId = cm.DimensionId  WHERE m.ParentId = ? and m.DimensionId = "+
+					"? GROUP BY m.Id, m.DimensionId, m.Name, m.Refnum  ORDER BY m.Name";
 										   
 				string query = phrase;
 				DBParameter[] queryParams = {
@@ -526,7 +526,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 
 				queryGen.FormSelectStmt(eTables, eAttributes, modelID);
 				queryGen.WherePhrase.AddCompareCondition(ABCTYPESLib.ETables.ABC_TAB_ATTRIBUTE_TYPE, ABCTYPESLib.EProperty.ABC_PROP_ATTRIBUTE_TYPE_ISSYSTEM, CompareOperator.equal);
-				queryGen.CreateOrderBy(OrderByDirection.orderbyASC, ABCTYPESLib.EProperty.ABC_PROP_ATTRIBUTE_TYPE_ABCID, ABCTYPESLib.ETables.ABC_TAB_PERIODIC_ATTRIBUTE);
+				queryGen.CreateOrderBy(OrderByDirection.orderbyASC, ABCTYPESLib.EProperty.ABC_PROP_ATTRIBUTE_TYPE_ABCID, ABCTYPESLib.ETables.ABC_TAB_ATTRIBUTE_TYPE);
 				string query = queryGen.GenerateQuery();
 				DBParameter[] queryParams = {
 												new DBParameter("ParentId", DbType.Int32, 0)

@@ -1,0 +1,61 @@
+-- Per-model objects of the attributes area (cAttributeUpdate, cAttribute). Run by
+-- QueryExecutor.CreateModelInModelDatabase with {id} replaced by the model id; parameters bind by
+-- position, in the order cAttributeUpdate passes them.
+
+-- The dimension-attribute members of the items of the model per period/scenario: column Dim<n> holds
+-- the member of dimension attribute n given to the item (added by M{id}_DimMemAttrAsoci_Add when first used).
+-- AttributeId is the kind of the row (abcDimTypes: 1 time, 2 type), which
+-- cAttribute.GetAllItemsForDimAttribute filters on; associations made here are of type.
+CREATE TABLE M{id}_DimMemberAttributes (
+	Id int NOT NULL,
+	PeriodId int NOT NULL,
+	ScenarioId int NOT NULL,
+	AttributeId int NOT NULL DEFAULT 2,
+	AutoGenFlag int NOT NULL DEFAULT 0,
+	PRIMARY KEY (Id, PeriodId, ScenarioId)
+)
+GO
+
+-- An attribute (tag, bool, formula, numeric or text) with its values and periodic rows.
+CREATE PROCEDURE M{id}_Attribute_Delete(IN pAttributeId INT)
+BEGIN
+	DELETE FROM M{id}_AttributeAssociation WHERE AttributeId = pAttributeId;
+	DELETE FROM M{id}_NumericAttribute WHERE Id = pAttributeId;
+	DELETE FROM M{id}_Attribute WHERE Id = pAttributeId;
+END
+GO
+
+-- An attribute center with everything below it, their values and periodic rows.
+CREATE PROCEDURE M{id}_AttrCenter_Delete(IN pItemId INT)
+BEGIN
+	CREATE OR REPLACE TEMPORARY TABLE M{id}_AttrCenterBelow AS
+		WITH RECURSIVE Below (Id) AS (
+			SELECT Id FROM M{id}_Attribute WHERE Id = pItemId
+			UNION
+			SELECT a.Id FROM M{id}_Attribute a JOIN Below b ON a.ParentId = b.Id)
+		SELECT Id FROM Below;
+	DELETE FROM M{id}_AttributeAssociation WHERE AttributeId IN (SELECT Id FROM M{id}_AttrCenterBelow);
+	DELETE FROM M{id}_NumericAttribute WHERE Id IN (SELECT Id FROM M{id}_AttrCenterBelow);
+	DELETE FROM M{id}_Attribute WHERE Id IN (SELECT Id FROM M{id}_AttrCenterBelow);
+	DROP TEMPORARY TABLE M{id}_AttrCenterBelow;
+END
+GO
+
+-- Gives an item (pModelItemId) the member pAttributeId of a dimension attribute, whose column
+-- pDimension (Dim<n>) is added to M{id}_DimMemberAttributes when missing.
+CREATE PROCEDURE M{id}_DimMemAttrAsoci_Add(IN pDimension VARCHAR(64), IN pPeriodId INT, IN pScenarioId INT,
+	IN pAttributeId INT, IN pModelItemId INT)
+BEGIN
+	IF pDimension NOT REGEXP '^Dim[0-9]+$' THEN
+		SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'DimMemAttrAsoci_Add: not a dimension column';
+	END IF;
+	SET @attrSql = CONCAT('ALTER TABLE M{id}_DimMemberAttributes ADD COLUMN IF NOT EXISTS ', pDimension, ' INT NULL');
+	PREPARE attrStmt FROM @attrSql;
+	EXECUTE attrStmt;
+	SET @attrSql = CONCAT('INSERT INTO M{id}_DimMemberAttributes (Id, PeriodId, ScenarioId, ', pDimension,
+		') VALUES (?, ?, ?, ?) ON DUPLICATE KEY UPDATE ', pDimension, ' = ?');
+	PREPARE attrStmt FROM @attrSql;
+	EXECUTE attrStmt USING pModelItemId, pPeriodId, pScenarioId, pAttributeId, pAttributeId;
+	DEALLOCATE PREPARE attrStmt;
+END
+GO
