@@ -142,7 +142,7 @@ namespace garretra.abcm.Datatier.QG
 			{ EProperty.eProperty_IsEnabled, "IsEnabled" },
 			{ EProperty.eProperty_IsPublic, "IsVisible" },
 			{ EProperty.ePropertyCategory_Visibility, "IsPublic" },
-			{ EProperty.eProperty_PropertyCategoryId, "PropertyCategoryId" },
+			{ EProperty.eProperty_PropertyCategoryId, "PropertyId" },
 			{ EProperty.ePropertyCategory_DisplayName, "DisplayName" },
 			{ EProperty.ePropertyCategory_DisplayOrder, "DisplayOrder" },
 			{ EProperty.eItemProperty_ItemTypeId, "ItemTypeId" },
