@@ -2,20 +2,6 @@
 -- QueryExecutor.CreateModelInModelDatabase with {id} replaced by the model id; parameters bind by
 -- position, in the order cAttributeUpdate passes them.
 
--- The dimension-attribute members of the items of the model per period/scenario: column Dim<n> holds
--- the member of dimension attribute n given to the item (added by M{id}_DimMemAttrAsoci_Add when first used).
--- AttributeId is the kind of the row (abcDimTypes: 1 time, 2 type), which
--- cAttribute.GetAllItemsForDimAttribute filters on; associations made here are of type.
-CREATE TABLE M{id}_DimMemberAttributes (
-	Id int NOT NULL,
-	PeriodId int NOT NULL,
-	ScenarioId int NOT NULL,
-	AttributeId int NOT NULL DEFAULT 2,
-	AutoGenFlag int NOT NULL DEFAULT 0,
-	PRIMARY KEY (Id, PeriodId, ScenarioId)
-)
-GO
-
 -- An attribute (tag, bool, formula, numeric or text) with its values and periodic rows.
 CREATE PROCEDURE M{id}_Attribute_Delete(IN pAttributeId INT)
 BEGIN
@@ -41,8 +27,9 @@ BEGIN
 END
 GO
 
--- Gives an item (pModelItemId) the member pAttributeId of a dimension attribute, whose column
--- pDimension (Dim<n>) is added to M{id}_DimMemberAttributes when missing.
+-- Gives an item (pModelItemId) the member pAttributeId of a dimension attribute in its column pDimension
+-- (Dim<n>) of M{id}_DimMemberAttributes, added when missing. A new row is of kind 2 (AttributeId:
+-- abcDimTypes.DimTypeType); cAttribute.GetAllItemsForDimAttribute reads the kinds 1 (time) and 2.
 CREATE PROCEDURE M{id}_DimMemAttrAsoci_Add(IN pDimension VARCHAR(64), IN pPeriodId INT, IN pScenarioId INT,
 	IN pAttributeId INT, IN pModelItemId INT)
 BEGIN
@@ -53,7 +40,7 @@ BEGIN
 	PREPARE attrStmt FROM @attrSql;
 	EXECUTE attrStmt;
 	SET @attrSql = CONCAT('INSERT INTO M{id}_DimMemberAttributes (Id, PeriodId, ScenarioId, ', pDimension,
-		') VALUES (?, ?, ?, ?) ON DUPLICATE KEY UPDATE ', pDimension, ' = ?');
+		', AttributeId) VALUES (?, ?, ?, ?, 2) ON DUPLICATE KEY UPDATE ', pDimension, ' = ?');
 	PREPARE attrStmt FROM @attrSql;
 	EXECUTE attrStmt USING pModelItemId, pPeriodId, pScenarioId, pAttributeId, pAttributeId;
 	DEALLOCATE PREPARE attrStmt;
