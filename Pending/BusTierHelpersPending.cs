@@ -8,9 +8,5 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
 {
 	internal partial class BusTierHelpers
 	{
-		public void OnCePropChange(ref ModelInfo oModelInfo, EVerbType verb, EItemType itemType, int id, EProperty prop, object value) { throw new NotImplementedException(); }
-		public void OnCostElement(ref ModelInfo oModelInfo, int id, EVerbType verb, EItemType itemType) { throw new NotImplementedException(); }
-		ArrayList GetAncestorsForDelete(ref ModelInfo oModelInfo, int nChildId, int nAcctId) { throw new NotImplementedException(); }
-		void PerformRollupOnAccountDelete(ref ModelInfo oModelInfo, int nAcctId) { throw new NotImplementedException(); }
 	}
 }
