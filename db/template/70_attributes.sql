@@ -28,17 +28,11 @@ END
 GO
 
 -- Gives an item (pModelItemId) the member pAttributeId of a dimension attribute in its column pDimension
--- (Dim<n>) of M{id}_DimMemberAttributes, added when missing. A new row is of kind 2 (AttributeId:
+-- (Dim<n>, added by M{id}_Dimension_Add) of M{id}_DimMemberAttributes. A new row is of kind 2 (AttributeId:
 -- abcDimTypes.DimTypeType); cAttribute.GetAllItemsForDimAttribute reads the kinds 1 (time) and 2.
 CREATE PROCEDURE M{id}_DimMemAttrAsoci_Add(IN pDimension VARCHAR(64), IN pPeriodId INT, IN pScenarioId INT,
 	IN pAttributeId INT, IN pModelItemId INT)
 BEGIN
-	IF pDimension NOT REGEXP '^Dim[0-9]+$' THEN
-		SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'DimMemAttrAsoci_Add: not a dimension column';
-	END IF;
-	SET @attrSql = CONCAT('ALTER TABLE M{id}_DimMemberAttributes ADD COLUMN IF NOT EXISTS ', pDimension, ' INT NULL');
-	PREPARE attrStmt FROM @attrSql;
-	EXECUTE attrStmt;
 	SET @attrSql = CONCAT('INSERT INTO M{id}_DimMemberAttributes (Id, PeriodId, ScenarioId, ', pDimension,
 		', AttributeId) VALUES (?, ?, ?, ?, 2) ON DUPLICATE KEY UPDATE ', pDimension, ' = ?');
 	PREPARE attrStmt FROM @attrSql;
