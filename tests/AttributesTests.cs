@@ -15,7 +15,7 @@ namespace garretra.abcm.Datatier.Tests
 	/// <summary>Attributes, their associations and values, and property metadata, on models 700..709.</summary>
 	public class AttributesTests
 	{
-		private const int P = 1, S = 1, S2 = 2;
+		private const int P = 7001, S = 7001, S2 = 7002;	// ids no period or scenario of other tests takes
 		private const double CalcRequired = 1.46875E-128;
 		private readonly QueryExecutor qE = QueryExecutor.Instance;
 		private readonly cAttributeUpdate up = new cAttributeUpdate();
