@@ -8,8 +8,5 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
 {
 	internal partial class BusTierHelpers
 	{
-		public bool IsAttributeCalculated(ref ModelInfo oModelInfo, ref AttributeAssociationInfo oInfo) { throw new NotImplementedException(); }
-		public void SetCalcStatus(ref ModelInfo oModelInfo, ECalculateStatus status) { throw new NotImplementedException(); }
-		public void OnAttributeUpdate(ref ModelInfo oModelInfo, ref AttributeInfo oInfo) { throw new NotImplementedException(); }
 	}
 }
