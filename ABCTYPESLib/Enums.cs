@@ -23,17 +23,17 @@ namespace ABCTYPESLib
 		// caller contexts
 		AccountDriver = 12,
 		ITEM_RES_DRIVER = 13,
-		ITEM_ACT_DRIVER = 14,
 		ITEMTYPE_EXPENSE_GROUP = 15,
 		ITEMTYPE_EXPENSE_SAVE_IN_PLACE = 16,
-		eABCEntity = 17,
+		eABCEntity = AccountDriver, // GetDriverDefinitions reads an account's driver for it (OnAccountDriverChange, OnAssignment)
+		ITEM_ACT_DRIVER = AccountDriver, // PerformDriverChange limits this context to the account (nAcctId) OnAccountDriverChange gives
 		// cost elements
 		epDirect = 20,
 		epCostElement = 21,
 		epAcctToAcctAssign = 22,
 		epInternalBillAssign = 23,
 		epExternalBillAssign = 24,
-		ePrimaryAssignment = 25,
+		ePrimaryAssignment = epDirect, // an entered cost is primary cost (UpdateCeCostProps rolls it into CostPrimaryEntered)
 		eCostDriverAssignment = 26,
 		eAddedCost = 27,
 		// period/scenario tree
