@@ -27,6 +27,6 @@ fi
 for db in "$BTDB_ADMIN_DB" "$BTDB_MODEL_DB"; do
   "${client[@]}" -e "DROP DATABASE IF EXISTS \`$db\`; CREATE DATABASE \`$db\`"
 done
-for f in "$here"/admin/*.sql; do [ -e "$f" ] && "${client[@]}" "$BTDB_ADMIN_DB" < "$f"; done
+for f in "$here"/admin/*.sql; do [ -e "$f" ] && "${client[@]}" --init-command="SET @btdb_model_db = '$BTDB_MODEL_DB'" "$BTDB_ADMIN_DB" < "$f"; done
 for f in "$here"/model/*.sql; do [ -e "$f" ] && "${client[@]}" "$BTDB_MODEL_DB" < "$f"; done
 echo "MariaDB ready on $BTDB_HOST:$BTDB_PORT (admin: $BTDB_ADMIN_DB, model: $BTDB_MODEL_DB)"

@@ -470,6 +470,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.AbcUtil
 
 				switch(qE.DBType)
 				{
+					case EDbType.MsSql:
 					case EDbType.ACCESS:
 
 						columns = "SELECT [CostPrimaryEntered] + [CostPrimaryAssigned] + [CostPrimaryBOC] [TotalCost] from [M" + modelID.ToString(CultureInfo.InvariantCulture) + "_AccountCenter] WHERE ";	

@@ -84,6 +84,8 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.bus_TakeANumber
 				string sNextState = Global.GetModelSpecificName(lModelId, "NextNumber");
 
 				SharedProperty oShrdPropLongInt = oGrp.CreateProperty(sMaxState, out bGrpExisted);
+				if (bGrpExisted == false)
+					oShrdPropLongInt.Value = 0;
 				oSharedPropString = oGrp.CreateProperty(sNextState, out bGrpExisted);
 				if (bGrpExisted == false)
 				{

@@ -116,7 +116,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.AbcUtil
 			{
 				// Get default DB name
 				oQGen.FormSelectStmt(new ETables[]{(ETables) eModelProperty.MODEL_PROPERTY}, new EProperty[]{(EProperty) eModelProperty.INTVALUE});
-				oQGen.WherePhrase.AddCompareCondition(ETables.MODEL_PROPERTY, (EProperty) eModelProperty.NAME, CompareOperator.EQ);
+				oQGen.WherePhrase.AddCompareCondition(ETables.MODEL_PROPERTY, EProperty.ISDEFAULT, CompareOperator.EQ);
 
 				string strSqlStmt = oQGen.GenerateQuery();
 
@@ -178,7 +178,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.AbcUtil
 			{
 				// Get default DB name
 				oQGen.FormSelectStmt(new ETables[]{(ETables) eModelProperty.MODEL_PROPERTY}, new EProperty[]{(EProperty) eModelProperty.NAME});
-				oQGen.WherePhrase.AddCompareCondition(ETables.MODEL_PROPERTY, (EProperty) eModelProperty.NAME, CompareOperator.EQ);
+				oQGen.WherePhrase.AddCompareCondition(ETables.MODEL_PROPERTY, EProperty.ISDEFAULT, CompareOperator.EQ);
 
 				string strSqlStmt = oQGen.GenerateQuery();
 
