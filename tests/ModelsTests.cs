@@ -4,6 +4,7 @@ using garretra.abcm.Datatier.BTDBInterfaces.AbcUtil;
 using garretra.abcm.Datatier.BTDBInterfaces.bus_TakeANumber;
 using garretra.abcm.Datatier.BTDBInterfaces.db_Models;
 using garretra.abcm.Datatier.BTDBInterfaces.DDLQueries;
+using garretra.abcm.Datatier.BTDBInterfaces.db_IOros;
 using garretra.abcm.Datatier.DAL;
 using Microsoft.Win32;
 using Xunit;
@@ -160,7 +161,15 @@ namespace garretra.abcm.Datatier.Tests
 				"(4, 1, 1, 0, 4, 0, 0, 0), (5, 1, 1, 0, 3, 0, 0, 0), (1, 2, 1, 0, 1, 7, 0, 0)", true);
 			qE.RunSQL("INSERT INTO M101_CostElement (Id, PeriodId, ScenarioId, Type) VALUES (1, 1, 1, 5), (2, 1, 1, 5), (3, 1, 1, 6)", true);
 			qE.RunSQL("INSERT INTO M101_ReCycle (PeriodId, ScenarioId) VALUES (1, 1)", true);
-			qE.RunSQL("INSERT INTO PeriodScenario (ModelId, PeriodId, ScenarioId) VALUES (101, 1, 1), (101, 2, 1), (101, 2, 2), (102, 3, 3)", true);
+			cPeriodUpdate periods = new cPeriodUpdate();
+			int p1 = periods.AddPeriodDefinition("SumP1", "SumP1", 0, 1, DateTime.Today, DateTime.Today, "");
+			int p2 = periods.AddPeriodDefinition("SumP2", "SumP2", 0, 1, DateTime.Today, DateTime.Today, "");
+			int s1 = new cScenarioUpdate().AddScenarioDefinition("SumS1", "SumS1", 1, 0, "");
+			int s2 = new cScenarioUpdate().AddScenarioDefinition("SumS2", "SumS2", 1, 0, "");
+			cPeriodScenarioUpdate pairs = new cPeriodScenarioUpdate();
+			pairs.AddPeriodScenario(id, p1, s1, 0, 0, 0, "");
+			pairs.AddPeriodScenario(id, p2, s1, 0, 0, 0, "");
+			pairs.AddPeriodScenario(id, p2, s2, 0, 0, 0, "");
 
 			cModelSummary summary = new cModelSummary();
 			Assert.Equal(1, summary.GetNumOfAccounts(id, 0, 1, 1, false));
