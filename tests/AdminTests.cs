@@ -171,7 +171,7 @@ namespace garretra.abcm.Datatier.Tests
 			models.UpdateOrgRoleModelRights(m2, r2, 2);
 			models.UpdateOrgRoleModelRights(m3, r1, 2);
 
-			Assert.NotEqual("", models.GetModelDbName());
+			Assert.Equal(Environment.GetEnvironmentVariable("BTDB_MODEL_DB"), models.GetModelDbName());
 			Assert.Equal(new[] { u.ToString(), v.ToString() }, Col(models.GetModelUsers(m1), "UserId"));
 			Assert.Equal(new[] { "3", "1" }, Col(models.GetModelUserRightsByModel(m1), "Rights"));
 			Assert.Equal(new[] { m1.ToString(), m2.ToString() }, Col(models.GetModelUserRightsByUser(u), "ModelId"));
