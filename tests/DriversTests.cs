@@ -160,22 +160,23 @@ namespace garretra.abcm.Datatier.Tests
 		[Fact]
 		public void DeleteDriverGivesItsAccountsTheDefaultDriverOfTheirModule()
 		{
-			NewModel(503);
-			qE.RunSQL("INSERT INTO Model (Id, Name, Options) VALUES (503, 'drivers', ?)", false, new DBParameter("Options", System.Data.DbType.String,
+			// an id above the others, so that the Model row it inserts leaves the next AddModel id free
+			NewModel(5030);
+			qE.RunSQL("INSERT INTO Model (Id, Name, Options) VALUES (5030, 'drivers', ?)", false, new DBParameter("Options", System.Data.DbType.String,
 				"<ModelOptions><Modules><Module Id=\"0\" DefDriverId=\"200\"/><Module Id=\"1\" DefDriverId=\"0\"/></Modules></ModelOptions>"));
 			cDriverUpdate upd = new cDriverUpdate();
-			upd.AddDriver3(503, 100, 0, "Hours", "", (int) EDriverType.ActivityDriver, (int) EDriverQuantityType.Unique, "", 1, 1, 0, 0, 1, 0, 0, 0);
-			upd.AddDriver3(503, 200, 0, "Moves", "", (int) EDriverType.ActivityDriver, (int) EDriverQuantityType.Shared, "", 1, 0, 0, 0, 2, 0, 0, 0);
-			AccountsAndAssignments(503);
+			upd.AddDriver3(5030, 100, 0, "Hours", "", (int) EDriverType.ActivityDriver, (int) EDriverQuantityType.Unique, "", 1, 1, 0, 0, 1, 0, 0, 0);
+			upd.AddDriver3(5030, 200, 0, "Moves", "", (int) EDriverType.ActivityDriver, (int) EDriverQuantityType.Shared, "", 1, 0, 0, 0, 2, 0, 0, 0);
+			AccountsAndAssignments(5030);
 
-			upd.DeleteDriver(503, 100);
+			upd.DeleteDriver(5030, 100);
 
-			Assert.Equal(new[] { "200" }, Rows("SELECT Id FROM M503_Drivers"));
+			Assert.Equal(new[] { "200" }, Rows("SELECT Id FROM M5030_Drivers"));
 			// module 0 takes its default driver, module 1 has none
-			Assert.Equal(new[] { "10:200", "11:", "12:200", "30:" }, Rows("SELECT Id, DriverId FROM M503_AccountCenter ORDER BY Id"));
+			Assert.Equal(new[] { "10:200", "11:", "12:200", "30:" }, Rows("SELECT Id, DriverId FROM M5030_AccountCenter ORDER BY Id"));
 			// a shared driver's flows take the quantities its other flows to the same account have
 			Assert.Equal(new[] { "20:7:::7:7", "22:7:::7:7" },
-				Rows("SELECT Id, FixedQuantity, VariableQuantity, FixedWeight, QuantityBasic, QuantityCalculated FROM M503_CostElement " +
+				Rows("SELECT Id, FixedQuantity, VariableQuantity, FixedWeight, QuantityBasic, QuantityCalculated FROM M5030_CostElement " +
 					"WHERE Id IN (20, 22) ORDER BY Id"));
 		}
 
