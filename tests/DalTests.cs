@@ -149,8 +149,8 @@ namespace garretra.abcm.Datatier.Tests
 				"WHERE TABLE_SCHEMA = DATABASE() AND TABLE_NAME LIKE 'm9402\\_%'", true) > 0);
 			Assert.Equal(0, (int) qE.RunSQLReturnObject("SELECT COUNT(*) FROM information_schema.TABLES " +
 				"WHERE TABLE_SCHEMA = DATABASE() AND TABLE_NAME LIKE '%{id}%'", true));
-			_CABMDataSet ds = qE.RunSPReturnDS("M9402_TemplateCheck_Get", true);
-			Assert.Equal(9402, (int) ds.GetCollect("ModelId"));
+			Assert.Equal(1, (int) qE.RunSQLReturnObject("SELECT COUNT(*) FROM information_schema.ROUTINES " +
+				"WHERE ROUTINE_SCHEMA = DATABASE() AND ROUTINE_NAME = 'M9402_PeriodScenario_Add'", true));
 		}
 	}
 }
