@@ -787,7 +787,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
         }
 
         #endregion Init Structures
-            #region XML property lists
+        #region XML property lists
 
         /// <summary>
         /// Reads an XML property list (<Prop PropId="..." Value="..."/> elements, AbcXmlTags) and returns
