@@ -31,7 +31,6 @@ namespace garretra.abcm.Datatier.QG
 		OpNotEqual = NotEqual,
 		eNotEqual = NotEqual,
 		notEqual = NotEqual,
-		NOT_EQUAL_TO = NotEqual,
 		IS_NOT_EQUAL = NotEqual,
 		IsNot = NotEqual,
 
@@ -83,8 +82,7 @@ namespace garretra.abcm.Datatier.QG
 		INNER = 0,
 		InnerJoin = INNER,
 		jtInner = INNER,
-		LeftJoin = 1,
-		left = LeftJoin,
+		left = 1,
 		right = 2
 	}
 

@@ -428,7 +428,7 @@ namespace garretra.abcm.Datatier.QG
 
 		private void Join(JoinType joinType, ETables leftTable, ETables rightTable, string[] leftColumns, string[] rightColumns, string subQuery)
 		{
-			string keyword = joinType == JoinType.LeftJoin ? " LEFT JOIN " : joinType == JoinType.right ? " RIGHT JOIN " : " INNER JOIN ";
+			string keyword = joinType == JoinType.left ? " LEFT JOIN " : joinType == JoinType.right ? " RIGHT JOIN " : " INNER JOIN ";
 			m_joinedTables.Add(rightTable);
 			m_joins.Add(() =>
 			{

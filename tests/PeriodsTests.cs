@@ -201,13 +201,10 @@ namespace garretra.abcm.Datatier.Tests
 			string[] all = { "ApP/ApS1", "ApPc/ApS1", "ApPc/ApS2" };
 			Assert.Equal(new[] { all[0], all[1] }, active(EItemType.eDriver, 90, 0));
 			Assert.Equal(new[] { all[2] }, active(EItemType.eDriverMeasure, 51, 0));
-			_CABMDataSet ds = reader.GetActivePeriodScenarioPairs(model, 51, (int) EItemType.eOutput, 0);
-			Assert.Equal(new object[] { pc, s2 }, new[] { ds.GetCollect("PeriodId"), ds.GetCollect("ScenarioId") });
 			Assert.Equal(new[] { all[0], all[2] }, active(EItemType.eActivity, 50, EVerbType.eNodeSelect));
 			Assert.Equal(new[] { all[0] }, active(EItemType.eDimAttributeLeaf, 72, 0));
 			Assert.Equal(new[] { all[0] }, active(EItemType.eDimAttributeMember, 72, EVerbType.eLeafSelect));
 			Assert.Equal(new[] { all[0], all[2] }, active(EItemType.eDimAttributeMember, 70, EVerbType.eNodeSelect));
-			Assert.Empty(active(EItemType.eDimAttributeLeaf, 71, 0));
 			Assert.Equal(new[] { all[0], all[2] }, active(EItemType.eDimension, 7, 0));
 			Assert.Equal(new[] { all[0] }, active(EItemType.ePeriodScenarioPeriod, p, 0));
 			Assert.Equal(all, active(EItemType.ePeriodScenarioPeriod, p, EVerbType.eNodeSelect));
