@@ -1,12 +1,23 @@
 using ABCTYPESLib;
+using garretra.abcm.Datatier.DAL;
 using garretra.abcm.Datatier.QG;
 using Xunit;
 
 namespace garretra.abcm.Datatier.Tests
 {
-	// The expected SQL is built from SchemaMap so that it holds whatever the physical names are.
+	// The expected SQL is built from SchemaMap so that it holds whatever the physical names are; each statement
+	// also runs once on the tables of a model made for it.
 	public class QueryGenTests
 	{
+		private static void Run(string sql, int modelId, int parameterCount)
+		{
+			QueryExecutor.Instance.CreateModelInModelDatabase(modelId);
+			DBParameter[] parameters = new DBParameter[parameterCount];
+			for (int i = 0; i < parameterCount; i++)
+				parameters[i] = new DBParameter("p" + i, System.Data.DbType.Int32, i);
+			QueryExecutor.Instance.RunSQL(sql, true, parameters);
+		}
+
 		private static string T(ETables table, string prefix)
 		{
 			return "[" + prefix + SchemaMap.TableName(table) + "]";
@@ -36,6 +47,7 @@ namespace garretra.abcm.Datatier.Tests
 				+ C(EProperty.AttributeAssociationProp_PeriodId) + " = ? AND " + C(EProperty.AttributeAssociationProp_ScenarioId) + " = 'O''Neil' AND "
 				+ C(EProperty.AttributeAssociationProp_AttributeId) + " = ? AND (" + C(EProperty.AttributeAssociationProp_ItemId) + " = ? OR "
 				+ C(EProperty.AttributeAssociationProp_ItemId) + " = ?)", q.GenerateQuery());
+			Run(q.GenerateQuery(), 7, 6);
 		}
 
 		[Fact]
@@ -52,11 +64,12 @@ namespace garretra.abcm.Datatier.Tests
 			q.FormSelectStmt(new ETables[] { ETables.DRIVERPVT }, new string[] { "Id" }, 0);
 			q.AddFromClauseSubQuery(inner, "NONE");
 			q.WherePhrase.AddCompareCondition(ETables.DRIVERPVT, EProperty.SOURCEID, ETables.NONE, EProperty.ACCOUNTID, CompareOperator.cmpEqualTo);
-			q.WherePhrase.AddCompareCondition(ETables.DRIVERPVT, EProperty.DRIVERID, CompareOperator.cmpEqualTo);
+			q.WherePhrase.AddCompareCondition(ETables.DRIVERPVT, EProperty.PERIODID, CompareOperator.cmpEqualTo);
 			q.Top = 1;
 			string pvt = T(ETables.DRIVERPVT, "M0_");
 			Assert.Equal("SELECT " + pvt + ".[Id] FROM " + pvt + ", (" + inner + ") [NONE] WHERE " + pvt + "." + C(EProperty.SOURCEID)
-				+ " = [NONE]." + C(EProperty.ACCOUNTID) + " AND " + pvt + "." + C(EProperty.DRIVERID) + " = ? LIMIT 1", q.GenerateQuery());
+				+ " = [NONE]." + C(EProperty.ACCOUNTID) + " AND " + pvt + "." + C(EProperty.PERIODID) + " = ? LIMIT 1", q.GenerateQuery());
+			Run(q.GenerateQuery(), 0, 2);
 
 			q.FormSelectStmt(new ETables[] { ETables.ePeriod }, new string[] { "*" });
 			Assert.Equal("SELECT * FROM " + T(ETables.ePeriod, ""), q.GenerateQuery());
