@@ -32,7 +32,7 @@ namespace garretra.abcm.Datatier.Tests
 		public void UpdatePlaceholdersFollowSetColumnsThenConditionsThenSubClauses()
 		{
 			QueryGen q = new QueryGen();
-			q.FormUpdateStmt(ETables.eAttributeAssociation, new string[] { "NumericValue", "", "Comment" }, 7);
+			q.FormUpdateStmt(ETables.eAttributeAssociation, new string[] { "NumericValue", "", "Comment" }, 9507);
 			q.WherePhrase.AddCompareCondition(default(ETables), EProperty.AttributeAssociationProp_PeriodId, CompareOperator.Equal);
 			WhereClause either = new WhereClause();
 			either.Relationship = WhereClauseRelationship.or;
@@ -43,11 +43,11 @@ namespace garretra.abcm.Datatier.Tests
 			q.WherePhrase.AddCompareCondition(ETables.eAttribute, EProperty.AttributeAssociationProp_ScenarioId, "O'Neil", false, CompareOperator.EQUAL);
 			q.WherePhrase.AddCompareCondition(default(ETables), EProperty.AttributeAssociationProp_AttributeId, CompareOperator.Equal);
 
-			Assert.Equal("UPDATE " + T(ETables.eAttributeAssociation, "M7_") + " SET [NumericValue] = ?, [Comment] = ? WHERE "
+			Assert.Equal("UPDATE " + T(ETables.eAttributeAssociation, "M9507_") + " SET [NumericValue] = ?, [Comment] = ? WHERE "
 				+ C(EProperty.AttributeAssociationProp_PeriodId) + " = ? AND " + C(EProperty.AttributeAssociationProp_ScenarioId) + " = 'O''Neil' AND "
 				+ C(EProperty.AttributeAssociationProp_AttributeId) + " = ? AND (" + C(EProperty.AttributeAssociationProp_ItemId) + " = ? OR "
 				+ C(EProperty.AttributeAssociationProp_ItemId) + " = ?)", q.GenerateQuery());
-			Run(q.GenerateQuery(), 7, 6);
+			Run(q.GenerateQuery(), 9507, 6);
 		}
 
 		[Fact]
