@@ -61,7 +61,7 @@ namespace garretra.abcm.Datatier.QG
 
 		public void FormSelectStmt(ETables[] tables, EProperty[] columns, int modelId)
 		{
-			FormSelectStmt(tables, Array.ConvertAll(columns, c => SchemaMap.ColumnName(tables[0], c)), modelId);
+			FormSelectStmt(tables, Names(tables[0], columns), modelId);
 		}
 
 		public void FormSelectStmt(ETables[] tables, string[] columns, int modelId)
@@ -71,7 +71,7 @@ namespace garretra.abcm.Datatier.QG
 
 		public void FormSelectStmt(ETables[] tables, EProperty[] columns)
 		{
-			FormSelectStmt(tables, Names(columns), -1);
+			FormSelectStmt(tables, columns, -1);
 		}
 
 		public void FormSelectStmt(ETables[] tables, string[] columns)
@@ -81,7 +81,7 @@ namespace garretra.abcm.Datatier.QG
 
 		public void FormInsertStmt(ETables table, EProperty[] columns, int modelId)
 		{
-			FormInsertStmt(table, Names(columns), modelId);
+			FormInsertStmt(table, Names(table, columns), modelId);
 		}
 
 		public void FormInsertStmt(ETables table, string[] columns, int modelId)
@@ -96,7 +96,7 @@ namespace garretra.abcm.Datatier.QG
 
 		public void FormUpdateStmt(ETables table, EProperty[] columns, int modelId)
 		{
-			FormUpdateStmt(table, Names(columns), modelId);
+			FormUpdateStmt(table, Names(table, columns), modelId);
 		}
 
 		public void FormUpdateStmt(ETables table, string[] columns, int modelId)
@@ -106,7 +106,7 @@ namespace garretra.abcm.Datatier.QG
 
 		public void FormUpdateStmt(ETables table, EProperty[] columns)
 		{
-			FormUpdateStmt(table, Names(columns), -1);
+			FormUpdateStmt(table, columns, -1);
 		}
 
 		public void FormUpdateStmt(ETables table, string[] columns)
@@ -213,7 +213,7 @@ namespace garretra.abcm.Datatier.QG
 		/// <summary>Joins the sub-query under the name of rightTable.</summary>
 		public void CreateJoin(JoinType joinType, ETables leftTable, ETables rightTable, EProperty leftColumn, EProperty rightColumn, string subQuery)
 		{
-			Join(joinType, leftTable, rightTable, new string[] { SchemaMap.ColumnName(leftColumn) }, new string[] { SchemaMap.ColumnName(rightColumn) }, subQuery);
+			Join(joinType, leftTable, rightTable, new string[] { SchemaMap.ColumnName(leftTable, leftColumn) }, new string[] { SchemaMap.ColumnName(rightTable, rightColumn) }, subQuery);
 		}
 
 		public void CreateJoin(JoinType joinType, ETables leftTable, ETables rightTable, string leftColumn, string rightColumn)
@@ -223,18 +223,18 @@ namespace garretra.abcm.Datatier.QG
 
 		public void CreateJoin(JoinType joinType, ETables leftTable, ETables rightTable, string leftColumn, EProperty rightColumn)
 		{
-			Join(joinType, leftTable, rightTable, new string[] { leftColumn }, new string[] { SchemaMap.ColumnName(rightColumn) }, null);
+			Join(joinType, leftTable, rightTable, new string[] { leftColumn }, new string[] { SchemaMap.ColumnName(rightTable, rightColumn) }, null);
 		}
 
 		/// <summary>Joins on several column pairs.</summary>
 		public void CreateJoin(JoinType joinType, ETables leftTable, ETables rightTable, EProperty[] leftColumns, EProperty[] rightColumns)
 		{
-			Join(joinType, leftTable, rightTable, Names(leftColumns), Names(rightColumns), null);
+			Join(joinType, leftTable, rightTable, Names(leftTable, leftColumns), Names(rightTable, rightColumns), null);
 		}
 
 		public void CreateGroupBy(ETables table, EProperty column)
 		{
-			string name = SchemaMap.ColumnName(column);
+			string name = SchemaMap.ColumnName(table, column);
 			m_groupBy.Add(() => Column(table, name));
 		}
 
@@ -247,7 +247,7 @@ namespace garretra.abcm.Datatier.QG
 
 		public void CreateOrderBy(OrderByDirection direction, EProperty column, ETables table)
 		{
-			CreateOrderBy(direction, SchemaMap.ColumnName(column), table);
+			CreateOrderBy(direction, SchemaMap.ColumnName(table, column), table);
 		}
 
 		public void CreateOrderBy(OrderByDirection direction, string column, ETables table)
@@ -450,9 +450,9 @@ namespace garretra.abcm.Datatier.QG
 			return modelId >= 0 ? "M" + modelId.ToString(CultureInfo.InvariantCulture) + "_" : "";
 		}
 
-		private static string[] Names(EProperty[] columns)
+		private static string[] Names(ETables table, EProperty[] columns)
 		{
-			return Array.ConvertAll(columns, SchemaMap.ColumnName);
+			return Array.ConvertAll(columns, c => SchemaMap.ColumnName(table, c));
 		}
 	}
 }

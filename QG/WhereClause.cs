@@ -35,7 +35,7 @@ namespace garretra.abcm.Datatier.QG
 		/// <summary>column = ? (a parameter)</summary>
 		public void AddCompareCondition(ETables table, EProperty column)
 		{
-			AddCompareCondition(table, SchemaMap.ColumnName(column), CompareOperator.Equal);
+			AddCompareCondition(table, SchemaMap.ColumnName(table, column), CompareOperator.Equal);
 		}
 
 		/// <summary>column op ? (a parameter); the column is a name or an expression such as Count(*)</summary>
@@ -57,7 +57,7 @@ namespace garretra.abcm.Datatier.QG
 		/// </summary>
 		public void AddCompareCondition(ETables table, EProperty column, object value, bool isSubQuery, CompareOperator op)
 		{
-			AddCompareCondition(table, SchemaMap.ColumnName(column), value, isSubQuery, op);
+			AddCompareCondition(table, SchemaMap.ColumnName(table, column), value, isSubQuery, op);
 		}
 
 		/// <summary>As above, with a column name.</summary>
@@ -78,7 +78,7 @@ namespace garretra.abcm.Datatier.QG
 		/// <summary>column IN (v1, v2, ...), the values inline</summary>
 		public void AddINCondition(ETables table, EProperty column, Array values)
 		{
-			AddINCondition(table, SchemaMap.ColumnName(column), values);
+			AddINCondition(table, SchemaMap.ColumnName(table, column), values);
 		}
 
 		/// <summary>column IN (v1, v2, ...), the values inline</summary>
@@ -94,7 +94,7 @@ namespace garretra.abcm.Datatier.QG
 		/// <summary>column NOT IN (sub-query)</summary>
 		public void AddNotINCondition(ETables table, EProperty column, string subQuery)
 		{
-			string name = SchemaMap.ColumnName(column);
+			string name = SchemaMap.ColumnName(table, column);
 			m_conditions.Add((q, fn) => q.Column(table, name) + " NOT IN (" + subQuery + ")");
 		}
 
