@@ -45,7 +45,7 @@ namespace garretra.abcm.Datatier.DAL
 
 		public object GetCollectByIndex(int index)
 		{
-			return table.Rows[position][index];
+			return GetValue(index);
 		}
 
 		/// <summary>The value of the named column of the current row; the name is matched ignoring case.</summary>
