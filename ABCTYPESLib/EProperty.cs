@@ -356,9 +356,8 @@ namespace ABCTYPESLib
 		eProperty_IsPublic = 70,
 		// IsPublic
 		ePropertyCategory_Visibility = 71,
-		// PropertyCategoryId
+		// PropertyId (of ItemProperty and PropertyCategoryProperty)
 		eProperty_PropertyCategoryId = 72,
-		ePropertyCategoryProperty_PropertyCategoryId = eProperty_PropertyCategoryId,
 		// DisplayName
 		ePropertyCategory_DisplayName = 73,
 		// DisplayOrder
@@ -394,6 +393,10 @@ namespace ABCTYPESLib
 		// the cost of a cost element as callers set it: not FixedCost's aliases, since UpdateCostElement2 skips
 		// epItemFixedCost and writes these to it
 		epCostElementFixedCost = 89,
-		epCostElementTotCost = 90
+		epCostElementTotCost = 90,
+		// PropertyCategoryId, the category column of PropertyCategoryProperty (eProperty_PropertyCategoryId is its PropertyId)
+		ePropertyCategoryProperty_PropertyCategoryId = 101,
+		// Icon of a dimension, as the property column map names it for cDimensionUpdate.UpdateDimension's property lists
+		ABC_PROP_DIMENSION_TYPE_ICON = 102
 	}
 }

@@ -145,6 +145,7 @@ namespace garretra.abcm.Datatier.QG
 			{ EProperty.eProperty_IsPublic, "IsVisible" },
 			{ EProperty.ePropertyCategory_Visibility, "IsPublic" },
 			{ EProperty.eProperty_PropertyCategoryId, "PropertyId" },
+			{ EProperty.ePropertyCategoryProperty_PropertyCategoryId, "PropertyCategoryId" },
 			{ EProperty.ePropertyCategory_DisplayName, "DisplayName" },
 			{ EProperty.ePropertyCategory_DisplayOrder, "DisplayOrder" },
 			{ EProperty.eItemProperty_ItemTypeId, "ItemTypeId" },

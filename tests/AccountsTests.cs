@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using ABCTYPESLib;
 using garretra.abcm.Datatier.BTDBInterfaces.DDLQueries;
 using garretra.abcm.Datatier.BTDBInterfaces.db_IOros;
+using garretra.abcm.Datatier.BTDBInterfaces.db_Models;
 using garretra.abcm.Datatier.DAL;
 using Xunit;
 
@@ -11,7 +13,7 @@ namespace garretra.abcm.Datatier.Tests
 	/// <summary>
 	/// Accounts/centers, cost elements and the property column map through cAccountCenterUpdate, cCostElementUpdate and
 	/// cPropertyDefinition, on models 600..609. Each model has dimension 1 (Europe > France, Spain) in dimension view 50
-	/// of module 1, and dimension 2 in no view.
+	/// of module 1, and dimension 2 in no view; the test of two dimension orders makes its model with cModels.AddModel.
 	/// </summary>
 	public class AccountsTests
 	{
@@ -86,6 +88,43 @@ namespace garretra.abcm.Datatier.Tests
 			Assert.Equal(family, Get(m, "SELECT ParentId FROM M_DimViewHierarchy WHERE DimViewId = 50 AND ItemId = 101 AND Name = 'Spain'"));
 			Assert.Equal(all, Get(m, "SELECT ParentId FROM M_DimViewHierarchy WHERE DimViewId = 50 AND ItemId = " + family));
 			Assert.Equal(0, Get(m, "SELECT ParentId FROM M_DimViewHierarchy WHERE DimViewId = 50 AND ItemId = " + all));
+		}
+
+		// Region (1): Europe > France and Channel (2): Retail, in two views of the module, one in each order
+		[Fact]
+		public void AddAccountReachesAllInViewsOfEitherDimensionOrder()
+		{
+			int m = new cModels().AddModel("Two orders", "", 1);
+			cDimensionUpdate dimensions = new cDimensionUpdate();
+			dimensions.AddDimension(m, 1, "Region", "R", 0, "");
+			dimensions.AddDimension(m, 2, "Channel", "C", 0, "");
+			cDimMemberUpdate members = new cDimMemberUpdate();
+			members.AddDimMember(m, Europe, 1, 0, "Europe", "EU", 1);
+			members.AddDimMember(m, France, 1, Europe, "France", "FR", 2);
+			members.AddDimMember(m, 20, 2, 0, "Retail", "RT", 1);
+			cDimViewOrderUpdate order = new cDimViewOrderUpdate();
+			new cDimViewUpdate().AddDimView(m, 51, "Region, Channel", Module, true);
+			order.AddDimViewOrder(m, 51, 1, 1);
+			order.AddDimViewOrder(m, 51, 2, 2);
+			new cDimViewUpdate().AddDimView(m, 52, "Channel, Region", Module, false);
+			order.AddDimViewOrder(m, 52, 2, 1);
+			order.AddDimViewOrder(m, 52, 1, 2);
+
+			new cAccountCenterUpdate().AddAccount(m, 100, "Paris shop", "PS", P, S, Module, new int[] { 1, 2 }, new int[] { France, 20 },
+				(int) EItemType.DRIVER);
+
+			Assert.Equal(new[] { "France", "Europe", "All" }, Ancestors(m, 51, 100));
+			Assert.Equal(new[] { "Europe", "Retail", "All" }, Ancestors(m, 52, 100));
+		}
+
+		// the names of an item's ancestors in a view, from its parent up
+		private List<string> Ancestors(int model, int view, int item)
+		{
+			List<string> names = new List<string>();
+			cDimViewHierarchy hierarchy = new cDimViewHierarchy();
+			for (int parent = hierarchy.GetParentId(model, view, item); parent > 0; parent = hierarchy.GetParentId(model, view, parent))
+				names.Add((string) Get(model, "SELECT Name FROM M_AccountCenter WHERE Id = " + parent));
+			return names;
 		}
 
 		[Fact]

@@ -40,11 +40,9 @@ namespace garretra.abcm.Datatier.Tests
 			return Col(ds, name).Select(v => Convert.ToInt32(v)).ToList();
 		}
 
-		// <Prop PropId=".." Value=".."/> list, with the property column map rows it needs
-		private string Props(params object[] idValues)
+		// <Prop PropId=".." Value=".."/> list; the shipped property column map gives the columns
+		private static string Props(params object[] idValues)
 		{
-			qE.RunSQL("INSERT IGNORE INTO " + SchemaMap.TableName(ETables.eTablePropertyColumnMap) + " (Id, ColumnName, DataType) " +
-				"VALUES (2, 'Name', 2), (28, 'Formula', 2), (58, 'DefaultValue', 1)", true);
 			string xml = "<Props>";
 			for (int i = 0; i < idValues.Length; i += 2)
 				xml += "<Prop PropId=\"" + (int) idValues[i] + "\" Value=\"" + idValues[i + 1] + "\"/>";
@@ -73,6 +71,9 @@ namespace garretra.abcm.Datatier.Tests
 			Assert.Equal("Price", rd.GetAttributeNameById(m, 7, ref type));
 			Assert.Equal(3, type);
 			Assert.Equal("EUR", Scalar("SELECT Measure FROM M700_Attribute WHERE Id = ?", 7));
+			string xml = Props(EProperty.NumericAttribProp_Measure, "USD");
+			up.UpdateValueNumericAttribute(m, 7, 0, ref xml);
+			Assert.Equal("USD", Scalar("SELECT Measure FROM M700_Attribute WHERE Id = ?", 7));
 		}
 
 		[Fact]
@@ -209,7 +210,7 @@ namespace garretra.abcm.Datatier.Tests
 				"(701, 1, 'Alpha', 0), (702, 2, 'Beta', 1), (703, 1, 'Gamma', 0), (6, 1, 'Six', 1)", true);
 			qE.RunSQL("INSERT INTO " + itemProps + " (ItemTypeId, PropertyId, IsVisible, IsEnabled) VALUES " +
 				"(3, 701, 1, 1), (13, 702, 0, 1), (2, 703, 1, 0), (4, 701, 1, 1), (3, 6, 1, 1)", true);
-			qE.RunSQL("INSERT INTO " + catProps + " (PropertyCategoryId, PropertyId) VALUES (700, 6), (700, 701)", true);
+			qE.RunSQL("INSERT INTO " + catProps + " (PropertyCategoryId, PropertyId) VALUES (700, 6), (6, 701), (6, 702)", true);
 			Property p = new Property();
 			Func<_CABMDataSet, string, int[]> mine = (ds, col) => Ids(ds, col).Where(i => i > 700 && i < 710).ToArray();
 
@@ -221,7 +222,10 @@ namespace garretra.abcm.Datatier.Tests
 			Assert.Equal(new[] { 701, 701, 702 }, mine(p.GetItemPropertyRelation(-1), "PropertyId").OrderBy(i => i));
 			// item types 3, 13 and 2 only
 			Assert.Equal(new[] { 701, 702 }, mine(p.GetAccountPropertiesForSearch(-1), "PropertyId").OrderBy(i => i));
-			Assert.Equal(1, p.GetAllCategoryPropertyRelations(-1).RecordCount);
+			// the relations of category 6 whose property is public and enabled for an item type
+			_CABMDataSet relations = p.GetAllCategoryPropertyRelations(-1);
+			Assert.Equal(new[] { 6 }, Ids(relations, "PropertyCategoryId"));
+			Assert.Equal(new[] { 702 }, Ids(relations, "PropertyId"));
 		}
 	}
 }

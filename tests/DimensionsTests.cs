@@ -1,5 +1,6 @@
 using System.Data;
 using System.Xml;
+using ABCTYPESLib;
 using garretra.abcm.Datatier.BTDBInterfaces.DDLQueries;
 using garretra.abcm.Datatier.BTDBInterfaces.db_IOros;
 using garretra.abcm.Datatier.DAL;
@@ -58,8 +59,10 @@ namespace garretra.abcm.Datatier.Tests
 			qE.RunSQL("INSERT INTO M400_AccountCenter (Id, PeriodId, ScenarioId, Dim3) VALUES (1, 1, 1, 7)", true);
 			Assert.True(dimension.IsInUse(400, 3));
 
-			qE.RunSQL("REPLACE INTO PropertyColumnMap (Id, ColumnName, DataType) VALUES (9401, 'Description', 2), (9402, 'Icon', 1)", true);
-			update.UpdateDimension(400, 3, "<Props><Prop PropId=\"9401\" Value=\"Areas\"/><Prop PropId=\"9402\" Value=\"5\"/></Props>");
+			update.UpdateDimension(400, 3, "<Props><Prop PropId=\"" + (int) EProperty.DRIVERSDESCRIPTION + "\" Value=\"Areas\"/><Prop PropId=\"" +
+				(int) EProperty.ABC_PROP_DIMENSION_TYPE_ICON + "\" Value=\"5\"/></Props>");
+			// a property with no column changes nothing
+			update.UpdateDimension(400, 3, "<Props><Prop PropId=\"9999\" Value=\"x\"/></Props>");
 			_CABMDataSet region = dimension.GetDimensionByName(400, "Region");
 			Assert.Equal("Areas", region.GetCollect("Description"));
 			Assert.Equal(5, region.GetCollect("Icon"));
@@ -133,8 +136,7 @@ namespace garretra.abcm.Datatier.Tests
 		{
 			AddRegions(403);
 			cDimMemberUpdate update = new cDimMemberUpdate();
-			qE.RunSQL("REPLACE INTO PropertyColumnMap (Id, ColumnName, DataType) VALUES (9403, 'LevelId', 1)", true);
-			update.UpdateDimMember(403, 13, "<Props><Prop PropId=\"9403\" Value=\"4\"/></Props>");
+			update.UpdateDimMember(403, 13, "<Props><Prop PropId=\"" + (int) EProperty.eLevelId + "\" Value=\"4\"/></Props>");
 			update.UpdateDimMemberNameRefnum(403, 11, "Francia", "FRA");
 			cDimMember member = new cDimMember();
 			_CABMDataSet france = member.GetById(403, 11);

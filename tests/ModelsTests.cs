@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using ABCTYPESLib;
 using garretra.abcm.Datatier.BTDBInterfaces.AbcUtil;
 using garretra.abcm.Datatier.BTDBInterfaces.bus_TakeANumber;
 using garretra.abcm.Datatier.BTDBInterfaces.db_Models;
@@ -151,16 +152,9 @@ namespace garretra.abcm.Datatier.Tests
 		[Fact]
 		public void SummarizesAModel()
 		{
-			const int id = 101;
+			int id = new cModels().AddModel("Summary", "", 1);
 			cDDLQueries ddl = new cDDLQueries();
-			ddl.CreateModelInModelDatabase(id);
 			Assert.True(ddl.AnalyzeTablesAfterImport(id) && ddl.AnalyzeTablesAfterCalc(id));
-			// items of period 1 / scenario 1 in module 0: types 1 account, 2 balance adjustment, 3 center, 4 external unit
-			qE.RunSQL("INSERT INTO M101_AccountCenter (Id, PeriodId, ScenarioId, ModuleId, Type, CostPrimaryEntered, CostPrimaryAssigned, " +
-				"CostPrimaryBOC) VALUES (1, 1, 1, 0, 1, 100, 20, 3), (2, 1, 1, 0, 2, 0, 0, 0), (3, 1, 1, 0, 3, 0, 0, 0), " +
-				"(4, 1, 1, 0, 4, 0, 0, 0), (5, 1, 1, 0, 3, 0, 0, 0), (1, 2, 1, 0, 1, 7, 0, 0)", true);
-			qE.RunSQL("INSERT INTO M101_CostElement (Id, PeriodId, ScenarioId, Type) VALUES (1, 1, 1, 5), (2, 1, 1, 5), (3, 1, 1, 6)", true);
-			qE.RunSQL("INSERT INTO M101_ReCycle (PeriodId, ScenarioId) VALUES (1, 1)", true);
 			cPeriodUpdate periods = new cPeriodUpdate();
 			int p1 = periods.AddPeriodDefinition("SumP1", "SumP1", 0, 1, DateTime.Today, DateTime.Today, "");
 			int p2 = periods.AddPeriodDefinition("SumP2", "SumP2", 0, 1, DateTime.Today, DateTime.Today, "");
@@ -170,35 +164,55 @@ namespace garretra.abcm.Datatier.Tests
 			pairs.AddPeriodScenario(id, p1, s1, 0, 0, 0, "");
 			pairs.AddPeriodScenario(id, p2, s1, 0, 0, 0, "");
 			pairs.AddPeriodScenario(id, p2, s2, 0, 0, 0, "");
+			// items of module 0 on member 10 of dimension 1: accounts 20, 21 (and 20 in p2), balance adjustment 22,
+			// centers 23, 25, external unit 24
+			new cDimensionUpdate().AddDimension(id, 1, "Region", "R", 0, "");
+			new cDimMemberUpdate().AddDimMember(id, 10, 1, 0, "Europe", "EU", 1);
+			Action<int, int, int> add = (item, type, period) => new cAccountCenterUpdate().AddAccount(id, item, "I" + item, "I" + item,
+				period, s1, 0, new[] { 1 }, new[] { 10 }, type);
+			add(20, 1, p1); add(21, 1, p1); add(22, 2, p1); add(23, 3, p1); add(24, 4, p1); add(25, 3, p1); add(20, 1, p2);
+			cCostElementUpdate costs = new cCostElementUpdate();
+			costs.AddEnteredCostElement(id, 30, p1, s1, "Rent", "RENT", 0, 20, 100.0);
+			costs.AddEnteredCostElement(id, 31, p1, s1, "Power", "PWR", 0, 21, 50.0);
+			costs.AddEnteredCostElement(id, 32, p2, s1, "Rent", "RENT", 0, 20, 7.0);
+			// the calculation records the cycles it finds
+			qE.RunSQL("INSERT INTO M" + id + "_ReCycle (PeriodId, ScenarioId) VALUES (" + p1 + ", " + s1 + ")", true);
 
 			cModelSummary summary = new cModelSummary();
-			Assert.Equal(1, summary.GetNumOfAccounts(id, 0, 1, 1, false));
-			Assert.Equal(2, summary.GetNumOfAccounts(id, 0, 1, 1, true));
-			Assert.Equal(2, summary.GetNumOfCenters(id, 0, 1, 1));
-			Assert.Equal(1, summary.GetNumOfExternalUnits(id, 1, 1));
-			Assert.Equal(2, summary.GetNumOfCostElements(id, 1, 1, 5));
-			Assert.Equal(1, summary.GetNumOfCycles(id, 1, 1));
-			Assert.Equal(0, summary.GetNumOfDrivers(id));
+			Assert.Equal(2, summary.GetNumOfAccounts(id, 0, p1, s1, false));
+			Assert.Equal(3, summary.GetNumOfAccounts(id, 0, p1, s1, true));
+			Assert.Equal(2, summary.GetNumOfCenters(id, 0, p1, s1));
+			Assert.Equal(1, summary.GetNumOfExternalUnits(id, p1, s1));
+			// with no filter the type still counts
+			Assert.Equal(3, summary.GetNumOfAccounts(id, -1, -1, -1, false));
+			Assert.Equal(2, summary.GetNumOfCenters(id, -1, -1, -1));
+			Assert.Equal(1, summary.GetNumOfExternalUnits(id, -1, -1));
+			Assert.Equal(2, summary.GetNumOfCostElements(id, p1, s1, (int) EItemType.epDirect));
+			Assert.Equal(1, summary.GetNumOfCycles(id, p1, s1));
+			Assert.Equal(4, summary.GetNumOfDrivers(id));
 			Assert.Equal(2, summary.GetNumOfPeriods(id));
 			Assert.Equal(2, summary.GetNumOfScenarios(id));
-			Assert.Equal(123.0, summary.GetTotalCost(id, 0, 1, 1));
-			Assert.Equal(-1.0, summary.GetTotalCost(id, 0, 3, 1));
+			// the total cost sums the accounts' primary costs
+			Assert.Equal(150.0, summary.GetTotalCost(id, 0, p1, s1));
+			Assert.Equal(157.0, summary.GetTotalCost(id, -1, -1, -1));
+			Assert.Equal(-1.0, summary.GetTotalCost(id, 0, p1, s2));
 
 			new cModels().GenerateReportTables(id);
-			Assert.Equal(123.0, qE.RunSQLReturnObject("SELECT TotalCost FROM M101_RptCost WHERE Id = 1 AND PeriodId = 1", true));
+			Assert.Equal(100.0, qE.RunSQLReturnObject("SELECT TotalCost FROM M" + id + "_RptCost WHERE Id = 20 AND PeriodId = " + p1, true));
 		}
 
+		// the numbers follow the model's default drivers 1-4: an item can take the first
 		[Fact]
 		public void TakesSuccessiveNumbersBatchByBatch()
 		{
-			const int id = 102;
-			new cDDLQueries().CreateModelInModelDatabase(id);
+			int id = new cModels().AddModel("Numbers", "", 1);
 			cTakeANumber numbers = new cTakeANumber();
 			int first = numbers.GetANumber(id, "ItemId");
-			Assert.Equal(1001, Count("SELECT NextNumber FROM M102_Properties WHERE PropertyGroupName = 'ItemId'", true));
+			new cDriverUpdate().AddDriver(id, first, 0, "Hours", "", 0, 0);
+			Assert.Equal(first + 999, Count("SELECT NextNumber FROM M" + id + "_Properties WHERE PropertyGroupName = 'ItemId'", true));
 			for (int n = 1; n <= 1000; n++)
 				Assert.Equal(first + n, numbers.GetANumber(id, ""));
-			Assert.Equal(2001, Count("SELECT NextNumber FROM M102_Properties WHERE PropertyGroupName = 'ItemId'", true));
+			Assert.Equal(first + 1999, Count("SELECT NextNumber FROM M" + id + "_Properties WHERE PropertyGroupName = 'ItemId'", true));
 		}
 	}
 }

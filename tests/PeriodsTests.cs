@@ -4,6 +4,7 @@ using System.Data;
 using ABCTYPESLib;
 using garretra.abcm.Datatier.BTDBInterfaces.db_IOros;
 using garretra.abcm.Datatier.BTDBInterfaces.DDLQueries;
+using garretra.abcm.Datatier.BTDBInterfaces.db_Models;
 using garretra.abcm.Datatier.BTDBInterfaces.db_ioros;
 using garretra.abcm.Datatier.BTInterfaces.db_IOros;
 using garretra.abcm.Datatier.DAL;
@@ -158,15 +159,14 @@ namespace garretra.abcm.Datatier.Tests
 			Assert.Equal(new object[] { 1, 4 }, Column(ds, "DataStatus").ToArray());
 			Assert.Equal(new object[] { p, p }, Column(ds, "PeriodId").ToArray());
 
-			// 3001 and 3002 have columns, 3003 has none
-			Sql("INSERT INTO PropertyColumnMap (Id, ColumnName, DataType) VALUES (3001, 'Note', 2), (3002, 'CalcStatus', 1)");
-			update.UpdatePeriodScenario(300, p, s1, 0, 0, 0,
-				"<Props><Prop PropId='3001' Value='1e3'/><Prop PropId='3002' Value='7'/><Prop PropId='3003' Value='x'/></Props>");
-			string row = "SELECT CONCAT(Note, '/', CalcStatus, '/', ViewerAccess) FROM PeriodScenario WHERE ModelId = 300 AND ScenarioId = ?";
-			Assert.Equal("1e3/7/2", qE.RunSQLReturnObject(row, true, new DBParameter("Id", DbType.Int32, s1)));
-			update.UpdatePeriodScenario(300, p, s1, 0, 0, 0, "<Props><Prop PropId='3001' Value=''/></Props>");
+			// the data status has a column in the shipped property map, 3003 has none
+			string xml = "<Props><Prop PropId='" + (int) EProperty.ePSType + "' Value='7'/><Prop PropId='3003' Value='x'/></Props>";
+			update.UpdatePeriodScenario(300, p, s1, 0, 0, 0, xml);
+			string row = "SELECT CONCAT(DataStatus, '/', CalcStatus, '/', ViewerAccess, '/', Note) FROM PeriodScenario WHERE ModelId = 300 AND ScenarioId = ?";
+			Assert.Equal("7/3/2/n1", qE.RunSQLReturnObject(row, true, new DBParameter("Id", DbType.Int32, s1)));
+			update.UpdatePeriodScenario(300, p, s1, 0, 0, 0, "<Props><Prop PropId='" + (int) EProperty.ePSType + "' Value=''/></Props>");
 			Assert.Equal(DBNull.Value, qE.RunSQLReturnObject(row, true, new DBParameter("Id", DbType.Int32, s1)));
-			Assert.Equal("/0/0", qE.RunSQLReturnObject(row, true, new DBParameter("Id", DbType.Int32, s2)));
+			Assert.Equal("4/0/0/", qE.RunSQLReturnObject(row, true, new DBParameter("Id", DbType.Int32, s2)));
 
 			update.DeletePeriodScenario(300, p, s1);
 			Assert.Equal(new object[] { s2 }, Column(reader.GetModelPeriodScenarios(300), "ScenarioId").ToArray());
@@ -186,6 +186,8 @@ namespace garretra.abcm.Datatier.Tests
 			update.AddPeriodScenario(model, p, s1, 1, 0, 0, "");
 			update.AddPeriodScenario(model, pc, s1, 2, 0, 0, "");
 			update.AddPeriodScenario(model, pc, s2, 3, 0, 0, "");
+			// another model's pair stays out of this model's pairs
+			update.AddPeriodScenario(new cModels().AddModel("Other pairs", "", 1), p, s2, 0, 0, 0, "");
 			string ps1 = p + ", " + s1 + ")", pcs1 = pc + ", " + s1 + ")", pcs2 = pc + ", " + s2 + ")";
 			// attributes 50 > (51 measure, 52 > 53 output), 60 elsewhere; members of dimension 7: 70 > 71 > 72
 			Sql("INSERT INTO M301_Attribute (Id, Type, ParentId) VALUES (50, 30, 0), (51, 31, 50), (52, 30, 50), (53, 32, 52), (60, 31, 0)");

@@ -1,9 +1,31 @@
--- The columns behind the property ids (ABCTYPESLib.EProperty) that account and cost element updates set
--- (cPropertyDefinition.GetPropertyColumnNameAndType). DataType: 1 numeric, 2 string (EPropertyDataType).
+-- The columns behind the property ids (ABCTYPESLib.EProperty) that updates from an XML property list set
+-- (cPropertyDefinition.GetPropertyColumnNameAndType, BusTierHelpers.GetSQLAndPropValuesFromXML): the columns
+-- of accounts and cost elements, M<id>_Drivers, M<id>_Dimension, M<id>_DimMember, M<id>_Attribute,
+-- M<id>_NumericAttribute and PeriodScenario. DataType: 1 numeric, 2 string (EPropertyDataType).
 INSERT INTO PropertyColumnMap (Id, ColumnName, DataType) VALUES
+	(1, 'Id', 1),
 	(2, 'Name', 2),
+	(3, 'ParentId', 1),
+	(4, 'Type', 1),
 	(5, 'Refnum', 2),
+	(6, 'PeriodId', 1),
+	(7, 'ScenarioId', 1),
+	(9, 'ModelId', 1),
 	(10, 'DriverId', 1),
+	(13, 'DimensionId', 1),
+	(17, 'SequenceNo', 1),
+	(18, 'LevelId', 1),
+	(22, 'Description', 2),
+	(23, 'ImplementationType', 1),
+	(24, 'QuantityType', 1),
+	(25, 'UseFixedQuantities', 1),
+	(26, 'UseVariableQuantities', 1),
+	(27, 'UseWeightedQuantities', 1),
+	(28, 'Formula', 2),
+	(29, 'IdleFlowMethod', 1),
+	(30, 'FixedDQOverride', 1),
+	(31, 'VariableDQOverride', 1),
+	(32, 'UserEnteredCostAllocation', 1),
 	(33, 'AllocatedCost', 1),
 	(35, 'FixedCost', 1),
 	(36, 'VariableCost', 1),
@@ -11,4 +33,13 @@ INSERT INTO PropertyColumnMap (Id, ColumnName, DataType) VALUES
 	(38, 'VariableQuantity', 1),
 	(39, 'FixedWeight', 1),
 	(40, 'VariableWeight', 1),
-	(44, 'UserOutputQuantity', 1);
+	(44, 'UserOutputQuantity', 1),
+	(52, 'FitOptions', 1),
+	(53, 'PropShares', 2),
+	(54, 'EntityType', 1),
+	(55, 'ValueType', 1),
+	(56, 'Category', 1),
+	(57, 'Measure', 2),
+	(58, 'DefaultValue', 2),
+	(59, 'DataStatus', 1),
+	(102, 'Icon', 1);

@@ -3,7 +3,8 @@
 -- The dimension coordinate columns Dim<dimensionId> (int NULL) are added to M{id}_AccountCenter
 -- and M{id}_DimMemberAttributes when a dimension is created.
 
--- accounts/centers (items), one row per item and period/scenario
+-- accounts/centers (items), one row per item and period/scenario; M{id}_Account_Add leaves the cost sums
+-- at 0, which entered costs and assignments add to
 CREATE TABLE M{id}_AccountCenter (
 	Id int NOT NULL,
 	PeriodId int NOT NULL,
@@ -20,12 +21,12 @@ CREATE TABLE M{id}_AccountCenter (
 	UserOutputQuantity double NULL,
 	AllocatedCost double NULL,
 	AllocatedCostIn double NULL,
-	CostPrimaryEntered double NULL,
-	CostPrimaryAssigned double NULL,
-	CostPrimaryBOC double NULL,
-	CostReceivedBOC double NULL,
-	CostReceivedAssigned double NULL,
-	CostGivenBOC double NULL,
+	CostPrimaryEntered double NULL DEFAULT 0,
+	CostPrimaryAssigned double NULL DEFAULT 0,
+	CostPrimaryBOC double NULL DEFAULT 0,
+	CostReceivedBOC double NULL DEFAULT 0,
+	CostReceivedAssigned double NULL DEFAULT 0,
+	CostGivenBOC double NULL DEFAULT 0,
 	UnitCostEntered double NULL,
 	PRIMARY KEY (Id, PeriodId, ScenarioId)
 )
@@ -56,12 +57,13 @@ CREATE TABLE M{id}_CostElement (
 )
 GO
 -- driver definitions and driver centers; rows 1-4 are added by cModels.AddDefaultDrivers. The Add*
--- methods write only some columns: Type defaults to EItemType.Driver (driver centers give theirs), a
--- center's ImplementationType/QuantityType to 0 (no driver), the flags read back as numbers to 0
+-- methods write only some columns: ParentId defaults to 0 (the root), Type to EItemType.Driver (driver
+-- centers give theirs), a center's ImplementationType/QuantityType to 0 (no driver), the flags read back
+-- as numbers to 0
 CREATE TABLE M{id}_Drivers (
 	Id int NOT NULL PRIMARY KEY,
 	Name varchar(255) NULL,
-	ParentId int NULL,
+	ParentId int NULL DEFAULT 0,
 	Type int NULL DEFAULT 7,
 	Description varchar(1024) NULL,
 	ImplementationType int NULL DEFAULT 0,
@@ -184,13 +186,13 @@ CREATE TABLE M{id}_DimMemberAttributes (
 	PRIMARY KEY (Id, PeriodId, ScenarioId)
 )
 GO
--- id counters (cTakeANumberUpdate); "ItemId" is the default group
+-- id counters (cTakeANumberUpdate); "ItemId" is the default group, its numbers follow the default drivers 1-4
 CREATE TABLE M{id}_Properties (
 	PropertyGroupName varchar(255) NOT NULL PRIMARY KEY,
 	NextNumber int NOT NULL DEFAULT 1
 )
 GO
-INSERT INTO M{id}_Properties (PropertyGroupName, NextNumber) VALUES ('ItemId', 1)
+INSERT INTO M{id}_Properties (PropertyGroupName, NextNumber) VALUES ('ItemId', 5)
 GO
 -- total driver quantities per period (BusTierHelpers.OnAssignment)
 CREATE TABLE M{id}_TDQPeriod (

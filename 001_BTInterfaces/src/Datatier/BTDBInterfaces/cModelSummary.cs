@@ -76,14 +76,11 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.AbcUtil
 					p = new DBParameter("ScenarioId", DbType.Int32, scenarioID);
 					parmArray.Add(p);
 				}
-				if (parmArray.Count > 0)
-				{
-					ArrayList myList = new ArrayList();
-					myList.Add((int)EAcctTypes.ACCT_DIRECT);
-					if (includeBalAdj)
-						myList.Add((int)EAcctTypes.ACCT_BALANCE_ADJ);
-					queryGen.WherePhrase.AddINCondition(tables[0], EProperty.TYPE, (int[])myList.ToArray(typeof(int)));
-				}
+				ArrayList myList = new ArrayList();
+				myList.Add((int)EAcctTypes.ACCT_DIRECT);
+				if (includeBalAdj)
+					myList.Add((int)EAcctTypes.ACCT_BALANCE_ADJ);
+				queryGen.WherePhrase.AddINCondition(tables[0], EProperty.TYPE, (int[])myList.ToArray(typeof(int)));
 
 				string sql = queryGen.GenerateQuery();
 				_CABMDataSet oRS = qE.RunSQLReturnDS(sql,  true, (DBParameter[])parmArray.ToArray(typeof(DBParameter)));
@@ -144,12 +141,9 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.AbcUtil
 					p = new DBParameter("ScenarioId", DbType.Int32, scenarioID);
 					parmArray.Add(p);
 				}
-				if (parmArray.Count > 0)
-				{
-					queryGen.WherePhrase.AddCompareCondition(tables[0], EProperty.TYPE, CompareOperator.EQUAL);
-					p = new DBParameter("Type", DbType.Int32, (int) BillingCenterType.ACTUAL);
-					parmArray.Add(p);
-				}
+				queryGen.WherePhrase.AddCompareCondition(tables[0], EProperty.TYPE, CompareOperator.EQUAL);
+				p = new DBParameter("Type", DbType.Int32, (int) BillingCenterType.ACTUAL);
+				parmArray.Add(p);
 
 				string sql = queryGen.GenerateQuery();
 				_CABMDataSet oRS = qE.RunSQLReturnDS(sql,  true, (DBParameter[])parmArray.ToArray(typeof(DBParameter)));
@@ -354,12 +348,9 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.AbcUtil
 					parmArray.Add(p);
 				}
 
-				if (parmArray.Count > 0)
-				{
-					queryGen.WherePhrase.AddCompareCondition(tables[0], EProperty.TYPE, CompareOperator.EQUAL);
-					p = new DBParameter("Type", DbType.Int32, (int) BillingCenterType.EXTERNAL);
-					parmArray.Add(p);
-				}
+				queryGen.WherePhrase.AddCompareCondition(tables[0], EProperty.TYPE, CompareOperator.EQUAL);
+				p = new DBParameter("Type", DbType.Int32, (int) BillingCenterType.EXTERNAL);
+				parmArray.Add(p);
 
 				string sql = queryGen.GenerateQuery();
 				_CABMDataSet oRS = qE.RunSQLReturnDS(sql,  true, (DBParameter[])parmArray.ToArray(typeof(DBParameter)));
@@ -462,23 +453,20 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.AbcUtil
 					where += "(ScenarioId=" + scenarioID + ")";
 				}
 
-				if (where.Length > 0)
-				{
-					if (where.Length > 0) where += " AND ";
-					where += "(Type=" + 1 + ")";
-				}
+				if (where.Length > 0) where += " AND ";
+				where += "(Type=" + 1 + ")";
 
 				switch(qE.DBType)
 				{
 					case EDbType.MsSql:
 					case EDbType.ACCESS:
 
-						columns = "SELECT [CostPrimaryEntered] + [CostPrimaryAssigned] + [CostPrimaryBOC] [TotalCost] from [M" + modelID.ToString(CultureInfo.InvariantCulture) + "_AccountCenter] WHERE ";	
+						columns = "SELECT SUM([CostPrimaryEntered] + [CostPrimaryAssigned] + [CostPrimaryBOC]) [TotalCost] from [M" + modelID.ToString(CultureInfo.InvariantCulture) + "_AccountCenter] WHERE ";	
 						break;
 
 					case EDbType.ORACLE:
 						
-						columns = "SELECT \"COSTPRIMARYENTERED\" + \"COSTPRIMARYASSIGNED\" + \"COSTPRIMARYBOC\" TotalCost from M" + modelID.ToString(CultureInfo.InvariantCulture) + "_AccountCenter WHERE ";	
+						columns = "SELECT SUM(\"COSTPRIMARYENTERED\" + \"COSTPRIMARYASSIGNED\" + \"COSTPRIMARYBOC\") TotalCost from M" + modelID.ToString(CultureInfo.InvariantCulture) + "_AccountCenter WHERE ";	
 						where = where.ToUpper().Replace("(", "\"");
 						where = where.Replace(")", "");
 						where = where.Replace("=", "\"=");

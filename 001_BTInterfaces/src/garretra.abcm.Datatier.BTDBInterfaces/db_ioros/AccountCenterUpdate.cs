@@ -404,13 +404,13 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 					Exception assertionFailedEx = new Exception("Assertion Failed");
 					throw assertionFailedEx;
 				}
-				if (lDimMemParentId == 0)
+				while (lDimMemParentId == 0)
 				{
 					// Found the first None
 					// if this is the last DimMember then we need to do something special!
 					// basically it could be the last place where a None is found , explore the next place to get a
 					// non none value
-					if (loopIndex + 1 >= arrDimViewOrderIds.GetLength(1))
+					if (++loopIndex >= arrDimViewOrderIds.GetLength(1))
 					{
 						// no more parents left
 						sParentRefnum = "All";
@@ -420,7 +420,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 					}
 					else
 					{
-						int lDimView = Convert.ToInt32(arrDimViewOrderIds.GetValue(0, loopIndex + 1), NumberFormatInfo.InvariantInfo);
+						int lDimView = Convert.ToInt32(arrDimViewOrderIds.GetValue(0, loopIndex), NumberFormatInfo.InvariantInfo);
 						o = mapIdxToNewDimView[lDimView];
 						if (o != null)
 						{

@@ -71,8 +71,8 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
 											false,
 											CompareOperator.cmpEqualTo);
 
-						if (oModelInfo.ModuleId >= 0 && eCallerContext == ABCTYPESLib.EItemType.ITEM_RES_DRIVER
-							&& eOp == ABCTYPESLib.EVerbType.BTINVOKE_INSERT)
+						if (oModelInfo.ModuleId >= 0 && ((eCallerContext == ABCTYPESLib.EItemType.ITEM_RES_DRIVER
+							&& eOp == ABCTYPESLib.EVerbType.BTINVOKE_INSERT) || eCallerContext == ABCTYPESLib.EItemType.CItemType_Driver))
 							QG.WherePhrase.AddCompareCondition(oDrvPvtTables[0], 
 											ABCTYPESLib.EProperty.MODULEID,
 											oModelInfo.ModuleId, 

@@ -812,6 +812,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 					eRetTables[1], ABCTYPESLib.EProperty.eModelApptId, CompareOperator.Equal );
 				qGen.WherePhrase.AddCompareCondition(eRetTables[0], ABCTYPESLib.EProperty.ePoolId, 
 					eRetTables[2], ABCTYPESLib.EProperty.eModelApptId, CompareOperator.Equal );
+				qGen.WherePhrase.AddCompareCondition(eRetTables[0], ABCTYPESLib.EProperty.eCompleted, CompareOperator.Equal);
 
 				ArrayList alIDs = new ArrayList();
 				alIDs.Add(itemID);
@@ -837,7 +838,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 				}
 
 				string sql = qGen.GenerateQuery();
-				dsRetVal = qE.RunSQLReturnDS(sql, true);
+				dsRetVal = qE.RunSQLReturnDS(sql, true, new DBParameter("ModelId", System.Data.DbType.Int32, modelID));
 			}
 			catch(Exception err)
 			{

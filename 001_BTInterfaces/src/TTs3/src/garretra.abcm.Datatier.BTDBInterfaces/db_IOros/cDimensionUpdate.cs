@@ -119,7 +119,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
                 BusTierHelpers th = new BusTierHelpers();
 	            th.GetSQLAndPropValuesFromXML(xmlProps, modelID, out queryFields, out queryVals, out dbParamNames, out dbParamValues);
                 //could query for existence of name but would still need to check name unique constraint 
-                if ((queryFields.Count > 0) && (queryVals.Count > 0))
+                if ((dbParamNames.Count > 0) && (dbParamValues.Count > 0))
                 {
 					ArrayList localParams = new ArrayList();
                     DBParameter param;
