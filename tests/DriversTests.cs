@@ -88,7 +88,8 @@ namespace garretra.abcm.Datatier.Tests
 				hours.GetAttribute("TypeId") + ":" + hours.GetAttribute("DriverType") + ":" + hours.GetAttribute("UniqueDriverQuantities"));
 			XmlElement labor = (XmlElement) doc.SelectSingleNode("/Drivers/DriverDef[@DriverName='Labor']");
 			Assert.Equal("5:0", labor.GetAttribute("TypeId") + ":" + labor.GetAttribute("DriverType"));
-			Assert.NotNull(doc.SelectSingleNode("/Drivers/DriverDef[@DriverName='Sales Volume']"));
+			// the "DRIVERS" node, then every driver: the four default drivers, Labor and Hours
+			Assert.Equal(7, doc.DocumentElement.ChildNodes.Count);
 
 			Assert.Equal(new[] { "Bill of Costs", "Hours", "Labor", "Sales Volume" }, Names(rd.GetDriverImplTypeMetaData(m, 0), "Name"));
 			Assert.Equal(6, rd.GetDriverQuantityTypeMetaData(m, 0).RecordCount);
