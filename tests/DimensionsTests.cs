@@ -174,6 +174,11 @@ namespace garretra.abcm.Datatier.Tests
 			Assert.Equal(-1, new cDimViewHierarchy().GetParentId(404, 1, newItem));
 			Assert.Equal(1, System.Convert.ToInt32(Scalar("SELECT COUNT(*) FROM M404_AccountCenter")));
 			Assert.Equal(0, new cDimMember().GetChildCount(404, 20));
+
+			// a terminal member with no data and no more than two children is not in use: its view gets no new item
+			new cDimViewHierarchyUpdate().AddHierarchyEntry(404, 1, 501, 0, 13, "ES1", "Spain sales");
+			new cDimMemberUpdate().AddDimMember(404, 14, 3, 13, "Madrid", "MA", 3);
+			Assert.Equal(2, new cDimViewHierarchy().GetAllDimViewItemIds(404, 1, 0, 0, 0).RecordCount);
 		}
 
 		[Fact]

@@ -271,6 +271,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
                     }
                     else
                     {
+                        rs.Terminate();
                         tables[0] = ETables.etblDimMembers;
                         queryGen.FormSelectStmt(tables, properties, modelID);
                         queryGen.WherePhrase.AddINCondition(tables[0], EProperty.epParentId, ids.ToArray(typeof(int)));
@@ -293,6 +294,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 
                                 rs.MoveNext();
                             }
+                            rs.Terminate();
                         }
                         else
                         {
@@ -382,6 +384,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
                     int currParentId = liParentId;
                     while (liParentId != 0)
                     {
+                        rsParents.Terminate();
                         rsParents = GetById(modelId,currParentId);
                         if(!rsParents.adoEOF)
                         {
@@ -406,8 +409,10 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
                     eDimMember.SetAttribute(AbcXmlTags.ABCXML_NAME_ATTR, Convert.ToString(rs.GetCollect(1), CultureInfo.InvariantCulture));
                     eDimMember.SetAttribute(AbcXmlTags.ABCXML_MEMBER_PARENTINFO_TAG, parentInfo);
                     eDimMembers.AppendChild(eDimMember);
+                    rsParents.Terminate();
                     rs.MoveNext();
                 }
+                rs.Terminate();
                 result = doc.DocumentElement.OuterXml;
                 ContextUtil.SetComplete();
             }

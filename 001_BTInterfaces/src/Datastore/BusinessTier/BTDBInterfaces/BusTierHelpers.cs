@@ -156,14 +156,14 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
 					NumChildren = Convert.ToInt32(oDR.GetCollectByIndex(0), NumberFormatInfo.InvariantInfo);
 				oDR.Close();
 
-				if (NumChildren <= 2)
+				if (NumChildren > 2)
 					IsInUse = true;
 
 				#endregion
 
 				#region BasicDataUsageCheck
 
-				if (IsInUse)
+				if (!IsInUse)
 				{
 					SelTables[0] = ETables.eModelStageBasicData;
 					SelColumns[0] = "Id";
@@ -179,6 +179,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
 					// Item contains data, Don't allow to delete.
 					if (oBasicDS.RecordCount > 0)
 						IsInUse = true;
+					oBasicDS.Terminate();
 				}
 
 				#endregion
@@ -335,9 +336,9 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
 									oDV = null;
 								}
 
-								ITakeANumber oItem = new cTakeANumber();
 								if (isFirstTime)
 								{
+									ITakeANumber oItem = new cTakeANumber();
 									int newDimMemberId = oItem.GetANumber(modelID, "ItemId");
 									((IDisposable) oItem).Dispose(); // release cTakeANumber
 

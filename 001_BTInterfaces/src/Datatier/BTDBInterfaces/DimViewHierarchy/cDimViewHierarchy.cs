@@ -72,9 +72,8 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 				{
 					if (recSet.Read())
 						lParentId = int.Parse(System.Convert.ToString(recSet.GetCollect(0),CultureInfo.InvariantCulture),NumberFormatInfo.InvariantInfo);
-
-					recSet.Terminate();
 				}
+				recSet.Terminate();
 
 				ContextUtil.SetComplete();
 			}

@@ -166,6 +166,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
                 ds = qE.RunSQLReturnDS(sql, true, new DBParameter("DimensionId",System.Data.DbType.Int32,dimensionID),
                                   new DBParameter("LevelId",System.Data.DbType.Int32,level));
                 if (ds.RecordCount > 0) {retval = true; }
+                ds.Terminate();
                ContextUtil.SetComplete();
             }
             catch (Exception ex)
