@@ -446,6 +446,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.AbcUtil
 			RegistryKey sasinc = software.OpenSubKey("Oracle");
 			string strInstallPath = (string)sasinc.GetValue("ORACLE_HOME");
 			sasinc.Close();
+			software.Close();
 
 			return strInstallPath;
 		}
@@ -470,6 +471,10 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.AbcUtil
 			RegistryKey abmgmt = sasinc.OpenSubKey("Activity-Based Management");
 			RegistryKey abmserver = abmgmt.OpenSubKey("Server");
 			string strInstallPath = (string)abmserver.GetValue("InstallPath");
+			abmserver.Close();
+			abmgmt.Close();
+			sasinc.Close();
+			software.Close();
 			if (!strInstallPath.EndsWith("\\"))
 				strInstallPath += "\\";
 

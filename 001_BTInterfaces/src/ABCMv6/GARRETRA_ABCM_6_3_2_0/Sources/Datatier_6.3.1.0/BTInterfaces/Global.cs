@@ -28,7 +28,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
                 {
                     DateTime now = DateTime.Now;
                     string filename = String.Format(CultureInfo.InvariantCulture, "DatatierTrace-{0}.log",
-                        now.ToString("yyyy-MM-dd hh-mm-ss"));
+                        now.ToString("yyyy-MM-dd HH-mm-ss"));
                     Global.file = System.IO.File.Create(tempDir + "\\" + filename);
                     System.Diagnostics.TextWriterTraceListener tr = new TextWriterTraceListener( Global.file );
                     Trace.Listeners.Add( tr );
@@ -127,7 +127,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
         {
             Type t = array.GetType();	
             Array newArray = Array.CreateInstance(t.GetElementType(),newSize);
-            for (int i=0;i < array.Length;i++) 
+            for (int i=0;i < array.Length && i < newSize;i++) 
             {
                 newArray.SetValue(array.GetValue(i),i);
             }

@@ -117,7 +117,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
 
 		
 			//adjustments made for Trailing spaces
-			if (nIndexOfCurrentName == nAllotmentForNames.Length) 
+			if (nIndexOfCurrentName == nAllotmentForNames.Length - 1) 
 			{
 				//calculate the number of times we iterate to consume the 'unused allotment'
 				nNoOfChancesCount = DimSignatureArray.Length * 5;
@@ -190,7 +190,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
 					}
 				}
 			}
-			for (int i = 0; i < nIndexOfCurrentName -1 ; i++)
+			for (int i = 0; i < nIndexOfCurrentName ; i++)
 			{
 			
 				if (nUnusedAllotment > 0 && nNoOfTruncatedNames > 0 && (int)nLengthsOfNames.GetValue(i) > (int)nAllotmentForNames.GetValue(i))
@@ -267,20 +267,18 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
 					nLength = (int)nAllotmentForNames.GetValue(i);
 
 					string strAdjusted = (string)ArrDimSignature.GetValue(i);
-					string strTruncated = strAdjusted.Substring(1,nLength); 
+					string strTruncated = strAdjusted.Substring(0,nLength); 
 
-					strAdjusted = strTruncated.Substring(1,nLength).Trim();
+					strAdjusted = strTruncated.Substring(0,nLength).Trim();
 					nUnUsedLength = nLength - strAdjusted.Length;
 
 					if (nUnUsedLength > 0)
 					{
 						nLength = nLength - nUnUsedLength;
-						while(strTruncated.Substring(i, strTruncated.Length) == strSeperator && nLength >= i)
+						while(nLength >= strSeperator.Length && strTruncated.Substring(nLength - strSeperator.Length, strSeperator.Length) == strSeperator)
 						{
-							nLength = nLength - 1;
-							strSeperator = strSeperator + strSeperator ;
-							i = i + 1;
-							nUnUsedLength = nUnUsedLength + 1;
+							nLength = nLength - strSeperator.Length;
+							nUnUsedLength = nUnUsedLength + strSeperator.Length;
 						}
 						if ((int)nLengthsOfNames.GetValue(i) > (int)nAllotmentForNames.GetValue(i))
 						{

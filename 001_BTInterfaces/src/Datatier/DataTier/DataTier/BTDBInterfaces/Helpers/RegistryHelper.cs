@@ -50,6 +50,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
 			//if the key does not exist, return false
 			if (fsubkey == null)
 				return false;
+			fsubkey.Close();
 			return true;
 		}
 
@@ -60,6 +61,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
 			//if the key does not exist, return false
 			if (fsubkey == null)
 				return false;
+			fsubkey.Close();
 			return true;
 		}
 
@@ -81,6 +83,8 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
 			//Name -> strValue/From registry keys folder is nothing but name of each
 			//variable which we placed in registry file.. 
 			Microsoft.Win32.RegistryKey curSubKey = rootKey.OpenSubKey(KeyPath);
+			if (curSubKey == null)
+				return null;
 			if ( strValue != "" )
 			{
 				//To get all the value names
@@ -96,10 +100,14 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
 					}
 				}
 				if ( !bFound )
+				{
+					curSubKey.Close();
 					return null;
+				}
 			}
 			string strFolderValue = System.Convert.ToString(curSubKey.GetValue(strValue),
 				System.Globalization.CultureInfo.InvariantCulture);
+			curSubKey.Close();
 			strResult = strFolderValue;
 			return strResult;
 		}
