@@ -174,10 +174,11 @@ namespace garretra.abcm.Datatier.Tests
 			Get(m, "UPDATE M_AccountCenter SET DriverId = 8");
 
 			new cAccountCenterUpdate().UpdateAccount(m, Module, 100, 0, P, S, Fields((int) EProperty.ItemName, "Lyon",
-				(int) EProperty.ItemRefnum, "LY", (int) EProperty.USEROUTPUTQUANTITY, 2.5, (int) EProperty.ItemDriverId, 7));
+				(int) EProperty.ItemRefnum, "LY", (int) EProperty.USEROUTPUTQUANTITY, 2.5, (int) EProperty.ItemDriverId, 7,
+				(int) EProperty.PROP_MI_ALLOCATEDCOST, 3e9));
 
 			Assert.Equal(1, Get(m, "SELECT COUNT(*) FROM M_AccountCenter WHERE Id = 100 AND Name = 'Lyon' AND Refnum = 'LY' " +
-				"AND UserOutputQuantity = 2.5 AND DriverId = 7"));
+				"AND UserOutputQuantity = 2.5 AND DriverId = 7 AND AllocatedCost = 3e9"));
 			Assert.Equal(1, Get(m, "SELECT COUNT(*) FROM M_AccountCenter WHERE DriverId = 7"));
 		}
 
@@ -200,6 +201,7 @@ namespace garretra.abcm.Datatier.Tests
 			// "All" goes through its family to the last child, which takes the emptied family and "All" with it
 			upd.DeleteAccount(m, Module, (int) Get(m, "SELECT Id FROM M_AccountCenter WHERE Type = 6"), (int) EItemType.SUBFAMILYTYPE, P, S);
 			Assert.Equal(0, Get(m, "SELECT COUNT(*) FROM M_AccountCenter"));
+			Assert.Equal(0, Get(m, "SELECT COUNT(*) FROM M_DimViewHierarchy"));
 		}
 
 		[Fact]

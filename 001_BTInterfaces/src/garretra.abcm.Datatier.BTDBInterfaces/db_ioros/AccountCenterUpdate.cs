@@ -252,7 +252,6 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 						{
 							string vTableOrColumnName = "ItemId";
 							lItemIdForDimView = oTakeANum.GetANumber(lModelId, vTableOrColumnName);
-							((IDisposable) oTakeANum).Dispose();
 						}
 						if (oHierarchy.GetParentId(lModelId, lDimViewId, lItemId) == - 1)
 						{
@@ -269,6 +268,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 				oDimView.Dispose();
 				oHierarchy.Dispose();
 				oHierarchyUpd.Dispose();
+				((IDisposable) oTakeANum).Dispose();
 			}
 			catch (Exception e)
 			{
@@ -391,6 +391,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 						}
 						ds.Read();
 						lDimMemParentId = Convert.ToInt32(ds.GetCollect(1), NumberFormatInfo.InvariantInfo);
+						ds.Terminate();
 						// find the parent of this DimMemberId
 						// Get the Parent Member Id and replace in the DimMemberIds array
 						((Array) vParentDimMemberIds).SetValue(lDimMemParentId, mapKey);
@@ -415,6 +416,8 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 						// no more parents left
 						sParentRefnum = "All";
 						sParentName = "All";
+						oDimViewOrder.Dispose();
+						oDimMember.Dispose();
 						// Exit This Method,
 						return;
 					}
@@ -444,6 +447,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 				}
 				sParentRefnum = (string) ds.GetCollect(2);
 				sParentName = (string) ds.GetCollect(3);
+				ds.Terminate();
 				oDimViewOrder.Dispose();
 				oDimMember.Dispose();
 			}
@@ -982,7 +986,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 								res = Double.TryParse(val, NumberStyles.Float, NumberFormatInfo.InvariantInfo, out checkNDoubleVal);
 								if (res == true)
 								{
-									res = Double.TryParse(val, NumberStyles.Integer, NumberFormatInfo.InvariantInfo, out _); // a failed parse would zero checkNDoubleVal
+									res = int.TryParse(val, NumberStyles.Integer, NumberFormatInfo.InvariantInfo, out _); // a failed parse would zero checkNDoubleVal
 									if (res == true)
 									{
 										int intVal = int.Parse(val, NumberFormatInfo.InvariantInfo);
@@ -995,8 +999,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 								}
 								else
 								{
-									int intVal = int.Parse(val, NumberFormatInfo.InvariantInfo);
-									dbParameter = new DBParameter(vColumn, DbType.Int32, intVal);
+									dbParameter = new DBParameter(vColumn, DbType.Object, oFieldValue.Value);
 								}
 								values.Add(dbParameter);
 							}
@@ -1178,6 +1181,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 						});
 						oDs.MoveNext();
 					}
+					DeleteAccount(lModelId, lModuleId, lItemId, lItemType, lPeriodId, lScenarioId);
 				}
 				ContextUtil.SetComplete();
 			}
@@ -1210,6 +1214,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 				new_PS = m_queryGen.GenerateQuery();
 
 				ds = qE.RunSQLReturnDS(new_PS, true, new DBParameter("ModuleId", DbType.Int32, nModuleId), new DBParameter("RefNum", DbType.String, sReference.Length, sReference));
+				ContextUtil.SetComplete();
 				if (ds != null)
 				{
 					if (ds.RecordCount > 0)
@@ -1218,13 +1223,16 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 					}
 					return true;
 				}
-				ContextUtil.SetComplete();
-				ds.Terminate();
 			}
 			catch (Exception e)
 			{
 				ContextUtil.SetAbort();
 				Global.CtxRaiseError(e, modName, "IsReferenceValidInNameSpace");
+			}
+			finally
+			{
+				if (ds != null)
+					ds.Terminate();
 			}
 			return false;
 		}
@@ -1256,12 +1264,17 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 				if (qE.DBType == EDbType.Oracle)
 				{
 					string Csub = " AS ";
-					int n = sSql.ToUpper().IndexOf(Csub, 0);
-					if (n > 0)
+					string[] parts = sSql.Split('\'');
+					for (int k = 0; k < parts.Length; k += 2)
 					{
-						sSql = sSql.ToUpper().Replace(Csub, " ");
+						int n = parts[k].ToUpper().IndexOf(Csub, 0);
+						if (n >= 0)
+						{
+							parts[k] = parts[k].ToUpper().Replace(Csub, " ");
+						}
+						parts[k] = parts[k].ToUpper();
 					}
-					sSql = sSql.ToUpper();
+					sSql = String.Join("'", parts);
 				}
 				ds = qE.RunSQLReturnDS(sSql, true);
 				ContextUtil.SetComplete();
