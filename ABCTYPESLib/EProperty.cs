@@ -38,7 +38,7 @@ namespace ABCTYPESLib
 		BTTier8Id = ID,
 		BTTier8Output_Id = ID,
 		REPORT_ID = ID,
-		kADOrgRoleName = ID,
+		kADOrgRoleID = ID,
 		DRIVERSDRRELDRIVERTYPEID = ID,
 		// Name
 		NAME = 2,
@@ -56,7 +56,7 @@ namespace ABCTYPESLib
 		epViewName = NAME,
 		ePropertyCategory_Name = NAME,
 		REPORT_NAME = NAME,
-		kADOrgRoleID = NAME,
+		kADOrgRoleName = NAME,
 		// ParentId
 		PARENT_ID = 3,
 		eParentId = PARENT_ID,

@@ -216,14 +216,16 @@ namespace garretra.abcm.Datatier.Tests
 		}
 
 		[Fact]
-		public void ModulesAreListedInIdOrder()
+		public void ModulesOfTheModelAreListedInIdOrder()
 		{
-			Sql("INSERT INTO ModelModule (Id, Name, ModelName) VALUES (3032, 'MmB', 'MmModel'), (3031, 'MmA', 'MmModel')");
+			new cDDLQueries().CreateModelInModelDatabase(302);
+			new cDDLQueries().CreateModelInModelDatabase(303);
+			Sql("INSERT INTO M302_ModelModule (Id, Name, ModelName) VALUES (3032, 'MmB', 'MmModel'), (3031, 'MmA', 'MmModel')");
+			Sql("INSERT INTO M303_ModelModule (Id, Name, ModelName) VALUES (3030, 'MmC', 'MmOther')");
 			_CABMDataSet ds = new cModelModule().GetModules(302);
-			List<object> ids = Column(ds, "Id");
-			Assert.Equal(ids.IndexOf(3031) + 1, ids.IndexOf(3032));
-			Assert.Equal("MmB", Column(ds, "Name")[ids.IndexOf(3032)]);
-			Assert.Equal("MmModel", Column(ds, "ModelName")[ids.IndexOf(3031)]);
+			Assert.Equal(new object[] { 3031, 3032 }, Column(ds, "Id").ToArray());
+			Assert.Equal(new object[] { "MmA", "MmB" }, Column(ds, "Name").ToArray());
+			Assert.Equal("MmModel", Column(ds, "ModelName")[0]);
 		}
 	}
 }

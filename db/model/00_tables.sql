@@ -48,13 +48,6 @@ CREATE TABLE PeriodScenario (
 	PRIMARY KEY (ModelId, PeriodId, ScenarioId)
 );
 
--- modules of a model (cModelModule.GetModules)
-CREATE TABLE ModelModule (
-	Id int NOT NULL PRIMARY KEY,
-	Name varchar(255) NULL,
-	ModelName varchar(255) NULL
-);
-
 -- default output quantity per model (cModels.UpdateDefaultQuantity)
 CREATE TABLE ModelIndicator (
 	ModelId int NOT NULL PRIMARY KEY,

@@ -223,6 +223,13 @@ CREATE TABLE M{id}_Fact_ActivityDriver (
 	PRIMARY KEY (DimViewId, AccountDriverId)
 )
 GO
+-- the model's modules (cModelModule.GetModules)
+CREATE TABLE M{id}_ModelModule (
+	Id int NOT NULL PRIMARY KEY,
+	Name varchar(255) NULL,
+	ModelName varchar(255) NULL
+)
+GO
 -- this model's rows of the shared PeriodScenario (QueryGen names it M<id>_PeriodScenario when the
 -- caller passes the model id, as cModelSummary does)
 CREATE VIEW M{id}_PeriodScenario AS SELECT * FROM PeriodScenario WHERE ModelId = {id}

@@ -55,12 +55,12 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_Admin
 		public string GetModelDbName()
 		{
 			string strDbname = "";
+			IDataSource iDs = null;
 			try
 			{
 				// Get data source
-				IDataSource iDs = new BTDBInterfaces.AbcUtil.cDataSource();
+				iDs = new BTDBInterfaces.AbcUtil.cDataSource();
 				strDbname = iDs.GetDefaultModelDbName();
-				((IDisposable) iDs).Dispose();
 
 				ContextUtil.SetComplete();
 			}
@@ -68,6 +68,13 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_Admin
 			{
 				ContextUtil.SetAbort();
 				Helpers.Global.CtxRaiseError(ex, MODULE_NAME, "::GetModelDbName()");
+			}
+			finally
+			{
+				if (iDs != null)
+				{
+					((IDisposable) iDs).Dispose();
+				}
 			}
 			return strDbname;
 		}
@@ -133,7 +140,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_Admin
 						new DBParameter("UserId", DbType.Int32, nUserId),
 						new DBParameter("Type", DbType.Int32, nType));
 
-
+					ContextUtil.SetComplete();
 					return DS;
 				}
 			

@@ -339,9 +339,10 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_Models
 
         public void ResetModel(int modelID)
         {
+            DDLQueries.cDDLQueries IDDLLogic = null;
             try
             {  
-                DDLQueries.cDDLQueries IDDLLogic = new DDLQueries.cDDLQueries();
+                IDDLLogic = new DDLQueries.cDDLQueries();
                 bool operationResult = IDDLLogic.DropDDLs(modelID);
                 if (operationResult == false)
                 {
@@ -349,7 +350,6 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_Models
                 }
 
                 IDDLLogic.CreateModelInModelDatabase(modelID); // this will toggle the MDBTransactionCounter to 1
-                IDDLLogic.Dispose();
                 AddDefaultDrivers(modelID);
 
                 ContextUtil.SetComplete();
@@ -358,6 +358,13 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_Models
             {
                 ContextUtil.SetAbort();
                 Global.CtxRaiseError(ex, MODULE_NAME, "::ResetModel()");
+            }
+            finally
+            {
+                if (IDDLLogic != null)
+                {
+                    IDDLLogic.Dispose();
+                }
             }
         }
 

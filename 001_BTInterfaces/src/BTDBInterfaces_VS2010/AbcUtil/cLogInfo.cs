@@ -118,6 +118,7 @@ using System.Xml;
 		public string GetAdminLogText(string operationID)
 		{
 			string logXml = "";
+			_CABMDataSet DS = null;
 			
 			try
 			{
@@ -136,7 +137,7 @@ using System.Xml;
 				// Generate Query
 				string selectQuery = queryGen.GenerateQuery();
 
-				_CABMDataSet DS = queryExecutor.RunSQLReturnDS(selectQuery, false, new DBParameter("OperationId", DbType.String, operationID.Length, operationID));
+				DS = queryExecutor.RunSQLReturnDS(selectQuery, false, new DBParameter("OperationId", DbType.String, operationID.Length, operationID));
 			
 				if(DS.RecordCount > 0)
 				{
@@ -149,13 +150,18 @@ using System.Xml;
 					}
 				}
 
-				DS.Terminate();
-
 				
 			}
 			catch(Exception ex)
 			{
 				garretra.abcm.Datatier.BTDBInterfaces.Helpers.Global.CtxRaiseError(ex, MODULE_NAME, "::GetAdminLogText()");
+			}
+			finally
+			{
+				if (DS != null)
+				{
+					DS.Terminate();
+				}
 			}
 
 			return logXml;
@@ -331,6 +337,7 @@ using System.Xml;
 		public string GetModelLogText(int modelID, string operationID)
 		{
 			string logXML = "";
+			_CABMDataSet DS = null;
 			try
 			{
 				// Get Data
@@ -338,8 +345,6 @@ using System.Xml;
 				ETables[] sqlTables = {ETables.TABLE_AutoBOMTemplate};
 				EProperty[] sqlColumns = {EProperty.PROP_TP_LogText};
 				string selectQuery = "";
-
-				_CABMDataSet DS = null;
 
 				if(modelID > 0)
 				{
@@ -383,13 +388,18 @@ using System.Xml;
 					}
 				}
 
-				DS.Terminate();
-
 				
 			}
 			catch(Exception ex)
 			{
 				garretra.abcm.Datatier.BTDBInterfaces.Helpers.Global.CtxRaiseError(ex, MODULE_NAME, "::GetModelLog()");
+			}
+			finally
+			{
+				if (DS != null)
+				{
+					DS.Terminate();
+				}
 			}
 			return logXML;
 		}

@@ -143,9 +143,9 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
                         paramList.Add(param);
                     }
                     queryGen.FormUpdateStmt(ETables.MTPERIODSCENARIO, (string[])columns.ToArray(typeof(string)));
-                    queryGen.WherePhrase.AddCompareCondition(ETables.MTDATAMODELSPEC, EProperty.ENTITYINSTANCE_ID, CompareOperator.EQUAL);
-                    queryGen.WherePhrase.AddCompareCondition(ETables.MTDATAMODELSPEC, EProperty.PERIODDEFINITION_ID, CompareOperator.EQUAL);
-                    queryGen.WherePhrase.AddCompareCondition(ETables.MTDATAMODELSPEC, EProperty.SCENARIODEFINITION_ID, CompareOperator.EQUAL);
+                    queryGen.WherePhrase.AddCompareCondition(ETables.MTPERIODSCENARIO, EProperty.ENTITYINSTANCE_ID, CompareOperator.EQUAL);
+                    queryGen.WherePhrase.AddCompareCondition(ETables.MTPERIODSCENARIO, EProperty.PERIODDEFINITION_ID, CompareOperator.EQUAL);
+                    queryGen.WherePhrase.AddCompareCondition(ETables.MTPERIODSCENARIO, EProperty.SCENARIODEFINITION_ID, CompareOperator.EQUAL);
                     param = new DBParameter("ModelId", System.Data.DbType.Int32, (object)modelID);
                     paramList.Add(param);
                     param = new DBParameter("PeriodId", System.Data.DbType.Int32, (object)periodID);

@@ -45,6 +45,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.AbcUtil
 		public int GetNumOfAccounts(int modelID, int moduleID, int periodID, int scenarioID, bool includeBalAdj)
 		{
 			int retValue = 0;
+			_CABMDataSet oRS = null;
 			try
 			{
 				DBParameter p;
@@ -83,7 +84,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.AbcUtil
 				queryGen.WherePhrase.AddINCondition(tables[0], EProperty.TYPE, (int[])myList.ToArray(typeof(int)));
 
 				string sql = queryGen.GenerateQuery();
-				_CABMDataSet oRS = qE.RunSQLReturnDS(sql,  true, (DBParameter[])parmArray.ToArray(typeof(DBParameter)));
+				oRS = qE.RunSQLReturnDS(sql,  true, (DBParameter[])parmArray.ToArray(typeof(DBParameter)));
 				if (oRS.Read())
 				{
 					object o = oRS.GetCollect(0);
@@ -96,13 +97,19 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.AbcUtil
 						retValue = (int) (decimal) o;
 					}
 				}
-				oRS.Terminate();
 				ContextUtil.SetComplete();
 			}
 			catch (Exception oE)
 			{
 				ContextUtil.SetAbort();
 				Global.CtxRaiseError(oE,MODULE_NAME, "::GetNumOfAccounts()");
+			}
+			finally
+			{
+				if (oRS != null)
+				{
+					oRS.Terminate();
+				}
 			}
 			return retValue;
 		}
@@ -406,6 +413,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.AbcUtil
 		public int GetNumOfScenarios(int modelID)
 		{
 			int retValue = 0;
+			_CABMDataSet oRS = null;
 			try
 			{
 				ETables[] tables = new ETables[]{ETables.QGMT_PERIOD};
@@ -415,9 +423,8 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.AbcUtil
 				queryGen.Distinct = true;
 				queryGen.WherePhrase.AddCompareCondition(tables[0], EProperty.MODEL_ID, CompareOperator.EQUAL);
 				string sql = queryGen.GenerateQuery();
-				_CABMDataSet oRS = qE.RunSQLReturnDS(sql,  true, new DBParameter("ModelId", DbType.Int32, modelID));
+				oRS = qE.RunSQLReturnDS(sql,  true, new DBParameter("ModelId", DbType.Int32, modelID));
 				retValue = oRS.RecordCount;
-				oRS.Terminate();
 				ContextUtil.SetComplete();
 			}
 			catch (Exception oE)
@@ -425,12 +432,20 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.AbcUtil
 				ContextUtil.SetAbort();
 				Global.CtxRaiseError(oE,MODULE_NAME, "::GetNumOfScenarios()");
 			}
+			finally
+			{
+				if (oRS != null)
+				{
+					oRS.Terminate();
+				}
+			}
 			return retValue;
 		}
 
 		public double GetTotalCost(int modelID, int moduleID, int periodID, int scenarioID)
 		{
 			double retValue = -1;
+			_CABMDataSet oRS = null;
 			try
 			{
 				string columns = "";
@@ -473,7 +488,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.AbcUtil
 						break;
 				}
 				columns += where;
-				_CABMDataSet oRS = qE.RunSQLReturnDS(columns,  true, new DBParameter[0]);
+				oRS = qE.RunSQLReturnDS(columns,  true, new DBParameter[0]);
 				if (oRS.adoEOF == false)
 				{
 					if (oRS.IsDBNull(0) == false)
@@ -481,13 +496,19 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.AbcUtil
 						retValue = Convert.ToDouble(oRS.GetCollect(0), CultureInfo.InvariantCulture);
 					}
 				}
-				oRS.Terminate();
 				ContextUtil.SetComplete();
 			}
 			catch (Exception oE)
 			{
 				ContextUtil.SetAbort();
 				Global.CtxRaiseError(oE,MODULE_NAME, "::GetTotalCost()");
+			}
+			finally
+			{
+				if (oRS != null)
+				{
+					oRS.Terminate();
+				}
 			}
 			return retValue;
 		}

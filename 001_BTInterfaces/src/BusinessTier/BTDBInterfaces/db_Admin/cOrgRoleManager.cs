@@ -54,10 +54,10 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_Admin
                     new ABCTYPESLib.ETables[] { 
                         ABCTYPESLib.ETables.kADOrgRoleTable }, 
                     new ABCTYPESLib.EProperty[] {
-                        ABCTYPESLib.EProperty.kADOrgRoleName }, -1);
+                        ABCTYPESLib.EProperty.kADOrgRoleID }, -1);
                 oQGen.WherePhrase.AddCompareCondition(
                     ABCTYPESLib.ETables.kADOrgRoleTable, 
-                    ABCTYPESLib.EProperty.kADOrgRoleID, 
+                    ABCTYPESLib.EProperty.kADOrgRoleName, 
                     CompareOperator.EQ);
                 oQGen.WherePhrase.AddCaseFunctionToWhereColumns("0=1");
 

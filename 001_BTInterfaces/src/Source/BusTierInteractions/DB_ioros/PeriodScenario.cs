@@ -507,6 +507,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 				else
 				{
 					dsRetVal.Terminate();
+					dsRetVal = null;
 				}
 			}
 			catch(Exception err)

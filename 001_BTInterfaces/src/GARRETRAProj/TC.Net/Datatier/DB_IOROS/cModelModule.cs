@@ -55,7 +55,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 				ETables[] _T = {ETables.eTblModel};
 				EProperty[] P = {EProperty.eIndexID, EProperty.eModelName, EProperty.ePeriodName};
 
-				gen.FormSelectStmt(_T, P);
+				gen.FormSelectStmt(_T, P, modelId);
 				gen.CreateOrderBy(QueryGenerator.OrderByDirection.Ascending, EProperty.eIndexID , ETables.eTblModel);
 
 				string sql = gen.GenerateQuery();
