@@ -284,7 +284,7 @@ namespace garretra.abcm.Datatier.QG
 			if (value == null || value is DBNull)
 				return "NULL";
 			if (value is string || value is char)
-				return "'" + value.ToString().Replace("'", "''") + "'";
+				return "'" + value.ToString().Replace("\\", "\\\\").Replace("'", "''") + "'";
 			if (value is bool)
 				return (bool)value ? "1" : "0";
 			if (value is DateTime)

@@ -217,7 +217,8 @@ namespace garretra.abcm.Datatier.Tests
 			_CABMDataSet cats = p.GetAllCategories();
 			Assert.Contains("Costs", Col(cats, "ItemName"));
 			Assert.Contains(700, Ids(cats, "ItemId"));
-			Assert.Equal(new[] { 701 }, mine(p.GetAllProperties(-1), "Id"));
+			// public properties enabled for an item type
+			Assert.Equal(new[] { 702 }, mine(p.GetAllProperties(-1), "Id"));
 			Assert.Equal(new[] { 701 }, mine(p.GetAllVisibleProperties(-1), "Id"));
 			Assert.Equal(new[] { 701, 701, 702 }, mine(p.GetItemPropertyRelation(-1), "PropertyId").OrderBy(i => i));
 			// item types 3, 13 and 2 only

@@ -138,6 +138,13 @@ namespace garretra.abcm.Datatier.Tests
 			for (; !ds.adoEOF; ds.MoveNext())
 				rows.Add(ds.GetCollect(0) + ":" + ds.GetCollect(1) + ":" + ds.GetCollect(2));
 			Assert.Equal(new[] { "1:10:0", "1:12:10", "2:11:0" }, rows);
+
+			// a column read twice is not a second key field
+			rs = qE.RunSQLReturnDS_RW("SELECT DimViewId, ItemId, ParentId, ItemId AS ChildId FROM DalRwItem WHERE DimViewId = ?", ref da,
+				new DBParameter("DimViewId", DbType.Int32, 2));
+			rs.Tables[0].Rows[0].Delete();
+			qE.CommitDSChangesToDB(da, rs);
+			Assert.Equal(2, (int) qE.RunSQLReturnObject("SELECT COUNT(*) FROM DalRwItem", true));
 		}
 
 		[Fact]

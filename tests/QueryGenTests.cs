@@ -48,6 +48,11 @@ namespace garretra.abcm.Datatier.Tests
 				+ C(EProperty.AttributeAssociationProp_AttributeId) + " = ? AND (" + C(EProperty.AttributeAssociationProp_ItemId) + " = ? OR "
 				+ C(EProperty.AttributeAssociationProp_ItemId) + " = ?)", q.GenerateQuery());
 			Run(q.GenerateQuery(), 9507, 6);
+
+			// values written inline: a backslash stays a character
+			q.FormUpdateStmt(ETables.eAttributeAssociation, new string[] { "Comment" }, new object[] { @"C:\costs\" }, 9507);
+			Assert.Equal("UPDATE " + T(ETables.eAttributeAssociation, "M9507_") + @" SET [Comment] = 'C:\\costs\\'", q.GenerateQuery());
+			QueryExecutor.Instance.RunSQL(q.GenerateQuery(), true);
 		}
 
 		[Fact]

@@ -64,7 +64,7 @@ namespace garretra.abcm.Datatier.DAL.AD_DAL
 			{
 				key.Clear();
 				for (int i = 0; i < count; i++)
-					if (plain[i] && table.Columns[i].DataType != typeof(double) && table.Columns[i].DataType != typeof(float))
+					if (plain[i] && columns[i] != null && table.Columns[i].DataType != typeof(double) && table.Columns[i].DataType != typeof(float))
 						key.Add(i);
 			}
 

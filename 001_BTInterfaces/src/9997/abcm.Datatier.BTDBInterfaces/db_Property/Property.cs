@@ -195,7 +195,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_Property
 				}
 
 				//Get All the Properties are Visible and "AND" with Enabled
-				results = queryExecutor.RunSQLReturnDS( getAllTheTermsQuery, true ,new DBParameter("IsPublic",DbType.Int32,( int )EBoolean.eFalse ), new DBParameter("IsEnabled",DbType.Int32, (int )EBoolean.eTrue ) );
+				results = queryExecutor.RunSQLReturnDS( getAllTheTermsQuery, true ,new DBParameter("IsPublic",DbType.Int32,( int )EBoolean.eTrue ), new DBParameter("IsEnabled",DbType.Int32, (int )EBoolean.eTrue ) );
 				ContextUtil.SetComplete( );
 			}
 			catch( Exception error )
