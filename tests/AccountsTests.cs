@@ -158,9 +158,9 @@ namespace garretra.abcm.Datatier.Tests
 			Assert.Equal("Paris", ds.GetCollect("Name"));
 			ds = upd.RunAccountSearchQuery(m, P, S, "Refnum", "M601_AccountCenter", "Id = " + family, false, false, false, false);
 			Assert.Equal("Eu", ds.GetCollect(0));
-			Assert.Equal("Alph x None_7", upd.FormatNameFromSignature(new object[] { "Alphabet", null }, 7, 20));
-			Assert.Equal("Alphabet x Bravi", upd.FormatNameFromSignature(new object[] { "Alphabet", "Bravissimo" }, 0, 20));
-			Assert.Equal("Ab x Alpha", upd.FormatNameFromSignature(new object[] { "Ab", "Alpha Bravo Charlie" }, 0, 20));
+			Assert.Equal("Alphabet x None_7", upd.FormatNameFromSignature(new object[] { "Alphabet", null }, 7, 20));
+			Assert.Equal("Alphabe x Braviss", upd.FormatNameFromSignature(new object[] { "Alphabet", "Bravissimo" }, 0, 20));
+			Assert.Equal("Ab x Alpha Bravo", upd.FormatNameFromSignature(new object[] { "Ab", "Alpha Bravo Charlie" }, 0, 20));
 		}
 
 		[Fact]

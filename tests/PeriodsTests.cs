@@ -218,11 +218,10 @@ namespace garretra.abcm.Datatier.Tests
 		[Fact]
 		public void ModulesOfTheModelAreListedInIdOrder()
 		{
-			new cDDLQueries().CreateModelInModelDatabase(302);
-			new cDDLQueries().CreateModelInModelDatabase(303);
-			Sql("INSERT INTO M302_ModelModule (Id, Name, ModelName) VALUES (3032, 'MmB', 'MmModel'), (3031, 'MmA', 'MmModel')");
-			Sql("INSERT INTO M303_ModelModule (Id, Name, ModelName) VALUES (3030, 'MmC', 'MmOther')");
-			_CABMDataSet ds = new cModelModule().GetModules(302);
+			int m = new cModels().AddModel("Modules", "", 1), other = new cModels().AddModel("Other modules", "", 1);
+			Sql("INSERT INTO M" + m + "_ModelModule (Id, Name, ModelName) VALUES (3032, 'MmB', 'MmModel'), (3031, 'MmA', 'MmModel')");
+			Sql("INSERT INTO M" + other + "_ModelModule (Id, Name, ModelName) VALUES (3030, 'MmC', 'MmOther')");
+			_CABMDataSet ds = new cModelModule().GetModules(m);
 			Assert.Equal(new object[] { 3031, 3032 }, Column(ds, "Id").ToArray());
 			Assert.Equal(new object[] { "MmA", "MmB" }, Column(ds, "Name").ToArray());
 			Assert.Equal("MmModel", Column(ds, "ModelName")[0]);

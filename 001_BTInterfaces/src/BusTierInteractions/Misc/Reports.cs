@@ -88,7 +88,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 			try
 			{
 				queryGen.FormDeleteStmt(ETables.MTREPORT);
-				queryGen.WherePhrase.AddCompareCondition(ETables.MTDATAMODELSPEC, "Id", CompareOperator.EQUAL);
+				queryGen.WherePhrase.AddCompareCondition(ETables.MTREPORT, "Id", CompareOperator.EQUAL);
 				string queryStr = queryGen.GenerateQuery();
 
 				qE.RunSQL(queryStr, true, new DBParameter("Id", DbType.Int32, (object) reportID));
@@ -195,7 +195,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 				{
 					string[] columnNames = {"Name","Description", "ReportFileName","ReportFileNameClient", "IsSystem", "Owner"};
 					queryGen.FormUpdateStmt(tables[0], columnNames);
-					queryGen.WherePhrase.AddCompareCondition(ETables.MTDATAMODELSPEC, "Id", CompareOperator.EQUAL);
+					queryGen.WherePhrase.AddCompareCondition(ETables.MTREPORT, "Id", CompareOperator.EQUAL);
 					queryStr = queryGen.GenerateQuery();
 
 					qE.RunSQL(queryStr, true, new DBParameter("Name", DbType.String, templateName.Length, (object) templateName),
@@ -210,7 +210,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 				{
 					string[] columnNames = {"Name","Description", "IsSystem", "Owner"};
 					queryGen.FormUpdateStmt(tables[0], columnNames);
-					queryGen.WherePhrase.AddCompareCondition(ETables.MTDATAMODELSPEC, "Id", CompareOperator.EQUAL);
+					queryGen.WherePhrase.AddCompareCondition(ETables.MTREPORT, "Id", CompareOperator.EQUAL);
 					queryStr = queryGen.GenerateQuery();
 				
 					qE.RunSQL(queryStr, true, new DBParameter("Name", DbType.String, templateName.Length, (object) templateName),

@@ -1267,12 +1267,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 					string[] parts = sSql.Split('\'');
 					for (int k = 0; k < parts.Length; k += 2)
 					{
-						int n = parts[k].ToUpper().IndexOf(Csub, 0);
-						if (n >= 0)
-						{
-							parts[k] = parts[k].ToUpper().Replace(Csub, " ");
-						}
-						parts[k] = parts[k].ToUpper();
+						parts[k] = parts[k].ToUpper().Replace(Csub, " ");
 					}
 					sSql = String.Join("'", parts);
 				}
@@ -1331,7 +1326,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 						sNameElem=(string) DimSignatures.GetValue(loopCounter);
 					}
 					nPerDimLengths.SetValue (sNameElem.Length , loopCounter);
-					Locals.PerformAllotmentForCurrentName(ref nMaxTotalLength, (nLengthOfSignature - loopCounter + 1), loopCounter, ref DimSignatures, ref nPerDimLengths, ref nPerDimLimits, nTotalLength, " x ");
+					Locals.PerformAllotmentForCurrentName(ref nMaxTotalLength, (nLengthOfSignature - loopCounter), loopCounter, ref DimSignatures, ref nPerDimLengths, ref nPerDimLimits, ref nTotalLength, " x ");
 				}
 				
 				for(loopCounter=0; loopCounter<DimSignatures.Length;loopCounter++)

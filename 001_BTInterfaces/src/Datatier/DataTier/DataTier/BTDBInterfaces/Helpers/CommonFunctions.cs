@@ -66,7 +66,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
 			ref System.Array DimSignatureArray,
 			ref int[] nLengthsOfNames, 
 			ref int[] nAllotmentForNames, 
-			int nNoOfTruncatedNames, 
+			ref int nNoOfTruncatedNames, 
 			string strSeperator)
 		{
 			int nRem1 = 0;
