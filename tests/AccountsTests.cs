@@ -230,14 +230,14 @@ namespace garretra.abcm.Datatier.Tests
 			int m = Model(605);
 			AddAccount(m, 100, "Paris", France);
 			AddAccount(m, 101, "Madrid", Spain);
-			// Paris's driver, a value driver, has fixed quantities only and no weights
+			// Paris's driver, a value driver, has fixed quantities only and no weights: an assignment from Paris takes them, a bill keeps its own
 			Driver(m, 8, EDriverQuantityType.edqValueDriver);
 			Get(m, "UPDATE M_AccountCenter SET DriverId = 8 WHERE Id = 100");
 			cCostElementUpdate upd = new cCostElementUpdate();
-			upd.AddAssignment(m, 501, P, S, 100, 101, (int) EItemType.epAcctToAcctAssign, 1.0, null, null, null);
+			upd.AddAssignment(m, 501, P, S, 100, 101, (int) EItemType.epAcctToAcctAssign, 1.0, 2.0, null, null);
 			upd.AddAssignment(m, 502, P, S, 100, 101, (int) EItemType.epInternalBillAssign, 5.0, 2.0, 3.0, null);
 			upd.AddAssignment(m, 503, P, S, 900, 101, (int) EItemType.epExternalBillAssign, null, 2.0, 3.0, 4.0);
-			Assert.Equal("22,1,,,23,5,,,24,,2,3", Get(m, "SELECT GROUP_CONCAT(CONCAT_WS(',', Type, COALESCE(FixedQuantity, ''), " +
+			Assert.Equal("22,1,,,23,5,2,3,24,,2,3", Get(m, "SELECT GROUP_CONCAT(CONCAT_WS(',', Type, COALESCE(FixedQuantity, ''), " +
 				"COALESCE(VariableQuantity, ''), COALESCE(FixedWeight, '')) ORDER BY Id) FROM M_CostElement WHERE DestinationId = 101"));
 
 			upd.UpdateCostElement(m, 501, P, S, Fields((int) EProperty.PROP_MI_ALLOCATEDCOST, 30.0));

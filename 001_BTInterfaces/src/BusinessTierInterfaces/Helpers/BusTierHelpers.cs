@@ -36,6 +36,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
             bool bRootSave;
             object oNewUserAllocCost = 0.00;
             object oSaveCost = 0.00;
+            _CABMDataSet objRdr_1 = null, objRdr_2 = null, objRdr_3 = null;
             try
             {
                 string sQuery;
@@ -126,10 +127,10 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
                 ETables[] aTables1 = { ETables.TABLES_DIMVIEW };
                 EProperty[] aProps1 = { EProperty.PROP_MI_PERIODID, EProperty.PROP_MI_SCENARIOID };
 
-                QG.FormSelectStmt(aTables1, aProps1, -1);
+                QG.FormSelectStmt(aTables1, aProps1, oModelInfo.ModelId);
                 sQuery = this.QG.GenerateQuery();
 
-                _CABMDataSet objRdr_1 = this.qE.RunSQLReturnDS(sQuery, true);
+                objRdr_1 = this.qE.RunSQLReturnDS(sQuery, true);
                 ds = (DataSet)objRdr_1.Dataset;
 
                 aTables1 = new ETables[1] { ETables.TABLES_DRIVER };
@@ -154,7 +155,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
 
                 sQuery = QG.GenerateQuery();
 
-                _CABMDataSet objRdr_2 = qE.RunSQLReturnDS(sQuery, true);
+                objRdr_2 = qE.RunSQLReturnDS(sQuery, true);
                 dataSet = (DataSet)objRdr_2.Dataset;
 
                 if (dataSet.Tables[0].Rows.Count > 0)
@@ -187,7 +188,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
                 this.QG.CreateGroupBy(ETables.TABLES_DRIVER, EProperty.PROP_MI_SCENARIOID);
                 sQuery = QG.GenerateQuery();
 
-                _CABMDataSet objRdr_3 = qE.RunSQLReturnDS(sQuery, true);
+                objRdr_3 = qE.RunSQLReturnDS(sQuery, true);
                 dR = (DataSet)objRdr_3.Dataset;
 
                 // Update the AllocatedCost tables with user's specifications.
@@ -214,6 +215,8 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
                                 {
                                     if (TemprowRC["AllocatedCostIn"] != DBNull.Value)
                                         oSaveCost = TemprowRC["AllocatedCostIn"];
+                                    else
+                                        oSaveCost = DBNull.Value;
                                 }
                                 UpdateAncestors(ref oModelInfo, ref oNewDriverInfo,
                                     Convert.ToInt16(TemprowRC["PeriodId"], System.Globalization.NumberFormatInfo.InvariantInfo),
@@ -275,14 +278,20 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
                     }
                 }  // if loop
 
-                objRdr_1.Terminate();
-                objRdr_2.Terminate();
-                objRdr_3.Terminate();
                 bRetVal = true;
             } // try
             catch (Exception e)
             {
                 Global.CtxRaiseError(e, "BusTierHelpers", "OnUserCostAllocationChange");
+            }
+            finally
+            {
+                if (objRdr_1 != null)
+                    objRdr_1.Terminate();
+                if (objRdr_2 != null)
+                    objRdr_2.Terminate();
+                if (objRdr_3 != null)
+                    objRdr_3.Terminate();
             }
 
             return bRetVal;
@@ -446,7 +455,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
                                         if (eProp == EProperty.PROP_MI_ALLOCATEDCOST)
                                         {
                                             if ((Convert.ToInt32(row2["ParentId"], System.Globalization.NumberFormatInfo.InvariantInfo) == nAcctId) ||
-                                              ((Convert.ToInt32(row2[0], System.Globalization.NumberFormatInfo.InvariantInfo) <= 1) && (row[3] == val)))
+                                              ((Convert.ToInt32(row2[0], System.Globalization.NumberFormatInfo.InvariantInfo) <= 1) && row[3].Equals(val)))
                                             {
                                                 row[3] = DBNull.Value;
                                             }
@@ -469,7 +478,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
                                                     Convert.ToDouble(val, System.Globalization.NumberFormatInfo.InvariantInfo);
                                             }
 
-                                            if (row2["ParentId"] == nRow[1])
+                                            if (Convert.ToInt32(row2["ParentId"], System.Globalization.NumberFormatInfo.InvariantInfo) == Convert.ToInt32(nRow[1], System.Globalization.NumberFormatInfo.InvariantInfo))
                                             {
                                                 row[3] = DBNull.Value;
                                             }
@@ -477,8 +486,8 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
                                         }
                                         else
                                         {
-                                            if (((Convert.ToInt32(row2[0], System.Globalization.NumberFormatInfo.InvariantInfo) <= 1) && (row[3] == val)) ||
-                                              ((Convert.ToInt32(row2[0], System.Globalization.NumberFormatInfo.InvariantInfo) > 1) && (row[3] == val)))
+                                            if (((Convert.ToInt32(row2[0], System.Globalization.NumberFormatInfo.InvariantInfo) <= 1) && row[3].Equals(val)) ||
+                                              ((Convert.ToInt32(row2[0], System.Globalization.NumberFormatInfo.InvariantInfo) > 1) && row[3].Equals(val)))
                                             {
                                                 row[3] = DBNull.Value;
                                             }

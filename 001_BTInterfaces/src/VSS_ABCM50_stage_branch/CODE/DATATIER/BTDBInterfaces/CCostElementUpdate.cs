@@ -200,7 +200,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 				}
 				qE.RunSP(sqlStmt, true, (DBParameter[])arr.ToArray(typeof(DBParameter)));
 
-				helper.OnCostElement(ref tModelInfo, nItemId, EVerbType.eInsert, EItemType.epAcctToAcctAssign);
+				helper.OnCostElement(ref tModelInfo, nItemId, EVerbType.eInsert, (EItemType)nItemType);
 
 				ContextUtil.SetComplete();
 			}
@@ -380,6 +380,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 						}
 						else 
 						{
+							pdef.GetPropertyColumnNameAndType(nModelId, (int)arrPropList[i], ref iDBType);
 							if (iDBType == (int)EPropertyDataType.epNumeric)
 							{
 								oParam = new DBParameter((string)arrColumnList[i],DbType.Double,vTempValue);
