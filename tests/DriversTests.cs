@@ -71,6 +71,7 @@ namespace garretra.abcm.Datatier.Tests
 			cDriverUpdate upd = new cDriverUpdate();
 			upd.AddDriverCenter(m, 10, 5, 0, "Labor");
 			upd.AddDriver3(m, 11, 10, "Hours", "worked", 1, 1, "", 1, 0, 0, 0, 1, 0, 0, 0);
+			upd.AddDriver3(m, 12, 10, "Moves", "", 1, 1, "", 1, 0, 0, 0, 2, 0, 0, 0);
 
 			// the default drivers are at the root beside the center
 			cDriver rd = new cDriver();
@@ -78,7 +79,7 @@ namespace garretra.abcm.Datatier.Tests
 			Assert.Equal(new[] { "Bill of Costs", "Evenly Assigned", "Labor", "Percentages", "Sales Volume" }, Names(root, "Name"));
 			Assert.Equal((int) EQuantityType.eTransacional, (int) root.GetCollect("DriverQuantityType"));
 			_CABMDataSet children = rd.GetChildren(m, 10, 0);
-			Assert.Equal(new[] { "Hours" }, Names(children, "Name"));
+			Assert.Equal(new[] { "Hours", "Moves" }, Names(children, "Name"));
 			Assert.Equal("worked", children.GetCollect("Description"));
 
 			XmlDocument doc = new XmlDocument();
@@ -88,11 +89,13 @@ namespace garretra.abcm.Datatier.Tests
 				hours.GetAttribute("TypeId") + ":" + hours.GetAttribute("DriverType") + ":" + hours.GetAttribute("UniqueDriverQuantities"));
 			XmlElement labor = (XmlElement) doc.SelectSingleNode("/Drivers/DriverDef[@DriverName='Labor']");
 			Assert.Equal("5:0", labor.GetAttribute("TypeId") + ":" + labor.GetAttribute("DriverType"));
-			// the "DRIVERS" node, then every driver: the four default drivers, Labor and Hours
+			// the "DRIVERS" node, then every driver: the four default drivers, Labor and Hours, which comes before its center
 			Assert.Equal(7, doc.DocumentElement.ChildNodes.Count);
+			// Moves comes after its center and goes under it
+			Assert.Equal("12", ((XmlElement) doc.SelectSingleNode("/Drivers/DriverDef[@DriverName='Labor']/DriverDef[@DriverName='Moves']")).GetAttribute("ItemId"));
 
-			Assert.Equal(new[] { "Bill of Costs", "Hours", "Labor", "Sales Volume" }, Names(rd.GetDriverImplTypeMetaData(m, 0), "Name"));
-			Assert.Equal(6, rd.GetDriverQuantityTypeMetaData(m, 0).RecordCount);
+			Assert.Equal(new[] { "Bill of Costs", "Hours", "Labor", "Moves", "Sales Volume" }, Names(rd.GetDriverImplTypeMetaData(m, 0), "Name"));
+			Assert.Equal(7, rd.GetDriverQuantityTypeMetaData(m, 0).RecordCount);
 		}
 
 		private static string[] Names(_CABMDataSet ds, string column)
@@ -142,11 +145,11 @@ namespace garretra.abcm.Datatier.Tests
 			new cPeriodScenarioUpdate().AddPeriodScenario(m, 1, 1, 0, 0, 0, "");
 			cDriverUpdate upd = new cDriverUpdate();
 			upd.AddDriver3(m, 100, 0, "Hours", "", (int) EDriverType.ActivityDriver, (int) EDriverQuantityType.eDQTVariable, "", 1, 0, 0, 0, 1, 0, 0, 0);
-			// account 10 uses the driver; 12 sends it cost (22) and sends to 30 (23); 10 sends to 30 (20)
+			// account 10 uses the driver; 12 sends it cost (22) and sends to 30 (23); 10 sends to 30 (20, 21)
 			Sql(m, "INSERT INTO M_AccountCenter (Id, PeriodId, ScenarioId, ModuleId, DriverId, AllocatedCost, AllocatedCostIn) VALUES " +
 				"(10, 1, 1, 0, 100, 50, 60), (12, 1, 1, 0, 200, 35, 70), (30, 1, 1, 2, NULL, NULL, NULL)");
 			Sql(m, "INSERT INTO M_CostElement (Id, PeriodId, ScenarioId, Type, SourceId, DestinationId, AllocatedCost) VALUES " +
-				"(20, 1, 1, 5, 10, 30, 45), (22, 1, 1, 5, 12, 10, 40), (23, 1, 1, 5, 12, 30, 30)");
+				"(20, 1, 1, 5, 10, 30, 45), (21, 1, 1, 5, 10, 30, 5), (22, 1, 1, 5, 12, 10, 40), (23, 1, 1, 5, 12, 30, 30)");
 
 			string xml = "<Props><Prop PropId=\"" + (int) EProperty.DRIVERSIMPLEMENTATIONTYPE + "\" Value=\"" + (int) EDriverType.CALC_DRIVER +
 				"\"/><Prop PropId=\"" + (int) EProperty.DRIVERSUSERENTEREDCOSTALLOCATION + "\" Value=\"1\"/></Props>";
@@ -154,8 +157,52 @@ namespace garretra.abcm.Datatier.Tests
 
 			Assert.Equal(new[] { "4:1" }, Rows(m, "SELECT ImplementationType, UserEnteredCostAllocation FROM M_Drivers WHERE Id = 100"));
 			// the driver's own flows become bill-of-costs flows; the flows it receives lose their allocated cost
-			Assert.Equal(new[] { "20:11:45", "22:5:0", "23:5:30" }, Rows(m, "SELECT Id, Type, AllocatedCost FROM M_CostElement ORDER BY Id"));
+			Assert.Equal(new[] { "20:11:45", "21:11:5", "22:5:0", "23:5:30" }, Rows(m, "SELECT Id, Type, AllocatedCost FROM M_CostElement ORDER BY Id"));
 			Assert.Equal(new[] { "10:0:60", "12:35:0", "30::" }, Rows(m, "SELECT Id, AllocatedCost, AllocatedCostIn FROM M_AccountCenter ORDER BY Id"));
+		}
+
+		[Fact]
+		public void ChangingAnAccountsDriverKeepsItsTotalQuantitiesWhenTheNewTypeNeedsNoneAnew()
+		{
+			int m = NewModel();
+			cDriverUpdate upd = new cDriverUpdate();
+			upd.AddDriver3(m, 100, 0, "Hours", "", (int) EDriverType.ActivityDriver, (int) EDriverQuantityType.Unique, "", 1, 0, 0, 0, 1, 0, 0, 0);
+			upd.AddDriver3(m, 200, 0, "Bill", "", (int) EDriverType.CALC_DRIVER, (int) EDriverQuantityType.Unique, "", 1, 0, 0, 0, 2, 0, 0, 0);
+			upd.AddDriver3(m, 300, 0, "Even", "", (int) EDriverType.NAIVE_DRIVER, (int) EDriverQuantityType.Unique, "", 1, 0, 0, 0, 3, 0, 0, 0);
+			upd.AddDriver3(m, 301, 0, "Even too", "", (int) EDriverType.NAIVE_DRIVER, (int) EDriverQuantityType.Unique, "", 1, 0, 0, 0, 4, 0, 0, 0);
+			Sql(m, "INSERT INTO M_AccountCenter (Id, PeriodId, ScenarioId, ModuleId, DriverId, TotalDriverQuantityBasic, TotalDriverQuantityCalculated, " +
+				"UserTotalDriverQuantity) VALUES (10, 1, 1, 0, 100, 8, 8, 8), (11, 1, 1, 0, 300, 6, 6, 6), (30, 1, 1, 2, NULL, NULL, NULL, NULL)");
+			Sql(m, "INSERT INTO M_CostElement (Id, PeriodId, ScenarioId, Type, SourceId, DestinationId, FixedQuantity, QuantityBasic, QuantityCalculated) " +
+				"VALUES (20, 1, 1, 5, 10, 30, 5, 5, 5), (21, 1, 1, 5, 11, 30, 4, 4, 4)");
+
+			// account 10 goes from an activity driver to a bill-of-costs driver, 11 from one naive driver to another
+			cAccountCenterUpdate acc = new cAccountCenterUpdate();
+			acc.UpdateAccount2(m, 0, 10, 0, 1, 1, new cFieldValue[] { new cFieldValue { Id = (int) EProperty.ItemDriverId, Value = 200 } }, true);
+			acc.UpdateAccount2(m, 0, 11, 0, 1, 1, new cFieldValue[] { new cFieldValue { Id = (int) EProperty.ItemDriverId, Value = 301 } }, true);
+
+			Assert.Equal(new[] { "10:200:8:8:8", "11:301:6:6:6", "30::::" },
+				Rows(m, "SELECT Id, DriverId, TotalDriverQuantityBasic, TotalDriverQuantityCalculated, UserTotalDriverQuantity FROM M_AccountCenter ORDER BY Id"));
+			Assert.Equal(new[] { "20:11:5:5:5", "21:5:4:4:4" },
+				Rows(m, "SELECT Id, Type, FixedQuantity, QuantityBasic, QuantityCalculated FROM M_CostElement ORDER BY Id"));
+		}
+
+		[Fact]
+		public void AnAssignmentFromATotalDistanceDriverTakesTheQuantitiesOfItsPeriodAndScenario()
+		{
+			int m = NewModel();
+			new cDriverUpdate().AddDriver3(m, 100, 0, "Distance", "", (int) EDriverType.ActivityDriver, (int) EDriverQuantityType.eToDistance, "", 1, 1, 0, 0, 1, 0, 0, 0);
+			// accounts 10 and 11 use the driver in period 2, scenario 3; 11's quantities to 30 are known there, to 31 none are
+			Sql(m, "INSERT INTO M_AccountCenter (Id, PeriodId, ScenarioId, ModuleId, DriverId) VALUES (10, 2, 3, 0, 100), (11, 2, 3, 0, 100), " +
+				"(30, 2, 3, 2, NULL), (31, 2, 3, 2, NULL)");
+			Sql(m, "INSERT INTO M_TDQPeriod (TDQId, PeriodId, ScenarioId, UnitId, FixedQuantity, VariableQuantity, QuantityBasic, QuantityCalculated) " +
+				"VALUES (11, 2, 3, 30, 6, 2, 8, 8)");
+
+			cCostElementUpdate upd = new cCostElementUpdate();
+			upd.AddAssignment(m, 501, 2, 3, 10, 30, (int) EItemType.epAcctToAcctAssign, 1.0, null, null, null);
+			// an unweighted quantity counts whole
+			upd.AddAssignment(m, 502, 2, 3, 10, 31, (int) EItemType.epAcctToAcctAssign, 1.0, null, null, null);
+
+			Assert.Equal(new[] { "501:6:2:8:8", "502:1::1:1" }, Rows(m, "SELECT Id, FixedQuantity, VariableQuantity, QuantityBasic, QuantityCalculated FROM M_CostElement ORDER BY Id"));
 		}
 
 		[Fact]

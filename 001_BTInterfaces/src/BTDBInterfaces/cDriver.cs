@@ -227,11 +227,11 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
                     }
                     else
                     {
-                        parentNodeList = (XmlNodeList)dom.DocumentElement.SelectNodes("child::ABCXML_ITEM_ID_ATTR[attribute::parentID = '" + parentEl + "']");
+                        parentNodeList = (XmlNodeList)dom.DocumentElement.SelectNodes("child::" + AbcXmlTags.ABCXML_DRIVER_DEFINITION_TAG + "[attribute::" + AbcXmlTags.ABCXML_ITEM_ID_ATTR + " = '" + parentId.ToString(System.Globalization.NumberFormatInfo.InvariantInfo) + "']");
 
                         if (parentNodeList.Count > 0)
                         {
-                            parentEl.AppendChild(parentNodeList.Item(0));
+                            parentNodeList.Item(0).AppendChild(dfnEl);
                         }
                         else
                         {

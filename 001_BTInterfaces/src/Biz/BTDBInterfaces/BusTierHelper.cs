@@ -95,8 +95,8 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
                                     QG.SetSelectColumnTableMap("0=0");
 
                                     QG.WherePhrase.AddCompareCondition(aTables[0], EProperty.eTDQPeriod_TDQId, aTables[1], EProperty.eAccount_Id, CompareOperator.eEqual);
-                                    QG.WherePhrase.AddCompareCondition(aTables[0], EProperty.eTDQPeriod_ScenarioId, CompareOperator.eEqual);
                                     QG.WherePhrase.AddCompareCondition(aTables[0], EProperty.eTDQPeriod_PeriodId, CompareOperator.eEqual);
+                                    QG.WherePhrase.AddCompareCondition(aTables[0], EProperty.eTDQPeriod_ScenarioId, CompareOperator.eEqual);
                                     QG.WherePhrase.AddCompareCondition(aTables[0], EProperty.eTDQPeriod_UnitId, CompareOperator.eEqual);
 
                                     QG.WherePhrase.AddCompareCondition(aTables[1], EProperty.eAccount_Id, CompareOperator.eNotEqual);
@@ -144,8 +144,8 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
                                             rowCe["QuantityBasic"] = (double)GetNullablePropValue(rowCe["FixedQuantity"], 0d) + (double)GetNullablePropValue(rowCe["VariableQuantity"], 0d);
 
 
-                                            rowCe["QuantityCalculated"] = (double)GetNullablePropValue(rowCe["FixedQuantity"], 0d) * (double)GetNullablePropValue(rowCe["FixedWeight"], 0d) +
-                                                (double)GetNullablePropValue(rowCe["VariableWeight"], 0d) * (double)GetNullablePropValue(rowCe["VariableQuantity"], 0d) * (double)GetTDQ(ref oModelInfo, nDestId);
+                                            rowCe["QuantityCalculated"] = (double)GetNullablePropValue(rowCe["FixedQuantity"], 0d) * (double)GetNullablePropValue(rowCe["FixedWeight"], 1d) +
+                                                (double)GetNullablePropValue(rowCe["VariableWeight"], 1d) * (double)GetNullablePropValue(rowCe["VariableQuantity"], 0d) * (double)GetTDQ(ref oModelInfo, nDestId);
                                         }
                                     }
                                 }

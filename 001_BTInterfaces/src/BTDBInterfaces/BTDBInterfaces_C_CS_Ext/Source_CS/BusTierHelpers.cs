@@ -609,6 +609,8 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
                     if (DSD.GetCollect("Options") != DBNull.Value)
                         modelOptions = ((string)DSD.GetCollect("Options"));
                 }
+                if (DSD != null)
+                    DSD.Terminate();
 
                 if (modelOptions.Length > 0)
                 {

@@ -136,7 +136,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
                                         drOne["FixedWeight"] = Convert.DBNull;
                                         drOneUpdate["FixedWeight"] = Convert.DBNull;
                                     }
-                                    if (((oNewDriverInfo.UseFixedQuantities <= 1 && oNewDriverInfo.UseWeightedQuantities < 1) && (drOne["VariableWeight"] != Convert.DBNull)))
+                                    if (((oNewDriverInfo.UseVariableQuantities < 1 && oNewDriverInfo.UseWeightedQuantities < 1) && (drOne["VariableWeight"] != Convert.DBNull)))
                                     {
                                         drOne["VariableWeight"] = Convert.DBNull;
                                         drOneUpdate["VariableWeight"] = Convert.DBNull;
@@ -172,8 +172,8 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
                             ClearAssignmentValues(ref oNewDriverInfo, ref oExistDriverInfo, ref drOne, ref drOneUpdate);
                         }
                     }
+                    rsTwo.Dispose();
                 }
-                rsTwo.Dispose();
                 functionReturnValue = true;
             }
             catch (Exception expr)

@@ -28,6 +28,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
 			DIDataAdapter acctDA = null;
 			bool bFlowsModified = false;
 			_CABMDataSet acctQR = null;
+			_CABMDataSet acctFlowQR = null;
 
 			try
 			{
@@ -336,14 +337,14 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
 						bDriverIsOCOutput = true; // New driver is of type OC Output
 					}
 
-					// Check if Naive or OCOutput is new driver type, they have no change from existing Driver type.
-					else if (oExistDriverInfo.ImplementationType != EDriverType.CALC_DRIVER && oNewDriverInfo.ImplementationType == EDriverType.CALC_DRIVER && oExistDriverInfo.ImplementationType != EDriverType.UNDEFINED && oNewDriverInfo.ImplementationType == EDriverType.UNDEFINED)
+					// Check if BOC or Undefined is new driver type: no change. Below, Naive or OCOutput have no change from existing Driver type.
+					else if ((oExistDriverInfo.ImplementationType != EDriverType.CALC_DRIVER && oNewDriverInfo.ImplementationType == EDriverType.CALC_DRIVER) || (oExistDriverInfo.ImplementationType != EDriverType.UNDEFINED && oNewDriverInfo.ImplementationType == EDriverType.UNDEFINED))
 					{
 						// No change
 					}
 					else
 					{
-						if (oNewDriverInfo.ImplementationType != EDriverType.OC_OUTPUT_DRIVER || oNewDriverInfo.ImplementationType != EDriverType.NAIVE_DRIVER)
+						if (oNewDriverInfo.ImplementationType != EDriverType.OC_OUTPUT_DRIVER && oNewDriverInfo.ImplementationType != EDriverType.NAIVE_DRIVER)
 							bDriverIsOCOutput = true;
 					}
 
@@ -504,7 +505,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
 								string str_flow_query = QG.GenerateQuery();
 
 								// Query database for records
-								_CABMDataSet acctFlowQR = qE.RunSQLReturnDS(str_flow_query, true);
+								acctFlowQR = qE.RunSQLReturnDS(str_flow_query, true);
 
 								if (acctFlowQR.RecordCount > 0)
 								{
@@ -604,7 +605,6 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
 										oDS.Dispose();
 									}
 								}
-								acctFlowQR.Terminate();
 							}             //End of Dest =1 or 2
 						}              //End of if-block that checks for ModuleId | ACTIVITY | RESOURCE
 					}
@@ -683,14 +683,19 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
 						qE.RunSQL(strDrvUpdateSQL, true,
 								new DBParameter("DriverId", DbType.Int32, oNewDriverInfo.Id));
 				}
-				if (acctQR != null)
-				{
-					acctQR.Terminate();
-				}
 			}
 			catch (Exception ex) //Error handling code
 			{
 				Global.CtxRaiseError(ex, "BusTierHelpers", "PerformDriverChange");
+			}
+			finally
+			{
+				if (acctQR != null)
+				{
+					acctQR.Terminate();
+				}
+				if (acctFlowQR != null)
+					acctFlowQR.Terminate();
 			}
 		}
 		#endregion

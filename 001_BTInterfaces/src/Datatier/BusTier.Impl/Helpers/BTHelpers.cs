@@ -592,10 +592,12 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
 		/// <param name="eOp"></param>
 		private void UpdateCeCostProps(ref ModelInfo oModelInfo, int nAcctId, EItemType nCeType, Double nCostDelta, EProperty eProp, EVerbType eOp)
 		{
+			garretra.abcm.Datatier.BusTierInteractions.BTInterfaces.db_IOros.IDimViewHierarchy DimViewH = null;
+			DataSet rs = null;
 			try
 			{
 				// Get list of acctRef and all its ancestors
-				garretra.abcm.Datatier.BusTierInteractions.BTInterfaces.db_IOros.IDimViewHierarchy DimViewH = new garretra.abcm.Datatier.BTDBInterfaces.db_IOros.cDimViewHierarchy();
+				DimViewH = new garretra.abcm.Datatier.BTDBInterfaces.db_IOros.cDimViewHierarchy();
 				ArrayList acctIds = (ArrayList)DimViewH.GetAncestorIds(oModelInfo.ModelId, nAcctId, oModelInfo.PeriodId, oModelInfo.ScenarioId);
 				if(acctIds!=null)
 				{
@@ -640,7 +642,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
 				garretra.abcm.Datatier.DAL.DIDataAdapter diA = null;
 				
 
-				DataSet rs = qE.RunSQLReturnDS_RW(strSql, ref diA,
+				rs = qE.RunSQLReturnDS_RW(strSql, ref diA,
 					new DBParameter("PeriodId"	, DbType.Int32, oModelInfo.PeriodId),
 					new DBParameter("ScenarioId", DbType.Int32, oModelInfo.ScenarioId)
 					);
@@ -668,13 +670,18 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
 				
 					qE.CommitDSChangesToDB(diA, rs);
 				}
-				rs.Dispose();
-				((IDisposable)DimViewH).Dispose();
 
 			}
 			catch(Exception e)
 			{
 				Global.CtxRaiseError(e, "BusTierHelpers", "UpdateCeCostProps");
+			}
+			finally
+			{
+				if(rs != null)
+					rs.Dispose();
+				if(DimViewH != null)
+					((IDisposable)DimViewH).Dispose();
 			}
 
 		}

@@ -324,7 +324,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
             if (newDriverType != -1)
             {
                 //set type for all records for the driver to new driver type
-                for (int i = 0; i < myDataView.Count; i++)
+                for (int i = myDataView.Count - 1; i >= 0; i--)
                 {
                     DR_Update = myDataView[i].Row;
                     DR_Update["Type"] = (short)newDriverType;

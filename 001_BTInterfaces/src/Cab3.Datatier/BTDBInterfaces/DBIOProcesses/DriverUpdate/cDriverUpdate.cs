@@ -526,6 +526,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
                 string strSqlStmt = qryGen.GenerateQuery();
                 DBParameter[] m_Parameters = new DBParameter[] { new DBParameter("DriverId", System.Data.DbType.Int32, lDriverId) , new DBParameter("ModuleId", System.Data.DbType.Int32, 0) };
                 _CABMDataSet rs = qE.RunSQLReturnDS(strSqlStmt, true, m_Parameters);
+				ContextUtil.SetComplete(); 
 				if (rs != null)
 				{
 					if (rs.RecordCount > 0)
@@ -537,7 +538,6 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 						return false;
 					}
 				}
-				ContextUtil.SetComplete(); 
 			}
 			catch(Exception e)
 			{
