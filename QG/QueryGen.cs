@@ -262,7 +262,8 @@ namespace garretra.abcm.Datatier.QG
 
 		/// <summary>
 		/// A column of a table: a plain name is quoted and, in a SELECT, qualified with its table
-		/// (none for "no table"); anything else ("*", Count(*), a literal) is written as it is.
+		/// (none for "no table"; a formed table whose name an earlier formed table has, by its alias
+		/// &lt;Table&gt;&lt;index&gt;); anything else ("*", Count(*), a literal) is written as it is.
 		/// UPDATE and DELETE never qualify: their callers name tables that are not in the statement.
 		/// </summary>
 		internal string Column(ETables table, string column)
@@ -275,6 +276,9 @@ namespace garretra.abcm.Datatier.QG
 			foreach (KeyValuePair<string, string> subQuery in m_fromSubQueries)
 				if (string.Equals(subQuery.Value, name, StringComparison.OrdinalIgnoreCase))
 					return "[" + subQuery.Value + "].[" + column + "]";
+			string alias = SelfJoinAlias(table);
+			if (alias != null)
+				return "[" + alias + "].[" + column + "]";
 			return TableRef(table) + ".[" + column + "]";
 		}
 
@@ -336,8 +340,9 @@ namespace garretra.abcm.Datatier.QG
 			}
 
 			// Joined tables come with their joins; with joins the other tables are CROSS JOINed
-			// so that the ON clauses can see every table before them.
-			List<string> fromText = from.ConvertAll(TableRef);
+			// so that the ON clauses can see every table before them. A second reference to a formed
+			// table (self-join) takes its alias.
+			List<string> fromText = from.ConvertAll(t => SelfJoinAlias(t) == null ? TableRef(t) : TableRef(t) + " [" + SelfJoinAlias(t) + "]");
 			foreach (KeyValuePair<string, string> subQuery in m_fromSubQueries)
 				fromText.Add("(" + subQuery.Key + ") [" + subQuery.Value + "]");
 			string sql = "SELECT " + (Distinct ? "DISTINCT " : "") + string.Join(", ", columns)
@@ -387,6 +392,13 @@ namespace garretra.abcm.Datatier.QG
 		{
 			int index = IndexOf(m_tables, table);
 			return "[" + (index < 0 ? m_prefix : m_tablePrefixes[index]) + SchemaMap.TableName(table) + "]";
+		}
+
+		/// <summary>&lt;Table&gt;&lt;index&gt; for a formed table whose name an earlier formed table has (a self-join), else null.</summary>
+		private string SelfJoinAlias(ETables table)
+		{
+			int index = Array.IndexOf(m_tables, table);
+			return index > IndexOf(m_tables, table) ? SchemaMap.TableName(table) + index.ToString(CultureInfo.InvariantCulture) : null;
 		}
 
 		/// <summary>Index of the table of the same physical name (several ETables name one table).</summary>

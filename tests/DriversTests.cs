@@ -162,6 +162,35 @@ namespace garretra.abcm.Datatier.Tests
 		}
 
 		[Fact]
+		public void UpdateSwitchingTheUserEnteredAllocationOffTakesTheCostsOutOfTheAccountsAndTheirAncestors()
+		{
+			int m = NewModel();
+			new cPeriodScenarioUpdate().AddPeriodScenario(m, 1, 1, 0, 0, 0, "");
+			cDriverUpdate upd = new cDriverUpdate();
+			upd.AddDriver3(m, 100, 0, "Hours", "", (int) EDriverType.CALC_DRIVER, (int) EDriverQuantityType.eDQTVariable, "", 1, 0, 0, 0, 1, 0, 0, 1);
+			// account 10 uses the driver, 10 and 12 are below 40 and 41 in view 60; 12 sends 10 cost (22), 13 a flow with none (24)
+			new cDimViewUpdate().AddDimView(m, 60, "Centers", 0, true);
+			new cDimViewHierarchyUpdate().AddHierarchyEntry(m, 60, 41, 0, 0, "41", "Top");
+			new cDimViewHierarchyUpdate().AddHierarchyEntry(m, 60, 40, 41, 0, "40", "Middle");
+			new cDimViewHierarchyUpdate().AddHierarchyEntry(m, 60, 10, 40, 0, "10", "Bottom");
+			new cDimViewHierarchyUpdate().AddHierarchyEntry(m, 60, 12, 40, 0, "12", "Sender");
+			Sql(m, "INSERT INTO M_AccountCenter (Id, PeriodId, ScenarioId, ModuleId, DriverId, AllocatedCost, AllocatedCostIn) VALUES " +
+				"(10, 1, 1, 0, 100, 50, 60), (12, 1, 1, 0, 200, 35, 70), (13, 1, 1, 0, 200, 5, 80), (40, 1, 1, 0, NULL, NULL, NULL), (41, 1, 1, 0, NULL, 50, 40)");
+			Sql(m, "INSERT INTO M_CostElement (Id, PeriodId, ScenarioId, Type, SourceId, DestinationId, AllocatedCost) VALUES " +
+				"(20, 1, 1, 11, 10, 41, 45), (22, 1, 1, 5, 12, 10, 40), (24, 1, 1, 5, 13, 10, NULL)");
+
+			string xml = "<Props><Prop PropId=\"" + (int) EProperty.DRIVERSIMPLEMENTATIONTYPE + "\" Value=\"" + (int) EDriverType.ActivityDriver +
+				"\"/><Prop PropId=\"" + (int) EProperty.DRIVERSUSERENTEREDCOSTALLOCATION + "\" Value=\"0\"/></Props>";
+			upd.UpdateDriver(m, 100, 0, 0, ref xml);
+
+			// the flows the driver's account receives lose their cost; the senders' incoming costs lose what they sent
+			// (13 nothing), the account its own cost; the ancestor holding that same cost (in, out) is cleared
+			Assert.Equal(new[] { "20:5:45", "22:5:", "24:5:" }, Rows(m, "SELECT Id, Type, AllocatedCost FROM M_CostElement ORDER BY Id"));
+			Assert.Equal(new[] { "10:0:60", "12:35:30", "13:5:80", "40::", "41::" },
+				Rows(m, "SELECT Id, AllocatedCost, AllocatedCostIn FROM M_AccountCenter ORDER BY Id"));
+		}
+
+		[Fact]
 		public void ChangingAnAccountsDriverKeepsItsTotalQuantitiesWhenTheNewTypeNeedsNoneAnew()
 		{
 			int m = NewModel();
