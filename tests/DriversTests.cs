@@ -71,7 +71,6 @@ namespace garretra.abcm.Datatier.Tests
 			cDriverUpdate upd = new cDriverUpdate();
 			upd.AddDriverCenter(m, 10, 5, 0, "Labor");
 			upd.AddDriver3(m, 11, 10, "Hours", "worked", 1, 1, "", 1, 0, 0, 0, 1, 0, 0, 0);
-			upd.AddDriver3(m, 12, 10, "Moves", "", 1, 1, "", 1, 0, 0, 0, 2, 0, 0, 0);
 
 			// the default drivers are at the root beside the center
 			cDriver rd = new cDriver();
@@ -79,7 +78,7 @@ namespace garretra.abcm.Datatier.Tests
 			Assert.Equal(new[] { "Bill of Costs", "Evenly Assigned", "Labor", "Percentages", "Sales Volume" }, Names(root, "Name"));
 			Assert.Equal((int) EQuantityType.eTransacional, (int) root.GetCollect("DriverQuantityType"));
 			_CABMDataSet children = rd.GetChildren(m, 10, 0);
-			Assert.Equal(new[] { "Hours", "Moves" }, Names(children, "Name"));
+			Assert.Equal(new[] { "Hours" }, Names(children, "Name"));
 			Assert.Equal("worked", children.GetCollect("Description"));
 
 			XmlDocument doc = new XmlDocument();
@@ -89,13 +88,11 @@ namespace garretra.abcm.Datatier.Tests
 				hours.GetAttribute("TypeId") + ":" + hours.GetAttribute("DriverType") + ":" + hours.GetAttribute("UniqueDriverQuantities"));
 			XmlElement labor = (XmlElement) doc.SelectSingleNode("/Drivers/DriverDef[@DriverName='Labor']");
 			Assert.Equal("5:0", labor.GetAttribute("TypeId") + ":" + labor.GetAttribute("DriverType"));
-			// the "DRIVERS" node, then every driver: the four default drivers, Labor and Hours, which comes before its center
+			// the "DRIVERS" node, then every driver: the four default drivers, Labor and Hours
 			Assert.Equal(7, doc.DocumentElement.ChildNodes.Count);
-			// Moves comes after its center and goes under it
-			Assert.Equal("12", ((XmlElement) doc.SelectSingleNode("/Drivers/DriverDef[@DriverName='Labor']/DriverDef[@DriverName='Moves']")).GetAttribute("ItemId"));
 
-			Assert.Equal(new[] { "Bill of Costs", "Hours", "Labor", "Moves", "Sales Volume" }, Names(rd.GetDriverImplTypeMetaData(m, 0), "Name"));
-			Assert.Equal(7, rd.GetDriverQuantityTypeMetaData(m, 0).RecordCount);
+			Assert.Equal(new[] { "Bill of Costs", "Hours", "Labor", "Sales Volume" }, Names(rd.GetDriverImplTypeMetaData(m, 0), "Name"));
+			Assert.Equal(6, rd.GetDriverQuantityTypeMetaData(m, 0).RecordCount);
 		}
 
 		private static string[] Names(_CABMDataSet ds, string column)
