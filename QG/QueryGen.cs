@@ -366,7 +366,7 @@ namespace garretra.abcm.Datatier.QG
 			foreach (string column in m_columns)
 				if (!string.IsNullOrEmpty(column))
 				{
-					columns.Add(Column(0, column));
+					columns.Add(Column(ETables.eNone, column));
 					values.Add("?");
 				}
 			return "INSERT INTO " + TableRef(m_tables[0]) + " (" + string.Join(", ", columns) + ") VALUES (" + string.Join(", ", values) + ")";
@@ -377,7 +377,7 @@ namespace garretra.abcm.Datatier.QG
 			List<string> set = new List<string>();
 			for (int i = 0; i < m_columns.Length; i++)
 				if (!string.IsNullOrEmpty(m_columns[i]))
-					set.Add(Column(0, m_columns[i]) + " = " + (m_values == null ? "?" : Literal(m_values[i])));
+					set.Add(Column(ETables.eNone, m_columns[i]) + " = " + (m_values == null ? "?" : Literal(m_values[i])));
 			return "UPDATE " + TableRef(m_tables[0]) + " SET " + string.Join(", ", set) + Phrase(" WHERE ", m_where);
 		}
 

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace garretra.abcm.Datatier.Tests
 {
-	/// <summary>Models, data source, logs, model summary and id numbers (issue 6), through the components.</summary>
+	/// <summary>Models, data source, logs, model summary and id numbers, through the components.</summary>
 	public class ModelsTests
 	{
 		private readonly QueryExecutor qE = QueryExecutor.Instance;

@@ -1,4 +1,4 @@
--- Models, data source (issue 6): admin database procedures of cModels and cDataSource, and the
+-- Models, data source: admin database procedures of cModels and cDataSource, and the
 -- default model database. db/start.sh sets @btdb_model_db to the model database's name.
 DELIMITER $$
 

@@ -1,4 +1,4 @@
--- Models, data source, logs (issue 6): model database procedures of cDDLQueries, cDataSource and cLogInfo.
+-- Models, data source, logs: model database procedures of cDDLQueries, cDataSource and cLogInfo.
 DELIMITER $$
 
 -- cDDLQueries.DropDDLs (cModels.DeleteModel / ResetModel): drops the model's M<id>_ views, tables,
