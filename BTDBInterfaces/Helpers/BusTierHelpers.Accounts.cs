@@ -141,11 +141,11 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
                                                 rowCe["VariableWeight"] = System.Convert.DBNull;
 
                                             // assume tdq period wasnt present or the distance wasnt there
-                                            rowCe["QuantityBasic"] = (double)GetNullablePropValue(rowCe["FixedQuantity"], 0d) + (double)GetNullablePropValue(rowCe["VariableQuantity"], 0d);
+                                            rowCe["QuantityBasic"] = GetNullablePropValue(rowCe["FixedQuantity"], 0d) + GetNullablePropValue(rowCe["VariableQuantity"], 0d);
 
 
-                                            rowCe["QuantityCalculated"] = (double)GetNullablePropValue(rowCe["FixedQuantity"], 0d) * (double)GetNullablePropValue(rowCe["FixedWeight"], 1d) +
-                                                (double)GetNullablePropValue(rowCe["VariableWeight"], 1d) * (double)GetNullablePropValue(rowCe["VariableQuantity"], 0d) * (double)GetTDQ(ref oModelInfo, nDestId);
+                                            rowCe["QuantityCalculated"] = GetNullablePropValue(rowCe["FixedQuantity"], 0d) * GetNullablePropValue(rowCe["FixedWeight"], 1d) +
+                                                GetNullablePropValue(rowCe["VariableWeight"], 1d) * GetNullablePropValue(rowCe["VariableQuantity"], 0d) * GetTDQ(ref oModelInfo, nDestId);
                                         }
                                     }
                                 }
@@ -260,7 +260,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
 				
 				// get a flag list for drivers
 				// for now get the implementation type is all thats needed
-				oOldDriverInfo.ImplementationType = 0; 
+				oOldDriverInfo.ImplementationType = EDriverType.UNDEFINED; 
 				oOldDriverInfo.QuantityType = (ABCTYPESLib.EDriverQuantityType)(-1); 
 
 				ArrayList parameters = new ArrayList();

@@ -40,7 +40,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
             try
             {
                 string sQuery;
-                DataSet dataSet = null, ds = null, dR = null;
+                DataSet dataSet = null, ds = null, dsCostIn = null;
                 DataView dv = null;
 
                 System.Data.DataRow TemprowRC;
@@ -78,7 +78,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
                     sQuery = QG.GenerateQuery();
 
                     _CABMDataSet objRdr = qE.RunSQLReturnDS(sQuery, true);
-                    DataSet objDS = (DataSet)objRdr.Dataset;
+                    DataSet objDS = objRdr.Dataset;
                     if (objDS != null)
                     {
                         if (objDS.Tables[0].Rows.Count > 0)
@@ -131,7 +131,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
                 sQuery = this.QG.GenerateQuery();
 
                 objRdr_1 = this.qE.RunSQLReturnDS(sQuery, true);
-                ds = (DataSet)objRdr_1.Dataset;
+                ds = objRdr_1.Dataset;
 
                 aTables1 = new ETables[1] { ETables.TABLES_DRIVER };
 
@@ -156,7 +156,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
                 sQuery = QG.GenerateQuery();
 
                 objRdr_2 = qE.RunSQLReturnDS(sQuery, true);
-                dataSet = (DataSet)objRdr_2.Dataset;
+                dataSet = objRdr_2.Dataset;
 
                 if (dataSet.Tables[0].Rows.Count > 0)
                 {
@@ -189,7 +189,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
                 sQuery = QG.GenerateQuery();
 
                 objRdr_3 = qE.RunSQLReturnDS(sQuery, true);
-                dR = (DataSet)objRdr_3.Dataset;
+                dsCostIn = objRdr_3.Dataset;
 
                 // Update the AllocatedCost tables with user's specifications.
                 if (oNewUserAllocCost != System.DBNull.Value)
@@ -199,11 +199,11 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
 
                 if (ds.Tables[0].Rows.Count > 0)
                 {
-                    foreach (DataRow newRow in ds.Tables[0].Rows)
+                    foreach (DataRow psRow in ds.Tables[0].Rows)
                     {
-                        dv = new DataView(dR.Tables[0]);
-                        object periodId = newRow["PeriodId"];
-                        object scenarioId = newRow["ScenarioId"];
+                        dv = new DataView(dsCostIn.Tables[0]);
+                        object periodId = psRow["PeriodId"];
+                        object scenarioId = psRow["ScenarioId"];
                         dv.RowFilter = " PeriodId = " + Convert.ToString(periodId, System.Globalization.CultureInfo.InvariantCulture) + " AND ScenarioId = " + Convert.ToString(scenarioId, System.Globalization.CultureInfo.InvariantCulture);
                         if (dv.Count > 0)
                         {
@@ -232,10 +232,10 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
                 {
                     for (int i = 0; i < ds.Tables[0].Rows.Count; i++)
                     {
-                        DataRow newRow = ds.Tables[0].Rows[i];
+                        DataRow psRow = ds.Tables[0].Rows[i];
                         dv = new DataView(dataSet.Tables[0]);
-                        object periodId = newRow["PeriodId"];
-                        object scenarioId = newRow["ScenarioId"];
+                        object periodId = psRow["PeriodId"];
+                        object scenarioId = psRow["ScenarioId"];
                         dv.RowFilter = " PeriodId = " + Convert.ToString(periodId, System.Globalization.CultureInfo.InvariantCulture) + " AND ScenarioId = " + Convert.ToString(scenarioId, System.Globalization.CultureInfo.InvariantCulture);
                         if (dv.Count > 0)
                         {
@@ -267,9 +267,9 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
                             this.QG.WherePhrase.AddINCondition(ETables.TABLES_NONE,
                                 EProperty.PROP_MI_RECEIVERID, (Int32[])arrMappings.ToArray(typeof(Int32)));
                             this.QG.WherePhrase.AddCompareCondition(ETables.TABLES_NONE, EProperty.PROP_MI_PERIODID,
-                                Convert.ToInt16(newRow["PeriodId"], System.Globalization.NumberFormatInfo.InvariantInfo), false, CompareOperator.COMPARE_EQUALTO);
+                                Convert.ToInt16(psRow["PeriodId"], System.Globalization.NumberFormatInfo.InvariantInfo), false, CompareOperator.COMPARE_EQUALTO);
                             this.QG.WherePhrase.AddCompareCondition(ETables.TABLES_NONE, EProperty.PROP_MI_SCENARIOID,
-                                Convert.ToInt16(newRow["ScenarioId"], System.Globalization.NumberFormatInfo.InvariantInfo), false, CompareOperator.COMPARE_EQUALTO);
+                                Convert.ToInt16(psRow["ScenarioId"], System.Globalization.NumberFormatInfo.InvariantInfo), false, CompareOperator.COMPARE_EQUALTO);
 
                             sQuery = QG.GenerateQuery();
 
@@ -309,10 +309,10 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
                 IDimViewHierarchy odm = new cDimViewHierarchy();
 
                 DataSet objDS = null, objDataSet = null, dS = null;
-                DIDataAdapter objRdr = null;
+                DIDataAdapter objDA = null;
 
                 ArrayList arrParentIds;
-                string strRowFilter = null;
+                string strCostColumn = null;
                 string sql;
                 DataRow nRow = null, row = null, row2 = null;
 
@@ -321,11 +321,11 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
 
                 if (eProp == EProperty.PROP_MI_ALLOCATEDCOST)
                 {
-                    strRowFilter = "AllocatedCost";
+                    strCostColumn = "AllocatedCost";
                 }
                 else if (eProp == EProperty.PROP_MI_ALLOCATEDCOSTIN)
                 {
-                    strRowFilter = "AllocatedCostIn";
+                    strCostColumn = "AllocatedCostIn";
                 }
 
                 arrParentIds = (ArrayList)odm.GetAncestorIds(oModelInfo.ModelId,
@@ -349,7 +349,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
                 fields.Add("Id");
                 fields.Add("PeriodId");
                 fields.Add("ScenarioId");
-                fields.Add(strRowFilter);
+                fields.Add(strCostColumn);
 
                 QG.FormSelectStmt(aTables, fields.ToArray(typeof(string)) as string[], oModelInfo.ModelId);
 
@@ -358,7 +358,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
 
                 sql = this.QG.GenerateQuery();
 
-                objDS = this.qE.RunSQLReturnDS_RW(sql, ref objRdr);
+                objDS = this.qE.RunSQLReturnDS_RW(sql, ref objDA);
 
                 if (objDS != null)
                 {
@@ -373,15 +373,15 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
                         {
                             aTables = new ETables[1] { ETables.TABLES_DRIVER };
                             ArrayList arrData = new ArrayList();
-                            arrData.Add(strRowFilter.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                            arrData.Add(strCostColumn.ToString(System.Globalization.CultureInfo.InvariantCulture));
 
                             QG.FormUpdateStmt(aTables[0], arrData.ToArray(typeof(string)) as string[], oModelInfo.ModelId);
-                            this.QG.WherePhrase.AddCompareCondition(ETables.TABLES_NONE, strRowFilter, CompareOperator.COMPARE_ISNOTNULL);
+                            this.QG.WherePhrase.AddCompareCondition(ETables.TABLES_NONE, strCostColumn, CompareOperator.COMPARE_ISNOTNULL);
                             this.QG.WherePhrase.AddINCondition(
                                 ETables.TABLES_NONE, EProperty.PROP_MI_ACCOUNTID, (Int32[])arrParentIds.ToArray(typeof(Int32)));
                             sql = this.QG.GenerateQuery();
 
-                            this.qE.RunSQL(sql, true, new DBParameter(strRowFilter, DbType.Double, val));
+                            this.qE.RunSQL(sql, true, new DBParameter(strCostColumn, DbType.Double, val));
                         }
                         else
                         {
@@ -409,8 +409,8 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
                                 this.QG.CreateGroupBy(aTables[0], EProperty.PROP_MI_ACCOUNTID);
                                 sql = this.QG.GenerateQuery();
 
-                                DIDataAdapter objRdr1 = null;
-                                objDataSet = this.qE.RunSQLReturnDS_RW(sql, ref objRdr1);  // For people invoice, get all the people members and their retained costs.
+                                DIDataAdapter objPeopleDA = null;
+                                objDataSet = this.qE.RunSQLReturnDS_RW(sql, ref objPeopleDA);  // For people invoice, get all the people members and their retained costs.
                             }
 
                             aTables = new ETables[3] { ETables.TABLES_DRIVER, ETables.TABLES_ACCOUNT, ETables.TABLES_HIERARCHY };
@@ -422,13 +422,13 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
                             this.QG.SetSelectColumnTableMap("1=2");
                             this.QG.WherePhrase.AddCompareCondition(aTables[1], EProperty.PROP_MI_ACCOUNTID, aTables[2], EProperty.PROP_MI_PARENTID, CompareOperator.COMPARE_EQUALTO);
                             this.QG.WherePhrase.AddCompareCondition(aTables[0], EProperty.PROP_MI_ACCOUNTID, aTables[2], EProperty.PROP_MI_MEMBERID, CompareOperator.COMPARE_EQUALTO);
-                            this.QG.WherePhrase.AddCompareCondition(aTables[0], strRowFilter, CompareOperator.COMPARE_ISNULL);
+                            this.QG.WherePhrase.AddCompareCondition(aTables[0], strCostColumn, CompareOperator.COMPARE_ISNULL);
                             this.QG.WherePhrase.AddINCondition(aTables[2], EProperty.PROP_MI_MEMBERID, (Int32[])arrParentIds.ToArray(typeof(Int32)));
                             this.QG.CreateGroupBy(aTables[2], EProperty.PROP_MI_MEMBERID);
                             sql = this.QG.GenerateQuery();
 
-                            DIDataAdapter objRdr0 = null;
-                            dS = this.qE.RunSQLReturnDS_RW(sql, ref objRdr0);  // For people invoice, this is a hierarchy of the retained cost members.
+                            DIDataAdapter objHierarchyDA = null;
+                            dS = this.qE.RunSQLReturnDS_RW(sql, ref objHierarchyDA);  // For people invoice, this is a hierarchy of the retained cost members.
 
 
                             if (dS != null)
@@ -519,7 +519,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
                             }
 
                             dS.Dispose();
-                            qE.CommitDSChangesToDB(objRdr, objDS);
+                            qE.CommitDSChangesToDB(objDA, objDS);
                             if (eProp == EProperty.PROP_MI_ALLOCATEDCOSTIN)
                                 objDataSet.Dispose();
                         }   // if bUECostAlloc

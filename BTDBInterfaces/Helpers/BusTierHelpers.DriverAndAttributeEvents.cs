@@ -242,9 +242,9 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
                 aDriverIds4Mod.Add(oNewDriverInfo.Id);
 
 
-                DIDataAdapter automator;
-                DataSet dsDBDrivers = GetDriverDefinitions(ref oModelInfo, (ABCTYPESLib.EItemType)
-                    EItemType.CItemType_Driver, aDriverIds4Mod, -1, out automator);
+                DIDataAdapter daDriver;
+                DataSet dsDBDrivers = GetDriverDefinitions(ref oModelInfo,
+                    EItemType.CItemType_Driver, aDriverIds4Mod, -1, out daDriver);
 
                 if (dsDBDrivers != null && dsDBDrivers.Tables[0].Rows.Count > 0)
                 {
@@ -271,27 +271,27 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
                         oExistDriverInfo.UserEnteredCostAllocation = Convert.ToInt16(
                              drDBDriver["UserEnteredCostAllocation"], NumberFormatInfo.InvariantInfo);
 
-                        if (oNewDriverInfo.ImplementationType == (EDriverType)(-2))
+                        if (oNewDriverInfo.ImplementationType == (EDriverType)InvalidValue)
                             oNewDriverInfo.ImplementationType = (EDriverType)
                                 Convert.ToInt32(drDBDriver["ImplementationType"],
                                 NumberFormatInfo.InvariantInfo);
-                        if (oNewDriverInfo.QuantityType == (EDriverQuantityType)(-2))
+                        if (oNewDriverInfo.QuantityType == (EDriverQuantityType)InvalidValue)
                             oNewDriverInfo.QuantityType = (EDriverQuantityType)
                                 Convert.ToInt32(drDBDriver["QuantityType"],
                                 NumberFormatInfo.InvariantInfo);
-                        if (oNewDriverInfo.UseFixedQuantities == -2)
+                        if (oNewDriverInfo.UseFixedQuantities == InvalidValue)
                             oNewDriverInfo.UseFixedQuantities = Convert.ToInt16(drDBDriver["UseFixedQuantities"],
                                 NumberFormatInfo.InvariantInfo);
-                        if (oNewDriverInfo.UseVariableQuantities == -2)
+                        if (oNewDriverInfo.UseVariableQuantities == InvalidValue)
                             oNewDriverInfo.UseVariableQuantities = Convert.ToInt16(drDBDriver["UseVariableQuantities"],
                                 NumberFormatInfo.InvariantInfo);
-                        if (oNewDriverInfo.UseWeightedQuantities == -2)
+                        if (oNewDriverInfo.UseWeightedQuantities == InvalidValue)
                             oNewDriverInfo.UseWeightedQuantities = Convert.ToInt16(drDBDriver["UseWeightedQuantities"],
                                 NumberFormatInfo.InvariantInfo);
-                        if (oNewDriverInfo.IdleFlowMethod == -2)
+                        if (oNewDriverInfo.IdleFlowMethod == InvalidValue)
                             oNewDriverInfo.IdleFlowMethod = Convert.ToInt16(drDBDriver["IdleFlowMethod"],
                                 NumberFormatInfo.InvariantInfo);
-                        if (oNewDriverInfo.UserEnteredCostAllocation == -2)
+                        if (oNewDriverInfo.UserEnteredCostAllocation == InvalidValue)
                             oNewDriverInfo.UserEnteredCostAllocation = Convert.ToInt16(
                                 drDBDriver["UserEnteredCostAllocation"], NumberFormatInfo.InvariantInfo);
 
@@ -399,12 +399,12 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
                             }
 
                             //Update the Driver entry of this Driver Id now....
-                            qE.CommitDSChangesToDB(automator, dsDBDrivers);
+                            qE.CommitDSChangesToDB(daDriver, dsDBDrivers);
                         }
 
                         PerformDriverChange(ref oModelInfo, ref oNewDriverInfo, ref oExistDriverInfo,
-                            ref oDriverSEs, (ABCTYPESLib.EVerbType)EVerbType.CVerbType_Update,
-                            (ABCTYPESLib.EItemType)EItemType.CItemType_Driver, -1);
+                            ref oDriverSEs, EVerbType.CVerbType_Update,
+                            EItemType.CItemType_Driver, -1);
                     }
                 }
             }
@@ -442,10 +442,10 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
                     if (ArrDriverIds != null && ArrDriverIds.Count > 0)
                     {
                         ArrDriverIds.Add(oExistDriverInfo.Id);
-                        DIDataAdapter automator;
+                        DIDataAdapter daDriver;
                         dsDBDrivers = GetDriverDefinitions(ref oModelInfo,
-                            (EItemType)EItemType.CItemType_Driver,
-                            ArrDriverIds, -1, out automator);
+                            EItemType.CItemType_Driver,
+                            ArrDriverIds, -1, out daDriver);
 
                         if (dsDBDrivers != null && dsDBDrivers.Tables[0].Rows.Count > 0)
                         {
@@ -539,8 +539,8 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
 
                                         PerformDriverChange(ref oModelInfo, ref oNewDriverInfo,
                                             ref oExistDriverInfo, ref oDriverSEs,
-                                            (ABCTYPESLib.EVerbType)EVerbType.CVerbType_Delete,
-                                            (ABCTYPESLib.EItemType)EItemType.CItemType_Driver, i);
+                                            EVerbType.CVerbType_Delete,
+                                            EItemType.CItemType_Driver, i);
                                     }
                                     else
                                     {
@@ -622,30 +622,30 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
                     if (nodeCollection.Count > 0)
                     {
                         XmlNode node;
-                        string driverListFlags;
+                        string moduleIdText;
                         int ix;
                         int ModuleId = 0;
                         for (ix = 0; ix < nodeCollection.Count; ++ix)
                         {
                             bool addModuleId = false;
                             node = nodeCollection.Item(ix);
-                            driverListFlags = node.Attributes.GetNamedItem("Id").InnerText;
-                            ModuleId = int.Parse(driverListFlags, NumberFormatInfo.InvariantInfo);
+                            moduleIdText = node.Attributes.GetNamedItem("Id").InnerText;
+                            ModuleId = int.Parse(moduleIdText, NumberFormatInfo.InvariantInfo);
 
                             vDriverIds.Add(ModuleId,
                                 node.Attributes.GetNamedItem("DefDriverId").InnerText);
                             string tempDriverId = (string)vDriverIds[ModuleId];
 
-                            int tempint = 0;
+                            int nDefDriverId = 0;
                             try
                             {
-                                tempint = int.Parse(tempDriverId, NumberFormatInfo.InvariantInfo);
+                                nDefDriverId = int.Parse(tempDriverId, NumberFormatInfo.InvariantInfo);
                             }
                             catch (Exception) { }
-                            if (tempint > 0)
+                            if (nDefDriverId > 0)
                             {
                                 ArrDriverIds.Add(vDriverIds[ModuleId]);
-                                if (nExistDriverId != tempint)
+                                if (nExistDriverId != nDefDriverId)
                                 {
                                     addModuleId = true;
                                 }
@@ -772,20 +772,20 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
 
         public void InitAttributeInfo(ref AttributeInfo attrInfo)
         {
-            attrInfo.ID = attrInfo.ParentID = attrInfo.PeriodID = attrInfo.ScenarioID = -2;
+            attrInfo.ID = attrInfo.ParentID = attrInfo.PeriodID = attrInfo.ScenarioID = InvalidValue;
             attrInfo.Name = attrInfo.Reference = InvalidString;
             attrInfo.DefValue = attrInfo.Formula = InvalidString;
         }
 
         public void InitAttributeAssociationInfo(ref AttributeAssociationInfo attrInfo)
         {
-            attrInfo.AttrID = -2;
-            attrInfo.AttrType = -2;
-            attrInfo.ItemID = -2;
-            attrInfo.ItemType = -2;
-            attrInfo.PeriodId = -2;
-            attrInfo.ScenarioId = -2;
-            attrInfo.Value = (-2);
+            attrInfo.AttrID = InvalidValue;
+            attrInfo.AttrType = InvalidValue;
+            attrInfo.ItemID = InvalidValue;
+            attrInfo.ItemType = InvalidValue;
+            attrInfo.PeriodId = InvalidValue;
+            attrInfo.ScenarioId = InvalidValue;
+            attrInfo.Value = InvalidValue;
         }
 
         #endregion Init Structures

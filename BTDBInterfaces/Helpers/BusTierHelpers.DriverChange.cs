@@ -159,7 +159,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
 						acctQR = qE.RunSQLReturnDS(str_query, true);
 
 						// Get the Dataset from AcctRows Object
-						acctDS = (DataSet)acctQR.Dataset;
+						acctDS = acctQR.Dataset;
 
 						// If queried recordset is not empty proceed to make changes to Drivers table
 						if (acctQR.RecordCount > 0)
@@ -258,13 +258,12 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
 										nModuleId = oModelInfo.ModuleId;
 									sCostElement = "CostElement";
 									sAccountCenter = "AccountCenter";
-									bool b = OnDriverQtyShared(ref oModelInfo,
+									if (OnDriverQtyShared(ref oModelInfo,
 															ref oNewDriverInfo,
 															ref oExistDriverInfo,
 															nModuleId,
 															sCostElement, sAccountCenter,
-															ref acctDS,eCallerContext,ref acctDS_RW,nAcctId);
-									if (b)
+															ref acctDS,eCallerContext,ref acctDS_RW,nAcctId))
 										bFlowsModified = true;
 
 									// Add the extra quantity fields for uniform drivers only

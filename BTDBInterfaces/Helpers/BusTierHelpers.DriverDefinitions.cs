@@ -94,9 +94,9 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
                         //IDLE QTY CHECKS:
                         if (oNewDriverInfo.IdleFlowMethod == -1 || 							//NA
                             oNewDriverInfo.IdleFlowMethod == 0 ||							//OFF		
-                            (oNewDriverInfo.IdleFlowMethod == 4 && oExistDriverInfo.IdleFlowMethod != 4) ||
-                            (oNewDriverInfo.IdleFlowMethod == 2 && oExistDriverInfo.IdleFlowMethod != 2) ||
-                            (oNewDriverInfo.IdleFlowMethod == 3 && oExistDriverInfo.IdleFlowMethod != 3))
+                            (oNewDriverInfo.IdleFlowMethod == (int)ECAPDriverIdleFD.eCAPDriverIdleFD_Ignore && oExistDriverInfo.IdleFlowMethod != (int)ECAPDriverIdleFD.eCAPDriverIdleFD_Ignore) ||
+                            (oNewDriverInfo.IdleFlowMethod == (int)ECAPDriverIdleFD.eCAPDriverIdleFD_COA_Cap && oExistDriverInfo.IdleFlowMethod != (int)ECAPDriverIdleFD.eCAPDriverIdleFD_COA_Cap) ||
+                            (oNewDriverInfo.IdleFlowMethod == (int)ECAPDriverIdleFD.eCAPDriverIdleFD_OUA_Cap && oExistDriverInfo.IdleFlowMethod != (int)ECAPDriverIdleFD.eCAPDriverIdleFD_OUA_Cap))
                         {
                             if (myDataRow["UserIdleQuantity"] != DBNull.Value)
                             {
@@ -161,7 +161,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
                         }
                         else if (oNewDriverInfo.ImplementationType == EDriverType.ActivityDriver)
                         {
-                            double oldQtyCalc = (double)GetNullablePropValue(myDataRow["QuantityCalculated"], 0);
+                            double oldQtyCalc = GetNullablePropValue(myDataRow["QuantityCalculated"], 0);
 
                             //iterating thro each qty def record being updated, get the value of TDQ from TDQValuesRS
                             //for the corresponding period,scenario,source.		
@@ -447,21 +447,21 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
 
                 string strSQL = QG.GenerateQuery();
 
-                _CABMDataSet rodrssAccounts = qE.RunSQLReturnDS(strSQL, true, new DBParameter("ModuleId", DbType.Int32, oModelInfo.ModuleId));
+                _CABMDataSet rsDimViews = qE.RunSQLReturnDS(strSQL, true, new DBParameter("ModuleId", DbType.Int32, oModelInfo.ModuleId));
 
                 ETables[] arrTables1 = new[] { ETables.HDim_Account };
                 ETables[] arrTables2 = new[] { ETables.Fact_ActivityDriver };
 
-                if (rodrssAccounts != null && rodrssAccounts.RecordCount > 0)
+                if (rsDimViews != null && rsDimViews.RecordCount > 0)
                 {
-                    int nChildId, i;
+                    int nDimViewId, i;
                     System.Collections.ArrayList cItemIds;
-                    for (i = 0; i < rodrssAccounts.RecordCount; i++)
+                    for (i = 0; i < rsDimViews.RecordCount; i++)
                     {
                         //  Delete the account's entries from the source account tables
-                        rodrssAccounts.Read();
-                        nChildId = Convert.ToInt32(rodrssAccounts.GetCollect("Id"), CultureInfo.InvariantCulture.NumberFormat);
-                        cItemIds = GetAncestorsForDelete(ref oModelInfo, nChildId, nAcctId);
+                        rsDimViews.Read();
+                        nDimViewId = Convert.ToInt32(rsDimViews.GetCollect("Id"), CultureInfo.InvariantCulture.NumberFormat);
+                        cItemIds = GetAncestorsForDelete(ref oModelInfo, nDimViewId, nAcctId);
                         cItemIds.Add(nAcctId);
 
                         PerformRollupOnAccountDelete(ref oModelInfo, nAcctId);
@@ -492,9 +492,9 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
 
                         strSQL = QG.GenerateQuery();
 
-                        qE.RunSQL(strSQL, true, new DBParameter("DimViewId", DbType.Int32, nChildId));
+                        qE.RunSQL(strSQL, true, new DBParameter("DimViewId", DbType.Int32, nDimViewId));
 
-                        rodrssAccounts.MoveNext();
+                        rsDimViews.MoveNext();
                     }
                 }
             }

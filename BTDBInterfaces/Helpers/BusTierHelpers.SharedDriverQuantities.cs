@@ -84,8 +84,8 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
                                                     ABCTYPESLib.EProperty.brDriverId, oNewDriverInfo.Id, false, CompareOperator.co_EQ);
                 strPlaneACQRY = this.QG.GenerateQuery();
 
-                _CABMDataSet domobjchk = qE.RunSQLReturnDS(strPlaneACQRY, true);
-                DataSet rsTwo = (DataSet)domobjchk.Dataset;
+                _CABMDataSet qrTwo = qE.RunSQLReturnDS(strPlaneACQRY, true);
+                DataSet rsTwo = qrTwo.Dataset;
                 DataView dvTwo = null;
                 DataRow drOne = null;
                 DataRow drTwo = null;
@@ -141,20 +141,20 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
                                         drOne["VariableWeight"] = Convert.DBNull;
                                         drOneUpdate["VariableWeight"] = Convert.DBNull;
                                     }
-                                    drOne["QuantityBasic"] = (((double)GetNullablePropValue(drOne["FixedQuantity"], 0d)) +
-                                        ((double)GetNullablePropValue(drOne["VariableQuantity"], 0d)) * (double)GetTDQ(ref oModelInfo, Convert.ToInt32(drOne["DestinationId"], NumberFormatInfo.InvariantInfo)));
-                                    drOneUpdate["QuantityBasic"] = (((double)GetNullablePropValue(drOne["FixedQuantity"], 0d)) +
-                                        ((double)GetNullablePropValue(drOne["VariableQuantity"], 0d)) * (double)GetTDQ(ref oModelInfo, Convert.ToInt32(drOne["DestinationId"], NumberFormatInfo.InvariantInfo)));
-                                    drOne["QuantityCalculated"] = (((double)GetNullablePropValue(drOne["FixedQuantity"], 0d)) *
-                                        ((double)GetNullablePropValue(drOne["FixedWeight"], 1d)) +
-                                        ((double)GetNullablePropValue(drOne["VariableWeight"], 1d)) *
-                                        ((double)GetNullablePropValue(drOne["VariableQuantity"], 0d)) *
-                                         (double)GetTDQ(ref oModelInfo, Convert.ToInt32(drOne["DestinationId"], NumberFormatInfo.InvariantInfo)));
-                                    drOneUpdate["QuantityCalculated"] = (((double)GetNullablePropValue(drOne["FixedQuantity"], 0d)) *
-                                        ((double)GetNullablePropValue(drOne["FixedWeight"], 1d)) +
-                                        ((double)GetNullablePropValue(drOne["VariableWeight"], 1d)) *
-                                        ((double)GetNullablePropValue(drOne["VariableQuantity"], 0d)) *
-                                         (double)GetTDQ(ref oModelInfo, Convert.ToInt32(drOne["DestinationId"], NumberFormatInfo.InvariantInfo)));
+                                    drOne["QuantityBasic"] = (GetNullablePropValue(drOne["FixedQuantity"], 0d) +
+                                        GetNullablePropValue(drOne["VariableQuantity"], 0d) * GetTDQ(ref oModelInfo, Convert.ToInt32(drOne["DestinationId"], NumberFormatInfo.InvariantInfo)));
+                                    drOneUpdate["QuantityBasic"] = (GetNullablePropValue(drOne["FixedQuantity"], 0d) +
+                                        GetNullablePropValue(drOne["VariableQuantity"], 0d) * GetTDQ(ref oModelInfo, Convert.ToInt32(drOne["DestinationId"], NumberFormatInfo.InvariantInfo)));
+                                    drOne["QuantityCalculated"] = (GetNullablePropValue(drOne["FixedQuantity"], 0d) *
+                                        GetNullablePropValue(drOne["FixedWeight"], 1d) +
+                                        GetNullablePropValue(drOne["VariableWeight"], 1d) *
+                                        GetNullablePropValue(drOne["VariableQuantity"], 0d) *
+                                         GetTDQ(ref oModelInfo, Convert.ToInt32(drOne["DestinationId"], NumberFormatInfo.InvariantInfo)));
+                                    drOneUpdate["QuantityCalculated"] = (GetNullablePropValue(drOne["FixedQuantity"], 0d) *
+                                        GetNullablePropValue(drOne["FixedWeight"], 1d) +
+                                        GetNullablePropValue(drOne["VariableWeight"], 1d) *
+                                        GetNullablePropValue(drOne["VariableQuantity"], 0d) *
+                                         GetTDQ(ref oModelInfo, Convert.ToInt32(drOne["DestinationId"], NumberFormatInfo.InvariantInfo)));
                                 }
                             }
                             else
@@ -214,9 +214,9 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
                 {
                     qE.RunSQL(strQuery, true,
                         new DBParameter("TotalDriverQuantityCalculated", DbType.Double,
-                                     (((double)GetNullablePropValue(DRAC["TotalDriverQuantityCalculated"], 0d)) + nCalcDelta)),
+                                     (GetNullablePropValue(DRAC["TotalDriverQuantityCalculated"], 0d) + nCalcDelta)),
                         new DBParameter("TotalDriverQuantityBasic", DbType.Double,
-                                     (((double)GetNullablePropValue(DRAC["TotalDriverQuantityBasic"], 0d)) + nBasicDelta)),
+                                     (GetNullablePropValue(DRAC["TotalDriverQuantityBasic"], 0d) + nBasicDelta)),
                         new DBParameter("Id", DbType.Int32, acIDs[0]),
                         new DBParameter("PeriodId", DbType.Int32, oModelInfo.PeriodId),
                         new DBParameter("ScenarioId", DbType.Int32, oModelInfo.ScenarioId));
@@ -225,7 +225,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
                 {
                     qE.RunSQL(strQuery, true,
                         new DBParameter("TotalDriverQuantityCalculated", DbType.Double,
-                                     (((double)GetNullablePropValue(DRAC["TotalDriverQuantityCalculated"], 0d)) + nCalcDelta)),
+                                     (GetNullablePropValue(DRAC["TotalDriverQuantityCalculated"], 0d) + nCalcDelta)),
                         new DBParameter("Id", DbType.Int32, acIDs[0]),
                         new DBParameter("PeriodId", DbType.Int32, oModelInfo.PeriodId),
                         new DBParameter("ScenarioId", DbType.Int32, oModelInfo.ScenarioId));
@@ -234,7 +234,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
                 {
                     qE.RunSQL(strQuery, true,
                         new DBParameter("TotalDriverQuantityBasic", DbType.Double,
-                                                        (((double)GetNullablePropValue(DRAC["TotalDriverQuantityBasic"], 0d)) + nBasicDelta)),
+                                                        (GetNullablePropValue(DRAC["TotalDriverQuantityBasic"], 0d) + nBasicDelta)),
                         new DBParameter("Id", DbType.Int32, acIDs[0]),
                         new DBParameter("PeriodId", DbType.Int32, oModelInfo.PeriodId),
                         new DBParameter("ScenarioId", DbType.Int32, oModelInfo.ScenarioId));

@@ -24,13 +24,13 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
             //constructor
             public ModelInfo(bool initialize) 
             {
-                modelId=moduleId=periodId=scenarioId=-2;
+                modelId=moduleId=periodId=scenarioId=InvalidValue;
             }
 
             //init method
             public void Init() 
             {
-                modelId = moduleId = periodId = scenarioId = -2;
+                modelId = moduleId = periodId = scenarioId = InvalidValue;
             }
             
             public int ModelId 
@@ -72,7 +72,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
             //constructor
             public AttributeInfo(bool initialize) 
             {
-                id=parentID=periodID=scenarioID=-2;
+                id=parentID=periodID=scenarioID=InvalidValue;
                 name=reference=InvalidString;
                 defValue=formula=InvalidString;
             }
@@ -80,7 +80,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
             //init method
             public void Init() 
             {
-                id=parentID=periodID=scenarioID=-2;
+                id=parentID=periodID=scenarioID=InvalidValue;
                 name=reference=InvalidString;
                 defValue=formula=InvalidString;
             }
@@ -147,14 +147,14 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
 
             public AttributeAssociationInfo(bool initialize) 
             {
-                attrID=attrType=itemID=itemType=periodID=scenarioId=-2;
-                val=-2;
+                attrID=attrType=itemID=itemType=periodID=scenarioId=InvalidValue;
+                val=InvalidValue;
             }
 
             public void Init() 
             {
-                attrID=attrType=itemID=itemType=periodID=scenarioId=-2;
-                val=-2;
+                attrID=attrType=itemID=itemType=periodID=scenarioId=InvalidValue;
+                val=InvalidValue;
             }
 
             public int AttrID 
@@ -349,22 +349,22 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
 
             public DriverInfo(bool initialize) 
             {
-                m_Id = m_ParentId = m_UseFixedQuantities = m_UseVariableQuantities = -2;
-                m_UseWeightedQuantities = m_IdleFlowMethod = m_UserEnteredCostAllocation = -2;
-                m_SequenceNo = m_FixedDQOverride= m_VariableDQOverride = -2;
+                m_Id = m_ParentId = m_UseFixedQuantities = m_UseVariableQuantities = InvalidValue;
+                m_UseWeightedQuantities = m_IdleFlowMethod = m_UserEnteredCostAllocation = InvalidValue;
+                m_SequenceNo = m_FixedDQOverride= m_VariableDQOverride = InvalidValue;
                 m_Name= m_Description= m_Formula = InvalidString;
-                m_ImplementationType = (EDriverType)(-2);
-                m_QuantityType = (EDriverQuantityType)(-2);
+                m_ImplementationType = (EDriverType)InvalidValue;
+                m_QuantityType = (EDriverQuantityType)InvalidValue;
             }
 
             public void Init() 
             {
-                m_Id = m_ParentId = m_UseFixedQuantities = m_UseVariableQuantities = -2;
-                m_UseWeightedQuantities = m_IdleFlowMethod = m_UserEnteredCostAllocation = -2;
-                m_SequenceNo = m_FixedDQOverride= m_VariableDQOverride = -2; 
+                m_Id = m_ParentId = m_UseFixedQuantities = m_UseVariableQuantities = InvalidValue;
+                m_UseWeightedQuantities = m_IdleFlowMethod = m_UserEnteredCostAllocation = InvalidValue;
+                m_SequenceNo = m_FixedDQOverride= m_VariableDQOverride = InvalidValue; 
                 m_Name= m_Description= m_Formula =InvalidString  ;
-                m_ImplementationType = (EDriverType)(-2);
-                m_QuantityType = (EDriverQuantityType)(-2);                
+                m_ImplementationType = (EDriverType)InvalidValue;
+                m_QuantityType = (EDriverQuantityType)InvalidValue;                
             }
 
             public int Id 
@@ -466,7 +466,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
         
             public DQInfo(bool initialize)
             {
-                dQBasic = dQCalc = tDQBasic = tDQCalc = -2;
+                dQBasic = dQCalc = tDQBasic = tDQCalc = InvalidValue;
             }
 
             public double DQBasic 

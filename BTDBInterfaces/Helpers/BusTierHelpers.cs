@@ -287,13 +287,13 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
 						oTempDS = GetTerminalDimViewsInOrder(modelID, dimID);
 						while (oTempDS.Read())
 						{
-							int oldDimViewID = 0;
+							int dimViewID = 0;
 							hasTripped = false;
 							isFirstTime = true;
 
 							CD.MoveFirst();
-							if (oTempDS.GetCollect("DimViewId") is int) oldDimViewID = (int) oTempDS.GetCollect("DimViewId");
-							else if (oTempDS.GetCollect("DimViewId") is decimal) oldDimViewID = (int) (decimal) oTempDS.GetCollect("DimViewId");
+							if (oTempDS.GetCollect("DimViewId") is int) dimViewID = (int) oTempDS.GetCollect("DimViewId");
+							else if (oTempDS.GetCollect("DimViewId") is decimal) dimViewID = (int) (decimal) oTempDS.GetCollect("DimViewId");
 
 							// Get Dim Names for Terminal DimViews in Order
 							SelTables = new ETables[] {
@@ -312,7 +312,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
 							stmt = QG.GenerateQuery();
 
 							oDS = qE.RunSQLReturnDS_RW(stmt, ref diAdapter,
-							                           new DBParameter("DimViewId", DbType.Int32, oldDimViewID),
+							                           new DBParameter("DimViewId", DbType.Int32, dimViewID),
 							                           new DBParameter("TerminalDimMemberId", DbType.Int32, parentDimMemberID));
 
 							DataTable oDT = oDS.Tables[0];
@@ -421,7 +421,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
 									}
 
 									IDimViewHierarchyUpdate oHU = new cDimViewHierarchyUpdate();
-									oHU.AddHierarchyEntry(modelID, oldDimViewID, newDimMemberId, intParentId, parentDimMemberID, itemRef, itemName);
+									oHU.AddHierarchyEntry(modelID, dimViewID, newDimMemberId, intParentId, parentDimMemberID, itemRef, itemName);
 									((IDisposable) oHU).Dispose(); // release cDimViewHierarchyUpdate
 								}
 							} // for all rows

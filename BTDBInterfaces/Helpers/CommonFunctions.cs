@@ -30,8 +30,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
 		public static string GetSingleQuotedString(string sString)
 		{
 			// In case of Unicode support, preface the string with N.
-			string result = "N'" + sString.Replace("'", "''") + "'";
-			return result;
+			return "N'" + sString.Replace("'", "''") + "'";
 		}
 		//Returns the string value of a Dimension Attribute Value.
 		// It simply returns the VariantValue as a string.
@@ -41,8 +40,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
 		// It is quite generic, and is here rather than in the DimensionAttribute class.
 		public static string GetVariantValueAsString()
 		{
-			String result = "";
-			return result;
+			return "";
 		}
 
 		/// <summary>
@@ -82,8 +80,8 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
 
 
 				//find allotment for the  current name 
-				nRem1 =  (int) (nCharCountForNameAtOurDisposal % nRemainingNameCount); 
-				nAllowedLength = (int)((nCharCountForNameAtOurDisposal - nRem1) / nRemainingNameCount);   
+				nRem1 =  nCharCountForNameAtOurDisposal % nRemainingNameCount; 
+				nAllowedLength = (nCharCountForNameAtOurDisposal - nRem1) / nRemainingNameCount;   
 
 				if (nLength < nAllowedLength)
 				{
@@ -179,7 +177,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
 			if (nUnusedAllotment > 1 && nNoOfTruncatedNames > 0)
 			{
 				nRemainder = nUnusedAllotment % nNoOfTruncatedNames;
-				nModdedUnusedAllotment = (int) ((nUnusedAllotment - nRemainder) / nNoOfTruncatedNames);
+				nModdedUnusedAllotment = (nUnusedAllotment - nRemainder) / nNoOfTruncatedNames;
 
 				if (nModdedUnusedAllotment == 0 && nRemainder > 0)
 				{
@@ -212,7 +210,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
 						if (nUnusedAllotment > 1 && nNoOfTruncatedNames > 0)
 						{
 							nRemainder = nUnusedAllotment % nNoOfTruncatedNames;
-							nModdedUnusedAllotment = (int) ((nUnusedAllotment - nRemainder) / nNoOfTruncatedNames);
+							nModdedUnusedAllotment = (nUnusedAllotment - nRemainder) / nNoOfTruncatedNames;
 						}
 					}
 					else
@@ -231,9 +229,8 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
 		/// <returns></returns>
 		public static string FormDimensionFieldName(int nAttributeID)
 		{
-			string strName = "Dim" + System.Convert.ToString(nAttributeID,
+			return "Dim" + System.Convert.ToString(nAttributeID,
 				System.Globalization.CultureInfo.InvariantCulture);
-			return strName;
 		}
 
 		/// <summary>

@@ -108,16 +108,14 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
 		/// <returns>Stored procedure name for the requested model.</returns>
         internal static string FormSPName(int lModelId, string strSp)
         {
-			string sSpName  = "M" + lModelId.ToString( NumberFormatInfo.InvariantInfo )+ 
+			return "M" + lModelId.ToString( NumberFormatInfo.InvariantInfo )+ 
 					"_" + strSp;
-			return sSpName;
 		}
 
 		internal static string GetModelSpecificName(int lModelId, string name)
 		{
-			string modelSpecificName  = "M" + lModelId.ToString( NumberFormatInfo.InvariantInfo )+ 
+			return "M" + lModelId.ToString( NumberFormatInfo.InvariantInfo )+ 
 				"_" + name;
-			return modelSpecificName;
 		}
 
 		//

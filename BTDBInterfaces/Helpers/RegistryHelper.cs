@@ -79,7 +79,6 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
 
 		internal string GetValue(string KeyPath, string strValue)
 		{
-			string strResult = null;
 			//Name -> strValue/From registry keys folder is nothing but name of each
 			//variable which we placed in registry file.. 
 			Microsoft.Win32.RegistryKey curSubKey = rootKey.OpenSubKey(KeyPath);
@@ -108,8 +107,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
 			string strFolderValue = System.Convert.ToString(curSubKey.GetValue(strValue),
 				System.Globalization.CultureInfo.InvariantCulture);
 			curSubKey.Close();
-			strResult = strFolderValue;
-			return strResult;
+			return strFolderValue;
 		}
 
 	}
