@@ -416,12 +416,11 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 					memberTableName + " m left join " + memberTableName + " cm  on m.Id = cm.ParentId and m.DimensionId = cm.DimensionId  WHERE m.ParentId = ? and m.DimensionId = "+
 					"? GROUP BY m.Id, m.DimensionId, m.Name, m.Refnum  ORDER BY m.Name";
 										   
-				string query = phrase;
 				DBParameter[] queryParams = {
 												new DBParameter("ParentId", DbType.Int32, parentID),
 												new DBParameter("DimensionId", DbType.Int32, dimensionID)
 											};
-				dataSet = this.qE.RunSQLReturnDS(query, true, queryParams);
+				dataSet = this.qE.RunSQLReturnDS(phrase, true, queryParams);
 
 				ContextUtil.SetComplete();
 			}

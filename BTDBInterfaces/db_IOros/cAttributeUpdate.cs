@@ -155,7 +155,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
                 {
                     if (objHelpers.IsAttributeCalculated(ref objModelInfo, ref objAttrAsoc))
                     {
-                        dValue = 1.46875e-128;
+                        dValue = BusTierHelpers.E_MODEL_CALC_REQUIRED;
                         objHelpers.SetCalcStatus(ref objModelInfo, ECalculateStatus.ECALCSTATUS_NEEDSUPDATE);
                     }
                 }
@@ -678,21 +678,21 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 		{
 			try
 			{
-				ArrayList propNames;
-				ArrayList propTypes;
-				ArrayList colNames = new ArrayList();
+				ArrayList propIds;
 				ArrayList propValues;
+				ArrayList colNames = new ArrayList();
+				ArrayList colValues;
 
 				BusTierHelpers objHelpers = new BusTierHelpers();
-                objHelpers.GetSQLAndPropValuesFromXML(xmlProps, modelID, out propNames, out propTypes, out colNames, out propValues);
+                objHelpers.GetSQLAndPropValuesFromXML(xmlProps, modelID, out propIds, out propValues, out colNames, out colValues);
 
-				if ((propNames.Count > 0) && (propTypes.Count > 0))
+				if ((propIds.Count > 0) && (propValues.Count > 0))
 				{
 					ArrayList SQLParameters = new ArrayList();
 
 					for (int i=0; i<colNames.Count; i++)
 					{
-						object iSqlvalue = propValues[i];
+						object iSqlvalue = colValues[i];
 						DBParameter dbParameter;
 
 						if (iSqlvalue.GetType() == typeof(int))
@@ -791,20 +791,20 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 		{
 			try
 			{
-				ArrayList propNames;
-				ArrayList propTypes;
-				ArrayList colNames = new ArrayList();
+				ArrayList propIds;
 				ArrayList propValues;
+				ArrayList colNames = new ArrayList();
+				ArrayList colValues;
 
 				BusTierHelpers objHelpers = new BusTierHelpers();
-				objHelpers.GetSQLAndPropValuesFromXML(xmlProps, modelID, out propNames, out propTypes, out colNames, out propValues);
+				objHelpers.GetSQLAndPropValuesFromXML(xmlProps, modelID, out propIds, out propValues, out colNames, out colValues);
 
-				if ((propNames.Count > 0) && (propTypes.Count > 0))
+				if ((propIds.Count > 0) && (propValues.Count > 0))
 				{
 					ArrayList SQLParameters = new ArrayList();
 					for (int i=0; i<colNames.Count; i++)
 					{
-						object iSqlvalue = propValues[i];
+						object iSqlvalue = colValues[i];
 						DBParameter dbParameter;
 
 						if (iSqlvalue.GetType() == typeof(int))
@@ -845,20 +845,20 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 		{
 			try
 			{
-				ArrayList propNames;
-				ArrayList propTypes;
-				ArrayList colNames = new ArrayList();
+				ArrayList propIds;
 				ArrayList propValues;
+				ArrayList colNames = new ArrayList();
+				ArrayList colValues;
 
 				BusTierHelpers objHelpers = new BusTierHelpers();
-				objHelpers.GetSQLAndPropValuesFromXML(xmlProps, modelID, out propNames, out propTypes, out colNames, out propValues);
+				objHelpers.GetSQLAndPropValuesFromXML(xmlProps, modelID, out propIds, out propValues, out colNames, out colValues);
 
-				if ((propNames.Count > 0) && (propTypes.Count > 0))
+				if ((propIds.Count > 0) && (propValues.Count > 0))
 				{
 					ArrayList SQLParameters = new ArrayList();
 					for (int i=0; i<colNames.Count; i++)
 					{
-						object iSqlvalue = propValues[i];
+						object iSqlvalue = colValues[i];
 						DBParameter dbParameter;
 
 						if (iSqlvalue.GetType() == typeof(int))
@@ -900,19 +900,19 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 		{
 			try
 			{
-				ArrayList propNames;
-				ArrayList propTypes;
-				ArrayList colNames = new ArrayList();
+				ArrayList propIds;
 				ArrayList propValues;
+				ArrayList colNames = new ArrayList();
+				ArrayList colValues;
 
 				BusTierHelpers objHelpers = new BusTierHelpers();
-				objHelpers.GetSQLAndPropValuesFromXML(xmlProps, modelID, out propNames, out propTypes, out colNames, out propValues);
-				if ((propNames.Count > 0) && (propTypes.Count > 0))
+				objHelpers.GetSQLAndPropValuesFromXML(xmlProps, modelID, out propIds, out propValues, out colNames, out colValues);
+				if ((propIds.Count > 0) && (propValues.Count > 0))
 				{
 					ArrayList SQLParameters = new ArrayList();
 					for (int i=0; i<colNames.Count; i++)
 					{
-						object iSqlvalue = propValues[i];
+						object iSqlvalue = colValues[i];
 						DBParameter dbParameter;
 
 						if (iSqlvalue.GetType() == typeof(int))
@@ -964,29 +964,29 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 
 				objAttrib.ID = numericAttributeID;
 				IPropertyDefinition objPropDef = new cPropertyDefinition();
-				ArrayList propNames, colNames, propTypes, propValues;
+				ArrayList propIds, colNames, propValues, colValues;
 
-				objHelpers.GetSQLAndPropValuesFromXML(xmlProps, modelID, out propNames, out propTypes, out colNames, out propValues);
-				for (int iCtr = 0; iCtr < propNames.Count; iCtr++)
+				objHelpers.GetSQLAndPropValuesFromXML(xmlProps, modelID, out propIds, out propValues, out colNames, out colValues);
+				for (int iCtr = 0; iCtr < propIds.Count; iCtr++)
 				{
-					if ((EProperty)propNames[iCtr] == EProperty.NumericAttribProp_DefaultValue)
+					if ((EProperty)propIds[iCtr] == EProperty.NumericAttribProp_DefaultValue)
 					{
-						objAttrib.DefValue = Convert.ToString(propTypes[iCtr],
+						objAttrib.DefValue = Convert.ToString(propValues[iCtr],
                             System.Globalization.CultureInfo.InvariantCulture);
 					}
-					else if ((EProperty)propNames[iCtr] == EProperty.NumericAttribProp_Formula)
+					else if ((EProperty)propIds[iCtr] == EProperty.NumericAttribProp_Formula)
 					{
-						objAttrib.Formula = Convert.ToString(propTypes[iCtr],
+						objAttrib.Formula = Convert.ToString(propValues[iCtr],
                              System.Globalization.CultureInfo.InvariantCulture);
 					}
 				}
 				objHelpers.OnAttributeUpdate(ref objModelInfo, ref objAttrib);
-				if ((propNames.Count > 0) && (propTypes.Count > 0))
+				if ((propIds.Count > 0) && (propValues.Count > 0))
 				{
 					ArrayList SQLParameters = new ArrayList();
 					for (int i=0; i<colNames.Count; i++)
 					{
-						object iSqlvalue = propValues[i];
+						object iSqlvalue = colValues[i];
 						DBParameter dbParameter;
 
 						if (iSqlvalue.GetType() == typeof(int))
@@ -1013,7 +1013,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 						{
 							int iType = 0;
 
-							objPropDef.GetPropertyColumnNameAndType(modelID, (int)propNames[i],
+							objPropDef.GetPropertyColumnNameAndType(modelID, (int)propIds[i],
                                 ref iType);
 
 							if (iType == (int)ColDataType.colEnum_Double)
@@ -1067,19 +1067,19 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 		{
 			try
 			{
-				ArrayList propNames;
-				ArrayList propTypes;
-				ArrayList colNames = new ArrayList();
+				ArrayList propIds;
 				ArrayList propValues;
+				ArrayList colNames = new ArrayList();
+				ArrayList colValues;
 
 				BusTierHelpers objHelpers = new BusTierHelpers();
-				objHelpers.GetSQLAndPropValuesFromXML(xmlProps, modelID, out propNames, out propTypes, out colNames, out propValues);
-				if ((propNames.Count > 0) && (propTypes.Count > 0))
+				objHelpers.GetSQLAndPropValuesFromXML(xmlProps, modelID, out propIds, out propValues, out colNames, out colValues);
+				if ((propIds.Count > 0) && (propValues.Count > 0))
 				{
 					ArrayList SQLParameters = new ArrayList();
 					for (int i=0; i<colNames.Count; i++)
 					{
-						object iSqlvalue = propValues[i];
+						object iSqlvalue = colValues[i];
 						DBParameter dbParameter;
 
 						if (iSqlvalue.GetType() == typeof(int))
@@ -1122,19 +1122,19 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 		{
 			try
 			{
-				ArrayList propNames;
-				ArrayList propTypes;
-				ArrayList colNames = new ArrayList();
+				ArrayList propIds;
 				ArrayList propValues;
+				ArrayList colNames = new ArrayList();
+				ArrayList colValues;
 
 				BusTierHelpers objHelpers = new BusTierHelpers();
-				objHelpers.GetSQLAndPropValuesFromXML(xmlProps, modelID, out propNames, out propTypes, out colNames, out propValues);
-				if ((propNames.Count > 0) && (propTypes.Count > 0))
+				objHelpers.GetSQLAndPropValuesFromXML(xmlProps, modelID, out propIds, out propValues, out colNames, out colValues);
+				if ((propIds.Count > 0) && (propValues.Count > 0))
 				{
 					ArrayList SQLParameters = new ArrayList();
 					for (int i=0; i<colNames.Count; i++)
 					{
-						object iSqlvalue = propValues[i];
+						object iSqlvalue = colValues[i];
 						DBParameter dbParameter;
 
 						if (iSqlvalue.GetType() == typeof(int))
@@ -1177,19 +1177,19 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 		{
 			try
 			{
-				ArrayList propNames;
-				ArrayList propTypes;
-				ArrayList colNames = new ArrayList();
+				ArrayList propIds;
 				ArrayList propValues;
+				ArrayList colNames = new ArrayList();
+				ArrayList colValues;
 
 				BusTierHelpers objHelpers = new BusTierHelpers();
-				objHelpers.GetSQLAndPropValuesFromXML(xmlProps, modelID, out propNames, out propTypes, out colNames, out propValues);
-				if ((propNames.Count > 0) && (propTypes.Count > 0))
+				objHelpers.GetSQLAndPropValuesFromXML(xmlProps, modelID, out propIds, out propValues, out colNames, out colValues);
+				if ((propIds.Count > 0) && (propValues.Count > 0))
 				{
 					ArrayList SQLParameters = new ArrayList();
 					for (int i=0; i<colNames.Count; i++)
 					{
-						object iSqlvalue = propValues[i];
+						object iSqlvalue = colValues[i];
 						DBParameter dbParameter;
 
 						if (iSqlvalue.GetType() == typeof(int))
@@ -1232,20 +1232,20 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 		{
 			try
 			{
-				ArrayList propNames;
-				ArrayList propTypes;
-				ArrayList colNames = new ArrayList();
+				ArrayList propIds;
 				ArrayList propValues;
+				ArrayList colNames = new ArrayList();
+				ArrayList colValues;
 
 				BusTierHelpers objHelpers = new BusTierHelpers();
-				objHelpers.GetSQLAndPropValuesFromXML(xmlProps, modelID, out propNames, out propTypes, out colNames, out propValues);
+				objHelpers.GetSQLAndPropValuesFromXML(xmlProps, modelID, out propIds, out propValues, out colNames, out colValues);
 
-				if ((propNames.Count > 0) && (propTypes.Count > 0))
+				if ((propIds.Count > 0) && (propValues.Count > 0))
 				{
 					ArrayList SQLParameters = new ArrayList();
 					for (int i=0; i<colNames.Count; i++)
 					{
-						object iSqlvalue = propValues[i];
+						object iSqlvalue = colValues[i];
 						DBParameter dbParameter;
 
 						if (iSqlvalue.GetType() == typeof(int))
@@ -1288,19 +1288,19 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 		{
 			try
 			{
-				ArrayList propNames;
-				ArrayList propTypes;
-				ArrayList colNames = new ArrayList();
+				ArrayList propIds;
 				ArrayList propValues;
+				ArrayList colNames = new ArrayList();
+				ArrayList colValues;
 
 				BusTierHelpers objHelpers = new BusTierHelpers();
-				objHelpers.GetSQLAndPropValuesFromXML(xmlProps, modelID, out propNames, out propTypes, out colNames, out propValues);
-				if ((propNames.Count > 0) && (propTypes.Count > 0))
+				objHelpers.GetSQLAndPropValuesFromXML(xmlProps, modelID, out propIds, out propValues, out colNames, out colValues);
+				if ((propIds.Count > 0) && (propValues.Count > 0))
 				{
 					ArrayList SQLParameters = new ArrayList();
 					for (int i=0; i<colNames.Count; i++)
 					{
-						object iSqlvalue = propValues[i];
+						object iSqlvalue = colValues[i];
 						DBParameter dbParameter;
 
 						if (iSqlvalue.GetType() == typeof(int))

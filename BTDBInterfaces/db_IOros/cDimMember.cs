@@ -105,14 +105,14 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
                 _CABMDataSet rs = qE.RunSQLReturnDS(sqlStatement, true, new DBParameter("ParentId", System.Data.DbType.Int32, dimMemberID));
                 if (rs != null)
                 {
-                    object obj = rs.GetCollect(0);
-                    if (obj.GetType() == typeof(System.Int32))
+                    object countValue = rs.GetCollect(0);
+                    if (countValue.GetType() == typeof(System.Int32))
                     {
-                        count = (int)obj;
+                        count = (int)countValue;
                     }
-                    else if (obj.GetType() == typeof(System.Decimal))
+                    else if (countValue.GetType() == typeof(System.Decimal))
                     {
-                        count = (int)((decimal)obj);
+                        count = (int)((decimal)countValue);
                     }
                 }
                 rs.Terminate();
@@ -282,14 +282,14 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
                             ids = new ArrayList();
                             while (rs.Read())
                             {
-                                object obj = rs.GetCollect(0);
-                                if (obj.GetType() == typeof(int))
+                                object idValue = rs.GetCollect(0);
+                                if (idValue.GetType() == typeof(int))
                                 {
-                                    ids.Add((int)obj);
+                                    ids.Add((int)idValue);
                                 }
-                                else if (obj.GetType() == typeof(decimal))
+                                else if (idValue.GetType() == typeof(decimal))
                                 {
-                                    ids.Add((int)((decimal)obj));
+                                    ids.Add((int)((decimal)idValue));
                                 }
 
                                 rs.MoveNext();
@@ -366,12 +366,12 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
                     string parentInfo = "";
 
                     object id = rs.GetCollect(0); //ID
-                    int parentId = Convert.ToInt32(id, NumberFormatInfo.InvariantInfo);
+                    int memberId = Convert.ToInt32(id, NumberFormatInfo.InvariantInfo);
 
-                    rsParents = GetById(modelId, parentId);
+                    rsParents = GetById(modelId, memberId);
 
-                    object dimMemberId = rsParents.GetCollect(1); //PARENTID
-                    int liParentId = Convert.ToInt32(dimMemberId, NumberFormatInfo.InvariantInfo);
+                    object parentIdValue = rsParents.GetCollect(1); //PARENTID
+                    int liParentId = Convert.ToInt32(parentIdValue, NumberFormatInfo.InvariantInfo);
 
                     object memberNameValue = rsParents.GetCollect(3); //NAME
                     string dimMemName = (string)memberNameValue;
@@ -388,8 +388,8 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
                         rsParents = GetById(modelId,currParentId);
                         if(!rsParents.adoEOF)
                         {
-                            dimMemberId = rsParents.GetCollect(1); //PARENTID
-                            liParentId = Convert.ToInt32(dimMemberId, NumberFormatInfo.InvariantInfo);
+                            parentIdValue = rsParents.GetCollect(1); //PARENTID
+                            liParentId = Convert.ToInt32(parentIdValue, NumberFormatInfo.InvariantInfo);
                             memberNameValue = rsParents.GetCollect(3); //NAME
                             dimMemName = (string)memberNameValue;
 

@@ -124,11 +124,11 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
             try
             {
                 ArrayList propIDs = new ArrayList();
-                ArrayList propDataTable = new ArrayList();
+                ArrayList propValues = new ArrayList();
                 ArrayList colValues;
                 ArrayList colNames;
                 BusTierHelpers btH = new BusTierHelpers();
-                btH.GetSQLAndPropValuesFromXML(xmlProps, modelID, out propIDs, out propDataTable, out colNames, out colValues);
+                btH.GetSQLAndPropValuesFromXML(xmlProps, modelID, out propIDs, out propValues, out colNames, out colValues);
 
                 //Update the Dim
                 if ((colValues.Count > 0) && (colNames.Count > 0))

@@ -161,7 +161,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 			int nPeriodId, 
 			int nScenarioId)
 		{
-			DataSet rs2 = null;
+			DataSet dsHierarchy = null;
 			ArrayList alParentIds = null;
             string strQuery = null;
 			
@@ -215,15 +215,15 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 
 				DIDataAdapter adapter = null;
 				DBParameter parameter = new DBParameter("ParentId", System.Data.DbType.Int16, 0);
-				rs2 = qE.RunSQLReturnDS_RW(strQuery, ref adapter, parameter);
+				dsHierarchy = qE.RunSQLReturnDS_RW(strQuery, ref adapter, parameter);
 
 				int lCurItemId = nAcctId;
 				
-				if (rs2 != null && rs2.Tables[0].Rows.Count > 0)
+				if (dsHierarchy != null && dsHierarchy.Tables[0].Rows.Count > 0)
 				{
 					alParentIds = new ArrayList();
 					//Filter the rows based on the item Ids
-					System.Data.DataView dvRows = new DataView(rs2.Tables[0]);
+					System.Data.DataView dvRows = new DataView(dsHierarchy.Tables[0]);
 					dvRows.RowFilter = "ItemId=" + lCurItemId;
 
 					while (dvRows.Count > 0 && lCurItemId > 0)

@@ -142,7 +142,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
                     }
 					QG.FormUpdateStmt(ETables.eTableDim,(string[]) dbParamNames.ToArray(typeof(string)),modelID);
 					QG.WherePhrase.AddCompareCondition(default(ETables),"Id",CompareOperator.Equal);
-                    param =  new DBParameter("Id",System.Data.DbType.Int32 ,(int)dimID);
+                    param =  new DBParameter("Id",System.Data.DbType.Int32 ,dimID);
                     localParams.Add(param);
                     string qry = QG.GenerateQuery();
                     this.qE.RunSQL(qry,true,(DBParameter[]) localParams.ToArray(typeof(DBParameter)));
