@@ -140,13 +140,11 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 					{
 						Global.WriteToLog("DimId=" + arrDimIDs.GetValue(i) + "Value =" + ht[arrDimIDs.GetValue(i)]);
 					}
-					object o ;
 					int DimId;
 					ds.MoveFirst();
 					while (!ds.adoEOF)
 					{
-						o = ds.GetCollect(0)	;
-						DimId = Convert.ToInt32(o, NumberFormatInfo.InvariantInfo);
+						DimId = Convert.ToInt32(ds.GetCollect(0), NumberFormatInfo.InvariantInfo);
 						if (ht.Contains(DimId))
 						{
 							if ((int) ht[DimId] != DIM_MEMBER_NULL)
@@ -315,7 +313,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 				{
 					mapIdxToNewDimView.Add(arrDimIds.GetValue(loopIndex), loopIndex);
 					((Array) vParentDimIds).SetValue(arrDimIds.GetValue(loopIndex), loopIndex);
-					((Array) vParentDimMemberIds).SetValue(arrDimMemberIds.GetValue(loopIndex), loopIndex);
+					vParentDimMemberIds.SetValue(arrDimMemberIds.GetValue(loopIndex), loopIndex);
 				}
 				// Find the new DimView in the returned result.
 				// Dimview returned = All previous Dim views + atleast new Dimview.
@@ -342,7 +340,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 						// Fill vParentDimIds array with the new DimView id
 						((Array) vParentDimIds).SetValue(Convert.ToInt32(arrDimViewOrderIds.GetValue(0, loopIndex), NumberFormatInfo.InvariantInfo), sizeNewArrays);
 						// since we are not going to deal with members anyway
-						((Array) vParentDimMemberIds).SetValue(1, sizeNewArrays);
+						vParentDimMemberIds.SetValue(1, sizeNewArrays);
 						mapIdxToNewDimView.Add(Convert.ToInt32(arrDimViewOrderIds.GetValue(0, loopIndex), NumberFormatInfo.InvariantInfo), sizeNewArrays);
 						sizeNewArrays ++;
 						// one more DimView id is added in the new arrays
@@ -360,7 +358,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 					{
 						mapKey = (int) mapIdxToNewDimView[lDimView];
 					}
-					iParentDimMemberId = (int) ((Array) vParentDimMemberIds).GetValue(mapKey);
+					iParentDimMemberId = (int) vParentDimMemberIds.GetValue(mapKey);
 					if (iParentDimMemberId != 0)
 					{
 						lTerminalDimMemberId = iParentDimMemberId;
@@ -394,7 +392,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 						ds.Terminate();
 						// find the parent of this DimMemberId
 						// Get the Parent Member Id and replace in the DimMemberIds array
-						((Array) vParentDimMemberIds).SetValue(lDimMemParentId, mapKey);
+						vParentDimMemberIds.SetValue(lDimMemParentId, mapKey);
 						FoundParent = true;
 						break;
 					}
@@ -429,7 +427,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 						{
 							mapKey = (int) mapIdxToNewDimView[lDimView];
 						}
-						lDimMemParentId = (int) ((Array) vParentDimMemberIds).GetValue(mapKey);
+						lDimMemParentId = (int) vParentDimMemberIds.GetValue(mapKey);
 						vParentDimMemberIds.SetValue(lDimMemParentId, mapKey);
 					}
 				}
@@ -826,7 +824,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 					{
 						sExistingReference = (string) ds.GetCollect(2);
 					}
-					DataSet result = (DataSet) ds.Dataset;
+					DataSet result = ds.Dataset;
 					DataTable tbl = result.Tables[0];
 					DataRow[] res;
 					res = tbl.Select("PeriodId=" + lPeriodId.ToString() + " AND ScenarioId=" + lScenarioId.ToString());
@@ -1290,7 +1288,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 			int nLengthOfSignature = 0;
 			int[] nPerDimLengths = new int[0];
 			int[] nPerDimLimits = new int[0];
-			string FormatNameFromSignature = "";
+			string sFormattedName = "";
 			bool in_start = true;
 			System.Array DimSignatures;
 			try
@@ -1337,23 +1335,23 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 					}
 					else
 					{
-						FormatNameFromSignature = FormatNameFromSignature + " x ";
+						sFormattedName = sFormattedName + " x ";
 					}
 					if (DimSignatures.GetValue(loopCounter) == null)
 					{
-						FormatNameFromSignature = FormatNameFromSignature + "None";
+						sFormattedName = sFormattedName + "None";
 					}
 					else
 					{
 						string sSigElem;
 						sSigElem= (string)DimSignatures.GetValue(loopCounter);
-						FormatNameFromSignature =  FormatNameFromSignature + sSigElem.Substring(0, nPerDimLimits[loopCounter]);
+						sFormattedName =  sFormattedName + sSigElem.Substring(0, nPerDimLimits[loopCounter]);
 					}
 				}
 				if (nUniqueNumber > 0)
 				{
 					//Attach this at the end of the string
-					FormatNameFromSignature = FormatNameFromSignature + "_" + nUniqueNumber.ToString(NumberFormatInfo.InvariantInfo);
+					sFormattedName = sFormattedName + "_" + nUniqueNumber.ToString(NumberFormatInfo.InvariantInfo);
 				}
 				ContextUtil.SetComplete();
 			}
@@ -1362,7 +1360,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 				ContextUtil.SetAbort();
 				Global.CtxRaiseError(e, modName, "::FormatNameFromSignature()");
 			}
-			return FormatNameFromSignature;
+			return sFormattedName;
 		}
 
 		public _CABMDataSet RunAccountSearchQuery(int lModelId, int nPeriodId, int nScenarioId, string Fields, string strFrom, string Where, bool UseDriverTable, bool UseAttrAssocTabl, bool UseDimMemberView, bool UseDimensionTable)

@@ -65,14 +65,12 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 				tModelInfo.PeriodId = nPeriodId;
 				tModelInfo.ScenarioId = nScenarioId;
 
-				EProperty[] vTempArr;
 				string sqlStmt;
 				EProperty[] vProps = {EProperty.epItemId, EProperty.epItemPeriodId, 
 						EProperty.epItemScenarioId, EProperty.epItemDestinationId, EProperty.epItemReference,
 						EProperty.epItemName, EProperty.epItemFixedCost, EProperty.epItemVariableCost,
 						EProperty.epItemType};
-				vTempArr = vProps;
-				m_queryGen.FormInsertStmt(ETables.ttCostElement, vTempArr, nModelId);
+				m_queryGen.FormInsertStmt(ETables.ttCostElement, vProps, nModelId);
 				sqlStmt = m_queryGen.GenerateQuery();
 				qE.RunSQL(sqlStmt, true,
 					new DBParameter("Id",DbType.Int32, nItemId),
@@ -396,9 +394,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 						}
 						vParamArr.Add(oParam);
 					}
-					ETables[] vTablesArr;					
-					ETables[] temp59 = {ETables.ttCostElement};
-					vTablesArr = temp59;
+					ETables[] vTablesArr = {ETables.ttCostElement};
 
 					m_queryGen.FormUpdateStmt(vTablesArr[0], (string[])arrColumnList.ToArray(typeof(string)), nModelId);
 					m_queryGen.WherePhrase.AddCompareCondition(ETables.ttNil,EProperty.epItemId, CompareOperator.coEqual);
@@ -462,12 +458,8 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 
 			try
 			{
-				ETables[] vTablesArr;
-				ETables[] temp_0 = {ETables.ttCostElement};
-				vTablesArr = temp_0;
-				EProperty[] vPropArr;
-				EProperty[] temp60 = {EProperty.epItemId};
-				vPropArr = temp60;
+				ETables[] vTablesArr = {ETables.ttCostElement};
+				EProperty[] vPropArr = {EProperty.epItemId};
 				m_queryGen.FormSelectStmt(vTablesArr, vPropArr, lModelId);
 				m_queryGen.WherePhrase.AddCompareCondition(vTablesArr[0],EProperty.epItemSourceId, CompareOperator.coEqual);
 				m_queryGen.WherePhrase.AddCompareCondition(vTablesArr[0],EProperty.epItemDestinationId, CompareOperator.coEqual);
@@ -501,12 +493,8 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 			_CABMDataSet dbReader = null;
 			try
 			{
-				ETables[] vTablesArr;
-				ETables[] temp_1 = {ETables.ttCostElement};
-				vTablesArr = temp_1;
-				EProperty[] vPropArr;
-				EProperty[] temp61 = {EProperty.epItemId};
-				vPropArr = temp61;
+				ETables[] vTablesArr = {ETables.ttCostElement};
+				EProperty[] vPropArr = {EProperty.epItemId};
 				m_queryGen.FormSelectStmt(vTablesArr, vPropArr, lModelId);
 				m_queryGen.WherePhrase.AddCompareCondition(vTablesArr[0],EProperty.epItemType, CompareOperator.coEqual);
 				m_queryGen.WherePhrase.AddCompareCondition(vTablesArr[0],EProperty.epItemReference, CompareOperator.coEqual);
@@ -548,14 +536,10 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 
 			try
 			{
-				ETables[] vTablesArr;
-				ETables[] temp_0 = {ETables.ttCostElement};
-				vTablesArr = temp_0;
-				EProperty[] vPropArr;
-				EProperty[] temp62 = {EProperty.epItemId,EProperty.epItemDestinationId,
+				ETables[] vTablesArr = {ETables.ttCostElement};
+				EProperty[] vPropArr = {EProperty.epItemId,EProperty.epItemDestinationId,
 										 EProperty.epItemName, EProperty.epItemPeriodId,
 									 		EProperty.epItemScenarioId};
-				vPropArr = temp62;
 				m_queryGen.FormSelectStmt(vTablesArr, vPropArr, lModelId);
 				m_queryGen.WherePhrase.AddCompareCondition(vTablesArr[0],EProperty.epItemType,CompareOperator.coEqual);
 				m_queryGen.WherePhrase.AddCompareCondition(vTablesArr[0],EProperty.epItemReference,CompareOperator.coEqual);
@@ -619,12 +603,8 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 
 			try
 			{
-				ETables[] vTablesArr;
-				ETables[] temp_0 = {ETables.ttCostElement};
-				vTablesArr = temp_0;
-				EProperty[] vPropArr;
-				EProperty[] temp63 = {EProperty.epItemId};
-				vPropArr = temp63;
+				ETables[] vTablesArr = {ETables.ttCostElement};
+				EProperty[] vPropArr = {EProperty.epItemId};
 				m_queryGen.FormSelectStmt(vTablesArr, vPropArr, lModelId);
 				m_queryGen.WherePhrase.AddCompareCondition(vTablesArr[0],EProperty.epItemType,CompareOperator.coEqual);
 				m_queryGen.WherePhrase.AddCompareCondition(vTablesArr[0],EProperty.epItemDestinationId,CompareOperator.coEqual);		
@@ -671,12 +651,8 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 
 			try
 			{
-				ETables[] vTablesArr;
-				ETables[] temp_0 = {ETables.ttCostElement};
-				vTablesArr = temp_0;
-				EProperty[] vPropArr;
-				EProperty[] temp64 = {EProperty.epItemId};
-				vPropArr = temp64;
+				ETables[] vTablesArr = {ETables.ttCostElement};
+				EProperty[] vPropArr = {EProperty.epItemId};
 				DBParameter pdbPm;
 				ArrayList arrPm = new ArrayList();
 				m_queryGen.FormSelectStmt(vTablesArr, vPropArr, lModelId);
@@ -744,10 +720,10 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 							}
 							else
 							{
-								string temp = Global.garretra_CStr(oFieldValue.Value);
+								string sValue = Global.garretra_CStr(oFieldValue.Value);
 								if(iDBType == (int)EPropertyDataType.epNumeric)
 								{
-									arrValueList.Add(temp);
+									arrValueList.Add(sValue);
 								}
 								else
 								{
@@ -761,21 +737,13 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 
 				if(arrColumnList.Count > 0)
 				{
-					ETables[] vTablesArr;
-					ETables[] temp_3 = {ETables.ttCostElement, ETables.ttCostElementToDriver, ETables.ttDriver};
-					vTablesArr = temp_3;
+					ETables[] vTablesArr = {ETables.ttCostElement, ETables.ttCostElementToDriver, ETables.ttDriver};
 
-					EProperty[] vIdPropArr;
-					EProperty[] temp65 = {EProperty.epItemId};
-					vIdPropArr = temp65;
+					EProperty[] vIdPropArr = {EProperty.epItemId};
 
-					EProperty[] vJoinFromPropArr;
-					EProperty[] temp66 = {EProperty.epItemPeriodId, EProperty.epItemScenarioId, EProperty.epItemSourceId };
-					vJoinFromPropArr = temp66;
+					EProperty[] vJoinFromPropArr = {EProperty.epItemPeriodId, EProperty.epItemScenarioId, EProperty.epItemSourceId };
 
-					EProperty[] vJoinToPropArr;
-					EProperty[] temp67 = {EProperty.epItemPeriodId,EProperty.epItemScenarioId,EProperty.epItemId};
-					vJoinToPropArr = temp67;
+					EProperty[] vJoinToPropArr = {EProperty.epItemPeriodId,EProperty.epItemScenarioId,EProperty.epItemId};
 
 					m_queryGen.FormSelectStmt(vTablesArr, vIdPropArr, nModelId);
 					m_queryGen.SetSelectColumnTableMap("0=0");

@@ -227,7 +227,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
                     }
                     else
                     {
-                        parentNodeList = (XmlNodeList)dom.DocumentElement.SelectNodes("child::" + AbcXmlTags.ABCXML_DRIVER_DEFINITION_TAG + "[attribute::" + AbcXmlTags.ABCXML_ITEM_ID_ATTR + " = '" + parentId.ToString(System.Globalization.NumberFormatInfo.InvariantInfo) + "']");
+                        parentNodeList = dom.DocumentElement.SelectNodes("child::" + AbcXmlTags.ABCXML_DRIVER_DEFINITION_TAG + "[attribute::" + AbcXmlTags.ABCXML_ITEM_ID_ATTR + " = '" + parentId.ToString(System.Globalization.NumberFormatInfo.InvariantInfo) + "']");
 
                         if (parentNodeList.Count > 0)
                         {

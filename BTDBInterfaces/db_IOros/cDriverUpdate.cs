@@ -60,7 +60,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 		public int FindExistingIdByName(int lModelId, int iItemType, string DriverName, ref int ExistingDriverType, ref int ExistingQuantityType)
 		{
 			_CABMDataReader RS = null; 
-			int FindExistingIdByName = 0;
+			int existingId = 0;
 			try
 			{
 
@@ -77,13 +77,13 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 				if (RS.HasRows)
 				{
 					RS.Read();
-					FindExistingIdByName = Convert.ToInt32(RS.GetCollectByName("Id"), NumberFormatInfo.InvariantInfo); 
+					existingId = Convert.ToInt32(RS.GetCollectByName("Id"), NumberFormatInfo.InvariantInfo); 
 					ExistingDriverType = Convert.ToInt32( RS.GetCollectByName("ImplementationType"), NumberFormatInfo.InvariantInfo); 
 					ExistingQuantityType = Convert.ToInt32(RS.GetCollectByName("QuantityType"), NumberFormatInfo.InvariantInfo); 
 				}
 				else
 				{
-					FindExistingIdByName = 0;
+					existingId = 0;
 					ExistingDriverType = 0;
 					ExistingQuantityType = -1;
 				}
@@ -93,7 +93,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 					RS.Close(); 
 				}
 				ContextUtil.SetComplete(); 
-				return FindExistingIdByName;
+				return existingId;
 			}
 			catch(Exception e)
 			{
@@ -104,7 +104,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 					RS.Close(); 
 				}
 				Global.CtxRaiseError(e, modName, "FindExistingIdByName"); 
-				return FindExistingIdByName;
+				return existingId;
 			}
 		}
 
@@ -175,12 +175,12 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 
 
 
-				Array params_Renamed = (Array) (vFieldValues); 
+				Array arrFieldValues = (Array) (vFieldValues); 
 				int i;
-				int cntParams = params_Renamed.Length; 
+				int cntParams = arrFieldValues.Length; 
 				for (i = 0; i < cntParams; i++)
 				{
-					cFieldValue fVal = (cFieldValue) params_Renamed.GetValue(i);					 
+					cFieldValue fVal = (cFieldValue) arrFieldValues.GetValue(i);					 
 					if (fVal.Id == (int)EProperty.DRIVERSIMPLEMENTATIONTYPE & !(fVal.Value == null))
 					{
 						ePrimeDriverType = (int)fVal.Value;
@@ -378,8 +378,8 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 					}
 					if(DBParameters.Count > 0)
 					{
-						m_queryGen.FormUpdateStmt((ETables) ABCTYPESLib.ETables.ABC_DRIVERS, (string[]) propFields.ToArray(typeof(string)),nModelId);
-						m_queryGen.WherePhrase.AddCompareCondition((ETables) 0, (EProperty) EProperty.ID, (CompareOperator) 0); 
+						m_queryGen.FormUpdateStmt(ABCTYPESLib.ETables.ABC_DRIVERS, (string[]) propFields.ToArray(typeof(string)),nModelId);
+						m_queryGen.WherePhrase.AddCompareCondition(ETables.eNone, EProperty.ID, CompareOperator.Equal); 
 						string sqlStmt = null;
 						sqlStmt = m_queryGen.GenerateQuery();
                         dbParameter = new DBParameter("Id", System.Data.DbType.Int32, nDriverId);
@@ -412,7 +412,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 				m_DrvInfo.Id = nDriverId; 
 				m_oBTHelper.OnDriverDelete(ref m_ModelInfo, ref m_DrvInfo);
 				m_queryGen.FormDeleteStmt(ETables.ABC_DRIVERS, nModelId); 
-				m_queryGen.WherePhrase.AddCompareCondition((ETables) 0, (EProperty) EProperty.ID, (CompareOperator) 0); 
+				m_queryGen.WherePhrase.AddCompareCondition(ETables.eNone, EProperty.ID, CompareOperator.Equal); 
 				string sqlStmt = m_queryGen.GenerateQuery(); 
 
                 qE.RunSQL(sqlStmt, true, new DBParameter("Id", System.Data.DbType.Int32, nDriverId)); 
@@ -462,7 +462,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 															   , EProperty.DRIVERSTYPE, EProperty.DRIVERSPARENTID  };
 
 				m_queryGen.FormUpdateStmt(ETables.ABC_DRIVERS, m_Properties,nModelId);
-				m_queryGen.WherePhrase.AddCompareCondition((ETables) 0, (EProperty) EProperty.ID, (CompareOperator) 0); 
+				m_queryGen.WherePhrase.AddCompareCondition(ETables.eNone, EProperty.ID, CompareOperator.Equal); 
 				string sqlStmt = m_queryGen.GenerateQuery();
 
 				if(strItemName == null)
@@ -492,7 +492,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 			{
 
 				m_queryGen.FormDeleteStmt(ETables.ABC_DRIVERS, nModelId); 
-				m_queryGen.WherePhrase.AddCompareCondition((ETables) 0, (EProperty) EProperty.ID, (CompareOperator) 0); 
+				m_queryGen.WherePhrase.AddCompareCondition(ETables.eNone, EProperty.ID, CompareOperator.Equal); 
 				string sqlStmt = m_queryGen.GenerateQuery(); 
 
                 qE.RunSQL(sqlStmt, true, new DBParameter("Id", System.Data.DbType.Int32, nDriverCenterId));
@@ -509,7 +509,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 
 		public bool IsDriverUsed(int lModelId, int lDriverId)
 		{
-            ETables[] m_Tables = new ETables[] { ETables.ABC_ASSIGNMENTS, (ETables) 33 };
+            ETables[] m_Tables = new ETables[] { ETables.ABC_ASSIGNMENTS, ETables.ABC_DRIVERS };
             EProperty[] m_Properties = new EProperty[] { EProperty.ASSIGNSTARGETID, EProperty.ID };
             QueryGen qryGen = null;
 

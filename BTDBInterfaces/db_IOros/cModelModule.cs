@@ -59,7 +59,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 				gen.CreateOrderBy(QueryGenerator.OrderByDirection.Ascending, EProperty.eIndexID , ETables.eTblModel);
 
 				string sql = gen.GenerateQuery();
-				retDS = (DataAccess._CABMDataSet)qE.RunSQLReturnDS(sql, true);
+				retDS = qE.RunSQLReturnDS(sql, true);
 
 				ContextUtil.SetComplete();
 			}

@@ -146,8 +146,8 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 						(string.Compare(param, "Username", true) == 0) && (arrConnInfo[idx+1].IndexOf("User", 0)>=0) ||
 						(string.Compare(param, "Password", true) == 0) && (arrConnInfo[idx+1].IndexOf("Password", 0)>=0))
 					{
-						string[] arrConninfo = arrConnInfo[idx+1].Split(delimiter);
-						DBInfo = arrConninfo[1];
+						string[] arrNameValue = arrConnInfo[idx+1].Split(delimiter);
+						DBInfo = arrNameValue[1];
 					}
 				}
 
