@@ -61,7 +61,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 				qgen.CreateOrderBy(QueryGenerator.OrderByDirection.Ascending, EProperty.eBeginDate , ETables.eTblPeriod);
 
 				string sql = qgen.GenerateQuery();
-				retDS = (DataAccess._CABMDataSet)qE.RunSQLReturnDS(sql, true);
+				retDS = qE.RunSQLReturnDS(sql, true);
 				ContextUtil.SetComplete();
 			}
 			catch(Exception ex)
@@ -88,7 +88,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 
 				DataAccess.DBParameter[] P1 = {new DataAccess.DBParameter("Name", System.Data.DbType.String, name.Length, name)};
 
-				retDS = (DataAccess._CABMDataSet)qE.RunSQLReturnDS(sql, true, P1);
+				retDS = qE.RunSQLReturnDS(sql, true, P1);
 
 				ContextUtil.SetComplete();	
 			}
@@ -128,7 +128,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 
 				string sql = qgen.GenerateQuery();
 				DataAccess.DBParameter[] P1 = {new DataAccess.DBParameter("Refnum", System.Data.DbType.String, reference.Length, reference)};
-				retDS = (DataAccess._CABMDataSet)qE.RunSQLReturnDS(sql, true, P1);
+				retDS = qE.RunSQLReturnDS(sql, true, P1);
 
 				ContextUtil.SetComplete();			
 			}
@@ -174,7 +174,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 				string sql = qgen.GenerateQuery();
 
 				DataAccess.DBParameter[] P1 = {new DataAccess.DBParameter("Id", System.Data.DbType.Int32, periodId)};
-				rd = (DataAccess._CABMDataReader)qE.RunSQLReturnRS(sql, true, P1);
+				rd = qE.RunSQLReturnRS(sql, true, P1);
 
 				if( rd.HasRows && rd.Read() )
 				{

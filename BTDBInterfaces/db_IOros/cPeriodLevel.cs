@@ -52,7 +52,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_ioros
 				qgen.CreateOrderBy(QueryGenerator.OrderByDirection.Ascending, EProperty.eLevelId, ETables.eTablePeriodLevel);
 
 				string sql = qgen.GenerateQuery();
-				retDS = (DataAccess._CABMDataSet)qE.RunSQLReturnDS(sql, true);
+				retDS = qE.RunSQLReturnDS(sql, true);
 
 				ContextUtil.SetComplete();
 			}
@@ -82,7 +82,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_ioros
 
 				DataAccess.DBParameter[] P1 = {new DataAccess.DBParameter("LevelId", System.Data.DbType.Int32, level)};
 
-				reader = (DataAccess._CABMDataReader)qE.RunSQLReturnRS(sql, true, P1);
+				reader = qE.RunSQLReturnRS(sql, true, P1);
 				if(reader.HasRows && reader.Read())
 				{
 					inUse = true;

@@ -58,14 +58,14 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 			{
 				string SPName = Global.FormSPName(modelID, "PeriodScenario_Add");
 				qE.RunSP(SPName, true,
-					new DBParameter("ModelId", DbType.Int32,(object) modelID),
-					new DBParameter("PeriodId", DbType.Int32, (object) periodID),
-					new DBParameter("ScenarioId", DbType.Int32,(object) scenarioID),
-					new DBParameter("DataStatus", DbType.Int32, (object) dataState),
-					new DBParameter("ViewerAccess", DbType.Int32, (object) viewerAccess),
-					new DBParameter("CalcStatus", DbType.Int32, (object) calcStatus),
-					new DBParameter("LockStatus", DbType.Int32, (object) 0),
-					new DBParameter("Note", DbType.String , notes.Length, (object) notes));
+					new DBParameter("ModelId", DbType.Int32,modelID),
+					new DBParameter("PeriodId", DbType.Int32, periodID),
+					new DBParameter("ScenarioId", DbType.Int32,scenarioID),
+					new DBParameter("DataStatus", DbType.Int32, dataState),
+					new DBParameter("ViewerAccess", DbType.Int32, viewerAccess),
+					new DBParameter("CalcStatus", DbType.Int32, calcStatus),
+					new DBParameter("LockStatus", DbType.Int32, 0),
+					new DBParameter("Note", DbType.String , notes.Length, notes));
 				ContextUtil.SetComplete();
 			}
 			catch(Exception ex)
@@ -87,9 +87,9 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 			{
 				string SPName = Global.FormSPName(modelID, "PeriodScenario_Delete");
 				qE.RunSP(SPName, true,
-					new DBParameter("modelId", DbType.Int32, (object) modelID),
-					new DBParameter("periodId", DbType.Int32, (object) periodID),
-					new DBParameter("scenarioId", DbType.Int32, (object) scenarioID));
+					new DBParameter("modelId", DbType.Int32, modelID),
+					new DBParameter("periodId", DbType.Int32, periodID),
+					new DBParameter("scenarioId", DbType.Int32, scenarioID));
 				ContextUtil.SetComplete();
 			}
 			catch(Exception ex)
@@ -127,30 +127,30 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
                     DBParameter param;
                     for (int i = 0; i < columns.Count; i++)
                     {
-                        object obj = values[i];
-                        if (obj.GetType() == typeof(int))
-                            param = new DBParameter((string)columns[i], System.Data.DbType.Int32, (int)obj);
-                        else if (obj.GetType() == typeof(System.Int16))
-                            param = new DBParameter((string)columns[i], System.Data.DbType.Int16, (System.Int16)obj);
-                        else if (obj.GetType() == typeof(System.String))
-                            param = new DBParameter((string)columns[i], System.Data.DbType.String, ((System.String)obj).Length, (System.String)obj);
-                        else if (obj.GetType() == typeof(System.Double))
-                            param = new DBParameter((string)columns[i], System.Data.DbType.Double, (System.Double)obj);
-                        else if (obj.GetType() == typeof(System.DateTime))
-                            param = new DBParameter((string)columns[i], System.Data.DbType.DateTime, (System.DateTime)obj);
+                        object value = values[i];
+                        if (value.GetType() == typeof(int))
+                            param = new DBParameter((string)columns[i], System.Data.DbType.Int32, (int)value);
+                        else if (value.GetType() == typeof(System.Int16))
+                            param = new DBParameter((string)columns[i], System.Data.DbType.Int16, (System.Int16)value);
+                        else if (value.GetType() == typeof(System.String))
+                            param = new DBParameter((string)columns[i], System.Data.DbType.String, ((System.String)value).Length, (System.String)value);
+                        else if (value.GetType() == typeof(System.Double))
+                            param = new DBParameter((string)columns[i], System.Data.DbType.Double, (System.Double)value);
+                        else if (value.GetType() == typeof(System.DateTime))
+                            param = new DBParameter((string)columns[i], System.Data.DbType.DateTime, (System.DateTime)value);
                         else
-                            param = new DBParameter((string)columns[i], System.Data.DbType.Object, obj);
+                            param = new DBParameter((string)columns[i], System.Data.DbType.Object, value);
                         paramList.Add(param);
                     }
                     queryGen.FormUpdateStmt(ETables.MTPERIODSCENARIO, (string[])columns.ToArray(typeof(string)));
                     queryGen.WherePhrase.AddCompareCondition(ETables.MTPERIODSCENARIO, EProperty.ENTITYINSTANCE_ID, CompareOperator.EQUAL);
                     queryGen.WherePhrase.AddCompareCondition(ETables.MTPERIODSCENARIO, EProperty.PERIODDEFINITION_ID, CompareOperator.EQUAL);
                     queryGen.WherePhrase.AddCompareCondition(ETables.MTPERIODSCENARIO, EProperty.SCENARIODEFINITION_ID, CompareOperator.EQUAL);
-                    param = new DBParameter("ModelId", System.Data.DbType.Int32, (object)modelID);
+                    param = new DBParameter("ModelId", System.Data.DbType.Int32, modelID);
                     paramList.Add(param);
-                    param = new DBParameter("PeriodId", System.Data.DbType.Int32, (object)periodID);
+                    param = new DBParameter("PeriodId", System.Data.DbType.Int32, periodID);
                     paramList.Add(param);
-                    param = new DBParameter("ScenarioId", System.Data.DbType.Int32, (object)scenarioID);
+                    param = new DBParameter("ScenarioId", System.Data.DbType.Int32, scenarioID);
                     paramList.Add(param);
 
                     string queryStr = queryGen.GenerateQuery();

@@ -52,14 +52,14 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 			try
 			{
 				periodID = qE.RunSPReturnInteger("MT_Period_Add", true,
-					new DBParameter("PeriodName", DbType.String , periodName.Length, (object) periodName),
-					new DBParameter("PeriodRefnum", DbType.String, refNum.Length, (object) refNum),
-					new DBParameter("ParentPeriodId", DbType.Int32, (object) parentPeriodId),
-					new DBParameter("PeriodLevel", DbType.Int32,(object) periodLevel),
-					new DBParameter("PeriodStartDate", DbType.DateTime, (object) (DateTime)dtStartDate),
-					new DBParameter("PeriodEndDate", DbType.DateTime, (object) (DateTime)dtEndDate),
-					new DBParameter("PeriodDescription", DbType.String, description.Length, (object) description),
-					new DBParameter("PeriodId", DbType.Int32, (object) null, ParameterDirection.Output));
+					new DBParameter("PeriodName", DbType.String , periodName.Length, periodName),
+					new DBParameter("PeriodRefnum", DbType.String, refNum.Length, refNum),
+					new DBParameter("ParentPeriodId", DbType.Int32, parentPeriodId),
+					new DBParameter("PeriodLevel", DbType.Int32,periodLevel),
+					new DBParameter("PeriodStartDate", DbType.DateTime, (DateTime)dtStartDate),
+					new DBParameter("PeriodEndDate", DbType.DateTime, (DateTime)dtEndDate),
+					new DBParameter("PeriodDescription", DbType.String, description.Length, description),
+					new DBParameter("PeriodId", DbType.Int32, null, ParameterDirection.Output));
 				
 				ContextUtil.SetComplete();
 			}
@@ -85,7 +85,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 			try
 			{
 				qE.RunSP("MT_Period_Delete", true,
-					new DBParameter("PeriodId", DbType.Int32, (object) periodID));
+					new DBParameter("PeriodId", DbType.Int32, periodID));
 				ContextUtil.SetComplete();
         }
 			catch(Exception ex)
@@ -120,13 +120,13 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 					throw new Exception ("Invalid type for DateTime!");
 
 				qE.RunSP ("MT_Period_Update", true,
-					new DBParameter("PeriodId", DbType.Int32, (object) periodID),
-					new DBParameter("PeriodName", DbType.String,periodName.Length, (object) periodName),
-					new DBParameter("PeriodRefnum", DbType.String,refNum.Length,(object) refNum),
-					new DBParameter("PeriodLevel", DbType.Int32, (object) periodLevel),
-					new DBParameter("PeriodStartDate", DbType.DateTime, (object) startDate),
-					new DBParameter("PeriodEndDate", DbType.DateTime, (object) endDate),
-					new DBParameter("Description", DbType.String, description.Length, (object) description));
+					new DBParameter("PeriodId", DbType.Int32, periodID),
+					new DBParameter("PeriodName", DbType.String,periodName.Length, periodName),
+					new DBParameter("PeriodRefnum", DbType.String,refNum.Length,refNum),
+					new DBParameter("PeriodLevel", DbType.Int32, periodLevel),
+					new DBParameter("PeriodStartDate", DbType.DateTime, startDate),
+					new DBParameter("PeriodEndDate", DbType.DateTime, endDate),
+					new DBParameter("Description", DbType.String, description.Length, description));
 
 				ContextUtil.SetComplete();
 			}

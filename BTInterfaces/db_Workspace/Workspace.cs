@@ -129,7 +129,7 @@ namespace garretra.abcm.Datatier.BTInterfaces.db_Workspace
 					queryGen.FormSelectStmt(eTables,sColumns,-1);
 
 					//Set the Where Phrase
-					queryGen.WherePhrase.AddCompareCondition(ETables.clsWksHierarchy,(EProperty)eProperties.clsWksHierarchy.PARENT_ID , CompareOperator.EQUAL_TO);
+					queryGen.WherePhrase.AddCompareCondition(ETables.clsWksHierarchy,eProperties.clsWksHierarchy.PARENT_ID , CompareOperator.EQUAL_TO);
 
 					//Generate the SQL SELECT query
 					String sSQL = queryGen.GenerateQuery();
@@ -151,7 +151,7 @@ namespace garretra.abcm.Datatier.BTInterfaces.db_Workspace
 			public int GetNodeIdFromModelId(int lModeId)
 			{
 				int lModelObjectID = -1;
-				int GetNodeIdFromModelId = 0;
+				int lNodeId = 0;
 				_CABMDataSet objRS = null;
 
 				try
@@ -159,8 +159,8 @@ namespace garretra.abcm.Datatier.BTInterfaces.db_Workspace
 					ETables[] eTables = new ETables[]{ETables.clsModels};
 					EProperty[] eProps = new EProperty[]{eProperties.clsModels.ID};
 					queryGen.FormSelectStmt(eTables, eProps);
-					queryGen.WherePhrase.AddCompareCondition(ETables.clsModels, (EProperty)eProperties.clsModels.DEFAULT_MODEL_ID , CompareOperator.EQUAL_TO);
-					queryGen.WherePhrase.AddCompareCondition(ETables.clsModels, (EProperty)eProperties.clsModels.MODEL_TYPE, CompareOperator.EQUAL_TO);
+					queryGen.WherePhrase.AddCompareCondition(ETables.clsModels, eProperties.clsModels.DEFAULT_MODEL_ID , CompareOperator.EQUAL_TO);
+					queryGen.WherePhrase.AddCompareCondition(ETables.clsModels, eProperties.clsModels.MODEL_TYPE, CompareOperator.EQUAL_TO);
 					string strQuery = queryGen.GenerateQuery();
 
 					objRS = queryExecutor.RunSQLReturnDS(strQuery, true,
@@ -176,14 +176,14 @@ namespace garretra.abcm.Datatier.BTInterfaces.db_Workspace
 					{
 						ContextUtil.SetComplete();
 						objRS.Terminate();
-						GetNodeIdFromModelId = -1;
-						return GetNodeIdFromModelId;
+						lNodeId = -1;
+						return lNodeId;
 					}
 					objRS.Terminate();
 					eTables[0] = ETables.clsWksHierarchy;
 					queryGen.FormSelectStmt(eTables, eProps);
-					queryGen.WherePhrase.AddCompareCondition(ETables.clsWksHierarchy,(EProperty)eProperties.clsWksHierarchy.OBJECT_ID , CompareOperator.EQUAL_TO);
-					queryGen.WherePhrase.AddCompareCondition(ETables.clsWksHierarchy,(EProperty)eProperties.clsWksHierarchy.TYPE, null, false, CompareOperator.IsNull);
+					queryGen.WherePhrase.AddCompareCondition(ETables.clsWksHierarchy,eProperties.clsWksHierarchy.OBJECT_ID , CompareOperator.EQUAL_TO);
+					queryGen.WherePhrase.AddCompareCondition(ETables.clsWksHierarchy,eProperties.clsWksHierarchy.TYPE, null, false, CompareOperator.IsNull);
 					strQuery = queryGen.GenerateQuery();
 
 					objRS =queryExecutor.RunSQLReturnDS(strQuery, true,
@@ -192,14 +192,14 @@ namespace garretra.abcm.Datatier.BTInterfaces.db_Workspace
 					if (objRS.RecordCount != 0)
 					{
 						objRS.MoveFirst();
-						GetNodeIdFromModelId = (Convert.ToInt32(objRS.GetCollect("Id"), CultureInfo.InvariantCulture));
+						lNodeId = (Convert.ToInt32(objRS.GetCollect("Id"), CultureInfo.InvariantCulture));
 					}
 					else
 					{
 						ContextUtil.SetComplete();
 						objRS.Terminate();
-						GetNodeIdFromModelId = -1;
-						return GetNodeIdFromModelId;
+						lNodeId = -1;
+						return lNodeId;
 					}
 					objRS.Terminate();
 
@@ -211,7 +211,7 @@ namespace garretra.abcm.Datatier.BTInterfaces.db_Workspace
 					Global.CtxRaiseError(e, MODULENAME, "GetNodeIdFromModelId()");
 				}
 
-				return GetNodeIdFromModelId;
+				return lNodeId;
 
 			}
 
@@ -229,10 +229,10 @@ namespace garretra.abcm.Datatier.BTInterfaces.db_Workspace
 					queryGen.FormSelectStmt(eTables, eProps);
 
 					//Create a join between models and workspace hierarchy table
-					queryGen.CreateJoin(JoinType.InnerJoin, ETables.clsModels, ETables.clsWksHierarchy, (EProperty)eProperties.clsModels.ID ,(EProperty)eProperties.clsWksHierarchy.OBJECT_ID);
+					queryGen.CreateJoin(JoinType.InnerJoin, ETables.clsModels, ETables.clsWksHierarchy, eProperties.clsModels.ID ,eProperties.clsWksHierarchy.OBJECT_ID);
 
 					//Set the Where Phrase
-					queryGen.WherePhrase.AddCompareCondition(ETables.clsWksHierarchy,(EProperty)eProperties.clsWksHierarchy.ID , CompareOperator.EQUAL_TO);
+					queryGen.WherePhrase.AddCompareCondition(ETables.clsWksHierarchy,eProperties.clsWksHierarchy.ID , CompareOperator.EQUAL_TO);
 					String strQuery = queryGen.GenerateQuery();
 					objComponentRS = queryExecutor.RunSQLReturnDS(strQuery,true,
 						new DBParameter("Id", DbType.Int32, lNodeId)
@@ -335,8 +335,8 @@ namespace garretra.abcm.Datatier.BTInterfaces.db_Workspace
 					queryGen.FormSelectStmt(eTables, eProps);
 					queryGen.SetSelectColumnTableMap("0=0;1=0");
 
-					queryGen.WherePhrase.AddCompareCondition(ETables.clsWksHierarchy,(EProperty)eProperties.clsWksHierarchy.ID , CompareOperator.EQUAL_TO);
-					queryGen.WherePhrase.AddCompareCondition(ETables.clsWksHierarchy,(EProperty)eProperties.clsWksHierarchy.OBJECT_ID, ETables.clsModels,(EProperty)eProperties.clsModels.ID, CompareOperator.EQUAL_TO);
+					queryGen.WherePhrase.AddCompareCondition(ETables.clsWksHierarchy,eProperties.clsWksHierarchy.ID , CompareOperator.EQUAL_TO);
+					queryGen.WherePhrase.AddCompareCondition(ETables.clsWksHierarchy,eProperties.clsWksHierarchy.OBJECT_ID, ETables.clsModels,eProperties.clsModels.ID, CompareOperator.EQUAL_TO);
 
 					//Generate the SQL SELECT query
 					String sSQL = queryGen.GenerateQuery();
@@ -388,7 +388,7 @@ namespace garretra.abcm.Datatier.BTInterfaces.db_Workspace
 						queryGen.FormSelectStmt(eTables, eProps);
 
 						//Set the Where Phrase
-						queryGen.WherePhrase.AddCompareCondition(ETables.clsWksFolderTypes,(EProperty)eProperties.clsWksFolderTypes.FOLDER_TYPES_ID, CompareOperator.EQUAL_TO);
+						queryGen.WherePhrase.AddCompareCondition(ETables.clsWksFolderTypes,eProperties.clsWksFolderTypes.FOLDER_TYPES_ID, CompareOperator.EQUAL_TO);
 
 						//Generate the SQL SELECT query
 						strSQL = queryGen.GenerateQuery();
@@ -405,8 +405,8 @@ namespace garretra.abcm.Datatier.BTInterfaces.db_Workspace
 							queryGen.FormSelectStmt(eTables1, eProps1);
 							queryGen.SetSelectColumnTableMap("0=0;1=0;2=0;3=0;4=0;5=1;6=1;7=1;8=1;9=0;10=0;11=1");
 
-							queryGen.CreateJoin(JoinType.InnerJoin, ETables.clsWksHierarchy, ETables.clsModels,(EProperty)eProperties.clsWksHierarchy.OBJECT_ID ,(EProperty)eProperties.clsModels.ID);
-							queryGen.WherePhrase.AddCompareCondition(ETables.clsModels,(EProperty)eProperties.clsModels.MODEL_TYPE, CompareOperator.EQUAL_TO);
+							queryGen.CreateJoin(JoinType.InnerJoin, ETables.clsWksHierarchy, ETables.clsModels,eProperties.clsWksHierarchy.OBJECT_ID ,eProperties.clsModels.ID);
+							queryGen.WherePhrase.AddCompareCondition(ETables.clsModels,eProperties.clsModels.MODEL_TYPE, CompareOperator.EQUAL_TO);
 							strSQL = queryGen.GenerateQuery();
 							objComponentRS = queryExecutor.RunSQLReturnDS(strSQL, true,
 								new DBParameter("Type", DbType.Int32, itemType)
@@ -418,7 +418,7 @@ namespace garretra.abcm.Datatier.BTInterfaces.db_Workspace
 							eProps = new EProperty[]{eProperties.clsWksHierarchy.ID,eProperties.clsWksHierarchy.NAME,eProperties.clsWksHierarchy.OWNER_ID,eProperties.clsWksHierarchy.OBJECT_ID,eProperties.clsWksHierarchy.PARENT_ID,eProperties.clsWksHierarchy.DATE_CREATED,eProperties.clsWksHierarchy.DATE_MODIFIED};
 							queryGen.FormSelectStmt(eTables, eProps);
 							queryGen.SetSelectColumnTableMap("0=0;1=0;2=0;3=0;4=0;5=0;6=0");
-							queryGen.WherePhrase.AddCompareCondition(ETables.clsWksHierarchy,(EProperty)eProperties.clsWksHierarchy.TYPE, CompareOperator.EQUAL_TO);
+							queryGen.WherePhrase.AddCompareCondition(ETables.clsWksHierarchy,eProperties.clsWksHierarchy.TYPE, CompareOperator.EQUAL_TO);
 							strSQL = queryGen.GenerateQuery();
 							objComponentRS = queryExecutor.RunSQLReturnDS(strSQL, true,
 								new DBParameter("FolderType", DbType.Int32, itemType)
@@ -432,8 +432,8 @@ namespace garretra.abcm.Datatier.BTInterfaces.db_Workspace
 						queryGen.FormSelectStmt(eTables, eProps);
 						queryGen.SetSelectColumnTableMap("0=0;1=0;2=0;3=0;4=0;5=1;6=1;7=1;8=1;9=0;10=0;11=1");
 
-						queryGen.CreateJoin(JoinType.InnerJoin, ETables.clsWksHierarchy, ETables.clsModels,(EProperty)eProperties.clsWksHierarchy.OBJECT_ID ,(EProperty)eProperties.clsModels.ID);
-						queryGen.WherePhrase.AddCompareCondition(ETables.clsWksHierarchy,(EProperty)eProperties.clsWksHierarchy.TYPE, CompareOperator.EQUAL_TO);
+						queryGen.CreateJoin(JoinType.InnerJoin, ETables.clsWksHierarchy, ETables.clsModels,eProperties.clsWksHierarchy.OBJECT_ID ,eProperties.clsModels.ID);
+						queryGen.WherePhrase.AddCompareCondition(ETables.clsWksHierarchy,eProperties.clsWksHierarchy.TYPE, CompareOperator.EQUAL_TO);
 
 						strSQL = queryGen.GenerateQuery();
 						objComponentRS = queryExecutor.RunSQLReturnDS(strSQL, true,
@@ -465,10 +465,10 @@ namespace garretra.abcm.Datatier.BTInterfaces.db_Workspace
 					queryGen.FormSelectStmt(eTables, eProps);
 					queryGen.SetSelectColumnTableMap("0=0");
 
-					queryGen.CreateJoin(JoinType.InnerJoin, ETables.clsLockedObjects, ETables.clsWksHierarchy,(EProperty)eProperties.clsLockedObjects.OBJECT_ID ,(EProperty)eProperties.clsWksHierarchy.OBJECT_ID);
+					queryGen.CreateJoin(JoinType.InnerJoin, ETables.clsLockedObjects, ETables.clsWksHierarchy,eProperties.clsLockedObjects.OBJECT_ID ,eProperties.clsWksHierarchy.OBJECT_ID);
 
-					queryGen.WherePhrase.AddCompareCondition(ETables.clsWksHierarchy,(EProperty)eProperties.clsWksHierarchy.ID , CompareOperator.EQUAL_TO);
-					queryGen.WherePhrase.AddCompareCondition(ETables.clsLockedObjects,(EProperty)eProperties.clsLockedObjects.LOCKED_BY_USER_ID, CompareOperator.EQUAL_TO);
+					queryGen.WherePhrase.AddCompareCondition(ETables.clsWksHierarchy,eProperties.clsWksHierarchy.ID , CompareOperator.EQUAL_TO);
+					queryGen.WherePhrase.AddCompareCondition(ETables.clsLockedObjects,eProperties.clsLockedObjects.LOCKED_BY_USER_ID, CompareOperator.EQUAL_TO);
 
 					//Generate the SQL SELECT query
 					String sSQL = queryGen.GenerateQuery();
@@ -518,7 +518,7 @@ namespace garretra.abcm.Datatier.BTInterfaces.db_Workspace
 
 					queryGen.FormSelectStmt(eTables,sColumns,-1);
 					//Set the Where Phrase
-					queryGen.WherePhrase.AddCompareCondition(ETables.clsWksHierarchy,(EProperty)eProperties.clsWksHierarchy.ID, CompareOperator.EQUAL_TO);
+					queryGen.WherePhrase.AddCompareCondition(ETables.clsWksHierarchy,eProperties.clsWksHierarchy.ID, CompareOperator.EQUAL_TO);
 
 					//Generate the SQL SELECT query
 					String sSQL = queryGen.GenerateQuery();
@@ -554,7 +554,7 @@ namespace garretra.abcm.Datatier.BTInterfaces.db_Workspace
 
 					queryGen.FormSelectStmt(eTables,sColumns,-1);
 					//Set the Where Phrase
-					queryGen.WherePhrase.AddCompareCondition(ETables.clsAccessControl,(EProperty)eProperties.clsAccessControl.OBJECT_ID , CompareOperator.EQUAL_TO);
+					queryGen.WherePhrase.AddCompareCondition(ETables.clsAccessControl,eProperties.clsAccessControl.OBJECT_ID , CompareOperator.EQUAL_TO);
 
 					//Generate the SQL SELECT query
 					String sSQL = queryGen.GenerateQuery();
@@ -590,7 +590,7 @@ namespace garretra.abcm.Datatier.BTInterfaces.db_Workspace
 					queryGen.FormSelectStmt(eTables, eProps);
 					queryGen.SetSelectColumnTableMap("0=0");
 
-					queryGen.WherePhrase.AddCompareCondition(ETables.clsUserData,(EProperty)eProperties.clsUserData.USER_ID, CompareOperator.EQUAL_TO);
+					queryGen.WherePhrase.AddCompareCondition(ETables.clsUserData,eProperties.clsUserData.USER_ID, CompareOperator.EQUAL_TO);
 
 					//Generate the SQL SELECT query
 					string sSQL = queryGen.GenerateQuery();
@@ -635,15 +635,15 @@ namespace garretra.abcm.Datatier.BTInterfaces.db_Workspace
 					EProperty[] eProps = new EProperty[]{eProperties.clsModels.DEFAULT_MODEL_ID};
 					queryGen.FormSelectStmt(eTables, eProps);
 					queryGen.SetSelectColumnTableMap("0=0");
-					queryGen.CreateJoin(JoinType.InnerJoin, ETables.clsModels, ETables.clsWksHierarchy,(EProperty)eProperties.clsModels.ID ,(EProperty)eProperties.clsWksHierarchy.OBJECT_ID);
+					queryGen.CreateJoin(JoinType.InnerJoin, ETables.clsModels, ETables.clsWksHierarchy,eProperties.clsModels.ID ,eProperties.clsWksHierarchy.OBJECT_ID);
 
-					queryGen.WherePhrase.AddCompareCondition(ETables.clsModels,(EProperty)eProperties.clsModels.MODEL_TYPE, CompareOperator.EQUAL_TO);
-					queryGen.WherePhrase.AddCompareCondition(ETables.clsWksHierarchy,(EProperty)eProperties.clsWksHierarchy.PARENT_ID , CompareOperator.EQUAL_TO);
-					queryGen.WherePhrase.AddCompareCondition(ETables.clsWksHierarchy,(EProperty)eProperties.clsWksHierarchy.NAME ,CompareOperator.EQUAL_TO);
+					queryGen.WherePhrase.AddCompareCondition(ETables.clsModels,eProperties.clsModels.MODEL_TYPE, CompareOperator.EQUAL_TO);
+					queryGen.WherePhrase.AddCompareCondition(ETables.clsWksHierarchy,eProperties.clsWksHierarchy.PARENT_ID , CompareOperator.EQUAL_TO);
+					queryGen.WherePhrase.AddCompareCondition(ETables.clsWksHierarchy,eProperties.clsWksHierarchy.NAME ,CompareOperator.EQUAL_TO);
 					queryGen.WherePhrase.AddCaseFunctionToWhereColumns("2=1");
 					string sSQL = queryGen.GenerateQuery();
 					objComponentRS = queryExecutor.RunSQLReturnDS(sSQL, true,
-						new DBParameter("Type", DbType.Int32, 1),
+						new DBParameter("Type", DbType.Int32, MODEL_TYPE),
 						new DBParameter("ParentId", DbType.Int32, lParentId),
 						new DBParameter("Name", DbType.String,strModelName.Length, strModelName)
 						);
@@ -791,7 +791,7 @@ namespace garretra.abcm.Datatier.BTInterfaces.db_Workspace
 					ETables[] eTables = new ETables[]{ETables.clsWksHierarchy};
 					EProperty[] eProps = new EProperty[]{eProperties.clsWksHierarchy.OBJECT_ID,eProperties.clsWksHierarchy.TYPE};
 					queryGen.FormSelectStmt(eTables, eProps);
-					queryGen.WherePhrase.AddCompareCondition(ETables.clsWksHierarchy,(EProperty)eProperties.clsWksHierarchy.ID , CompareOperator.EQUAL_TO);
+					queryGen.WherePhrase.AddCompareCondition(ETables.clsWksHierarchy,eProperties.clsWksHierarchy.ID , CompareOperator.EQUAL_TO);
 
 					objRS = queryExecutor.RunSQLReturnDS(queryGen.GenerateQuery(), true,
 						new DBParameter("Id", DbType.Int32, lNodeId)
@@ -808,7 +808,7 @@ namespace garretra.abcm.Datatier.BTInterfaces.db_Workspace
 							eProps[0] = eProperties.clsModels.MODEL_TYPE;
 							eProps[1] = eProperties.clsModels.DEFAULT_MODEL_ID;
 							queryGen.FormSelectStmt(eTables, eProps);
-							queryGen.WherePhrase.AddCompareCondition(ETables.clsModels,(EProperty)eProperties.clsModels.ID , CompareOperator.EQUAL_TO);
+							queryGen.WherePhrase.AddCompareCondition(ETables.clsModels,eProperties.clsModels.ID , CompareOperator.EQUAL_TO);
 
 							strSql = queryGen.GenerateQuery();
 							objRS.Terminate();
@@ -819,12 +819,12 @@ namespace garretra.abcm.Datatier.BTInterfaces.db_Workspace
 							if (!objRS.adoEOF)
 							{
 								objRS.MoveFirst();
-								if (Convert.ToInt16(objRS.GetCollect(0), CultureInfo.InvariantCulture) == 1)
+								if (Convert.ToInt16(objRS.GetCollect(0), CultureInfo.InvariantCulture) == MODEL_TYPE)
 								{ // MODEL_TYPE
 									eProps = new EProperty[]{eProperties.clsObjects.NAME};
 
 									queryGen.FormUpdateStmt(ETables.clsModelObjects, eProps);
-									queryGen.WherePhrase.AddCompareCondition(ETables.clsObjects, (EProperty)eProperties.clsObjects.ID ,CompareOperator.EQUAL_TO);
+									queryGen.WherePhrase.AddCompareCondition(ETables.clsObjects, eProperties.clsObjects.ID ,CompareOperator.EQUAL_TO);
 
 									strSql = queryGen.GenerateQuery();
 									queryExecutor.RunSQL(strSql, false,
@@ -943,7 +943,7 @@ namespace garretra.abcm.Datatier.BTInterfaces.db_Workspace
 					{
 						EProperty[] eProps = new EProperty[]{eProperties.clsWksHierarchy.DATE_CREATED};
 						queryGen.FormUpdateStmt(ETables.clsWksHierarchy, eProps);
-						queryGen.WherePhrase.AddCompareCondition(ETables.clsObjects, (EProperty)eProperties.clsObjects.ID , CompareOperator.EQUAL_TO);
+						queryGen.WherePhrase.AddCompareCondition(ETables.clsObjects, eProperties.clsObjects.ID , CompareOperator.EQUAL_TO);
 						string strQuery = queryGen.GenerateQuery();
 						DateTime dtCurrentDate = DateTime.Now;
 						dtCurrentDate = dtCurrentDate.ToUniversalTime();
@@ -968,8 +968,8 @@ namespace garretra.abcm.Datatier.BTInterfaces.db_Workspace
 				{
 					EProperty[] eProps = new EProperty[]{eProperties.clsModels.MODEL_DESCRIPTION};
 					queryGen.FormUpdateStmt(ETables.clsModels, eProps);
-					queryGen.WherePhrase.AddCompareCondition(ETables.clsObjects, (EProperty)eProperties.clsObjects.NAME , CompareOperator.EQUAL_TO);
-					queryGen.WherePhrase.AddCompareCondition(ETables.clsObjects, (EProperty)eProperties.clsObjects.TYPE , CompareOperator.EQUAL_TO);
+					queryGen.WherePhrase.AddCompareCondition(ETables.clsObjects, eProperties.clsObjects.NAME , CompareOperator.EQUAL_TO);
+					queryGen.WherePhrase.AddCompareCondition(ETables.clsObjects, eProperties.clsObjects.TYPE , CompareOperator.EQUAL_TO);
 					string strQuery = queryGen.GenerateQuery();
 					queryExecutor.RunSQL(strQuery,true,
 						new DBParameter("Description", DbType.String,strItemDesc.Length, strItemDesc),
