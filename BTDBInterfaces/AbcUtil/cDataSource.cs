@@ -258,9 +258,9 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.AbcUtil
 			
 			try 
 			{
-				if(eDbType == 1)
+				if(eDbType == (int)EDbType.Oracle)
 					strDbType = "Oracle";
-				else if(eDbType == 2)
+				else if(eDbType == (int)EDbType.MsSql)
 					strDbType = "SQLServer";
 			}
 			catch (Exception ex)
@@ -443,9 +443,9 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.AbcUtil
 		{
 			RegistryKey localmachine = Registry.LocalMachine;
 			RegistryKey software = localmachine.OpenSubKey("SOFTWARE");
-			RegistryKey sasinc = software.OpenSubKey("Oracle");
-			string strInstallPath = (string)sasinc.GetValue("ORACLE_HOME");
-			sasinc.Close();
+			RegistryKey oracle = software.OpenSubKey("Oracle");
+			string strInstallPath = (string)oracle.GetValue("ORACLE_HOME");
+			oracle.Close();
 			software.Close();
 
 			return strInstallPath;

@@ -448,7 +448,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.AbcUtil
 			_CABMDataSet oRS = null;
 			try
 			{
-				string columns = "";
+				string sql = "";
 				string where = "";
 				if (moduleID >= 0)
 				{
@@ -476,19 +476,19 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.AbcUtil
 					case EDbType.MsSql:
 					case EDbType.ACCESS:
 
-						columns = "SELECT SUM([CostPrimaryEntered] + [CostPrimaryAssigned] + [CostPrimaryBOC]) [TotalCost] from [M" + modelID.ToString(CultureInfo.InvariantCulture) + "_AccountCenter] WHERE ";	
+						sql = "SELECT SUM([CostPrimaryEntered] + [CostPrimaryAssigned] + [CostPrimaryBOC]) [TotalCost] from [M" + modelID.ToString(CultureInfo.InvariantCulture) + "_AccountCenter] WHERE ";	
 						break;
 
 					case EDbType.ORACLE:
 						
-						columns = "SELECT SUM(\"COSTPRIMARYENTERED\" + \"COSTPRIMARYASSIGNED\" + \"COSTPRIMARYBOC\") TotalCost from M" + modelID.ToString(CultureInfo.InvariantCulture) + "_AccountCenter WHERE ";	
+						sql = "SELECT SUM(\"COSTPRIMARYENTERED\" + \"COSTPRIMARYASSIGNED\" + \"COSTPRIMARYBOC\") TotalCost from M" + modelID.ToString(CultureInfo.InvariantCulture) + "_AccountCenter WHERE ";	
 						where = where.ToUpper().Replace("(", "\"");
 						where = where.Replace(")", "");
 						where = where.Replace("=", "\"=");
 						break;
 				}
-				columns += where;
-				oRS = qE.RunSQLReturnDS(columns,  true, new DBParameter[0]);
+				sql += where;
+				oRS = qE.RunSQLReturnDS(sql,  true, new DBParameter[0]);
 				if (oRS.adoEOF == false)
 				{
 					if (oRS.IsDBNull(0) == false)

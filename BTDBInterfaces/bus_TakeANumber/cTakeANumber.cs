@@ -54,7 +54,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.bus_TakeANumber
 		#region METHODS - Exposed
 		public int GetANumber(int lModelId, string strPropGroupIn)
 		{
-			SharedProperty oSharedPropString = null;
+			SharedProperty oSharedPropNextNumber = null;
 			try
 			{
                 if (strPropGroupIn.Length == 0) 
@@ -63,11 +63,11 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.bus_TakeANumber
                 }
 				string sGroupName;
 				bool bLock = false;
-                int sPos = strPropGroupIn.IndexOf("_BatchNumber");
-				if (sPos > 0)
+                int nPos = strPropGroupIn.IndexOf("_BatchNumber");
+				if (nPos > 0)
 				{
                    bLock = true;
-                    sGroupName = strPropGroupIn.Substring(0, sPos);
+                    sGroupName = strPropGroupIn.Substring(0, nPos);
 				}
                 else 
 				{
@@ -86,34 +86,33 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.bus_TakeANumber
 				SharedProperty oShrdPropLongInt = oGrp.CreateProperty(sMaxState, out bGrpExisted);
 				if (bGrpExisted == false)
 					oShrdPropLongInt.Value = 0;
-				oSharedPropString = oGrp.CreateProperty(sNextState, out bGrpExisted);
+				oSharedPropNextNumber = oGrp.CreateProperty(sNextState, out bGrpExisted);
 				if (bGrpExisted == false)
 				{
-					SharedProperty tmp = oSharedPropString;
-					tmp.Value = 1;
+					oSharedPropNextNumber.Value = 1;
 				}
-				if ((int) oSharedPropString.Value >= (int) oShrdPropLongInt.Value)
+				if ((int) oSharedPropNextNumber.Value >= (int) oShrdPropLongInt.Value)
 				{
 					// Update the account catalog with the Next available number
 					ITakeANumberUpdate oUpdate = new cTakeANumberUpdate();
 					int newNextNumber = oUpdate.Update(lModelId, 1000, sGroupName); //Passed In Batch Size
-					if (newNextNumber < (int)oSharedPropString.Value)
+					if (newNextNumber < (int)oSharedPropNextNumber.Value)
 					{
-						newNextNumber = oUpdate.Update(lModelId, ((int)oSharedPropString.Value - newNextNumber), sGroupName); //Corrects next number if that number is already taken
+						newNextNumber = oUpdate.Update(lModelId, ((int)oSharedPropNextNumber.Value - newNextNumber), sGroupName); //Corrects next number if that number is already taken
 					}
 					else
 					{
-						oSharedPropString.Value = newNextNumber; //Needed for Surrogate Key Counter reset.
+						oSharedPropNextNumber.Value = newNextNumber; //Needed for Surrogate Key Counter reset.
 					}
 					oShrdPropLongInt.Value = newNextNumber + 1000; 
 				}
                 if (bLock == true)
 				{
-					oSharedPropString.Value = (int) oShrdPropLongInt.Value;
+					oSharedPropNextNumber.Value = (int) oShrdPropLongInt.Value;
 				}
 				else
 				{
-					oSharedPropString.Value = (int) oSharedPropString.Value + 1;
+					oSharedPropNextNumber.Value = (int) oSharedPropNextNumber.Value + 1;
 				}
 				ContextUtil.SetComplete();
 			}
@@ -123,7 +122,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.bus_TakeANumber
 				Global.CtxRaiseError(oE, MODULE_NAME, "::GetANumber()");
 			}
 			strPropGroupIn = "";
-			return (int) oSharedPropString.Value;
+			return (int) oSharedPropNextNumber.Value;
 		}
 		#endregion
 	}

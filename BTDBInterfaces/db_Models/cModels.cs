@@ -93,7 +93,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_Models
             {
                 if (QueryExecutor.Instance.DBType == EDbType.Access && modelId > 0)
                 {
-                    Exception eeor = ex;
+                    Exception originalEx = ex;
                     try
                     {
                         if (IDDLLogic == null)
@@ -106,7 +106,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_Models
                     catch { 
                         // we don't care how the drop turned out
                     }
-                    ex = eeor;
+                    ex = originalEx;
                 }
                 ContextUtil.SetAbort();
                 Global.CtxRaiseError(ex, MODULE_NAME, "::AddModel()");
@@ -486,15 +486,15 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_Models
             queryGen.FormInsertStmt(ABCTYPESLib.ETables.eTableDrivers, ePropNames, modelID);
             sQuery = queryGen.GenerateQuery();
 
-            AddEvelyAssignedDriver(sQuery);
+            AddEvenlyAssignedDriver(sQuery);
             AddPercentageDriver(sQuery);
             AddBillOfCostDriver(sQuery);
             AddSalesVolumeDriver(sQuery);
         }
 
-        private void AddEvelyAssignedDriver(string SQL)
+        private void AddEvenlyAssignedDriver(string SQL)
         {
-            string sName = oRes.GetString((ABCRESHUBLib.ABC_COMMON_STRING_CODE)ABCRESHUBLib.ABC_COMMON_STRING_CODE.common_IDS_DORIVER_NAME_1);
+            string sName = oRes.GetString(ABCRESHUBLib.ABC_COMMON_STRING_CODE.common_IDS_DORIVER_NAME_1);
             int ImplementationType = (int)ABCTYPESLib.EImplementationType.eFixedQuantityD;
             int QuantityType = (int)ABCTYPESLib.EQuantityType.eTransacional;
             int UseFixedQuantities = 1;
@@ -515,7 +515,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_Models
 
         private void AddPercentageDriver(string SQL)
         {
-            string sName = oRes.GetString((ABCRESHUBLib.ABC_COMMON_STRING_CODE)ABCRESHUBLib.ABC_COMMON_STRING_CODE.common_IDS_DORIVER_NAME_2);
+            string sName = oRes.GetString(ABCRESHUBLib.ABC_COMMON_STRING_CODE.common_IDS_DORIVER_NAME_2);
             int ImplementationType = (int)ABCTYPESLib.EImplementationType.ePercentageD;
             int QuantityType = (int)ABCTYPESLib.EQuantityType.eTransacional;
             int UseFixedQuantities = 1;
@@ -536,7 +536,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_Models
 
         private void AddBillOfCostDriver(string SQL)
         {
-            string sName = oRes.GetString((ABCRESHUBLib.ABC_COMMON_STRING_CODE)ABCRESHUBLib.ABC_COMMON_STRING_CODE.common_IDS_DORIVER_NAME_3);
+            string sName = oRes.GetString(ABCRESHUBLib.ABC_COMMON_STRING_CODE.common_IDS_DORIVER_NAME_3);
             int ImplementationType = (int)ABCTYPESLib.EImplementationType.eBillOfCostD;
             int QuantityType = (int)ABCTYPESLib.EQuantityType.eTransacional;
             int UseFixedQuantities = 1;
@@ -558,7 +558,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_Models
         private void AddSalesVolumeDriver(string SQL)
         {
 
-            string sName = oRes.GetString((ABCRESHUBLib.ABC_COMMON_STRING_CODE)ABCRESHUBLib.ABC_COMMON_STRING_CODE.common_IDS_DORIVER_NAME_4);
+            string sName = oRes.GetString(ABCRESHUBLib.ABC_COMMON_STRING_CODE.common_IDS_DORIVER_NAME_4);
             int ImplementationType = (int)ABCTYPESLib.EImplementationType.eSalesMixD;
             int QuantityType = (int)ABCTYPESLib.EQuantityType.ePermanent;
             int UseFixedQuantities = 0;
