@@ -36,7 +36,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
             bool bRootSave;
             object oNewUserAllocCost = 0.00;
             object oSaveCost = 0.00;
-            _CABMDataSet objRdr_1 = null, objRdr_2 = null, objRdr_3 = null;
+            _CABMDataSet rsPeriodScenarios = null, rsDriverAccounts = null, rsCostIn = null;
             try
             {
                 string sQuery;
@@ -130,8 +130,8 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
                 QG.FormSelectStmt(aTables1, aProps1, oModelInfo.ModelId);
                 sQuery = this.QG.GenerateQuery();
 
-                objRdr_1 = this.qE.RunSQLReturnDS(sQuery, true);
-                ds = objRdr_1.Dataset;
+                rsPeriodScenarios = this.qE.RunSQLReturnDS(sQuery, true);
+                ds = rsPeriodScenarios.Dataset;
 
                 aTables1 = new ETables[1] { ETables.TABLES_DRIVER };
 
@@ -155,8 +155,8 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
 
                 sQuery = QG.GenerateQuery();
 
-                objRdr_2 = qE.RunSQLReturnDS(sQuery, true);
-                dataSet = objRdr_2.Dataset;
+                rsDriverAccounts = qE.RunSQLReturnDS(sQuery, true);
+                dataSet = rsDriverAccounts.Dataset;
 
                 if (dataSet.Tables[0].Rows.Count > 0)
                 {
@@ -188,8 +188,8 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
                 this.QG.CreateGroupBy(ETables.TABLES_DRIVER, EProperty.PROP_MI_SCENARIOID);
                 sQuery = QG.GenerateQuery();
 
-                objRdr_3 = qE.RunSQLReturnDS(sQuery, true);
-                dsCostIn = objRdr_3.Dataset;
+                rsCostIn = qE.RunSQLReturnDS(sQuery, true);
+                dsCostIn = rsCostIn.Dataset;
 
                 // Update the AllocatedCost tables with user's specifications.
                 if (oNewUserAllocCost != System.DBNull.Value)
@@ -286,12 +286,12 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.Helpers
             }
             finally
             {
-                if (objRdr_1 != null)
-                    objRdr_1.Terminate();
-                if (objRdr_2 != null)
-                    objRdr_2.Terminate();
-                if (objRdr_3 != null)
-                    objRdr_3.Terminate();
+                if (rsPeriodScenarios != null)
+                    rsPeriodScenarios.Terminate();
+                if (rsDriverAccounts != null)
+                    rsDriverAccounts.Terminate();
+                if (rsCostIn != null)
+                    rsCostIn.Terminate();
             }
 
             return bRetVal;
