@@ -115,6 +115,10 @@ namespace garretra.abcm.Datatier.Tests
 			Assert.Equal(1, reports.ExecuteCommand(count).GetCollect("N"));
 			reports.DeleteReportTemplate(id);
 			Assert.Equal(0, reports.ExecuteCommand(count).GetCollect("N"));
+
+			// the database the reports read, from the model's connection string
+			Assert.Equal(Environment.GetEnvironmentVariable("BTDB_MODEL_DB"), reports.GetDatabaseInfo("database"));
+			Assert.Equal("", reports.GetDatabaseInfo("Port"));
 		}
 
 		// a model in the admin catalog, as cModels.AddModelInAdmin makes it

@@ -126,7 +126,7 @@ namespace garretra.abcm.Datatier.BTDBInterfaces.db_IOros
 			string DBInfo = "";
 			try
 			{
-				string connStr = "";
+				string connStr = qE.OLEDBModelConnectionString;
 
 				// Parse the string into different portion
 				char [] delimiters;

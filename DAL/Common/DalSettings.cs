@@ -34,7 +34,7 @@ namespace garretra.abcm.Datatier.DAL.Common
 		/// <summary>The same database described with OLE DB keys.</summary>
 		internal string OleDbConnectionString(string database)
 		{
-			return "Provider=MSDASQL;Data Source=" + Host + "," + Port + ";Initial Catalog=" + database +
+			return "Provider=MSDASQL;data source=" + Host + "," + Port + ";Initial Catalog=" + database +
 				";User ID=" + User + ";Password=" + Password;
 		}
 	}
